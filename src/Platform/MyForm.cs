@@ -837,7 +837,7 @@ namespace Platform
 
 		//================================================================================
 
-		private void glControl1_KeyPress(object sender, KeyPressEventArgs e)
+		private void glControl1_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 			// Enter, Backspace, Tab and Escape are dropped here, because KeyDown already forwards
 			// them through convertKey.

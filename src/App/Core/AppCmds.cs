@@ -1,17 +1,10 @@
 namespace App.Core
 {
 using App.UI;
-using Rendering.Atlases;
-using Rendering.Base;
-using Rendering.Components;
-using Rendering.Formats;
-using Rendering.GUI;
 using Rendering.Mathe;
 using Rendering.Model;
-using Rendering.Transforms;
 
 using Tools.Common;
-using Tools.Inputs;
 using Tools.Metadata;
 using Tools.Platform;
 

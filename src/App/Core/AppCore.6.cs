@@ -7,11 +7,8 @@ using Tools.Common;
 using Rendering.Mathe;
 using Rendering.Platform;
 using Rendering.Core;
-using Rendering.UI;
-using Rendering.Render;
 using App.UI;
 using App.Doc;
-using Rendering.Render3D;
 
 namespace App.Core
 {

@@ -3,25 +3,13 @@ using System;
 using Tools;
 using Tools.Platform;
 using Tools.Common;
-using Rendering.Util;
-using Rendering.GUI;
 using Rendering.Core;
 using Rendering.Mathe;
 using Rendering.Model;
-using Rendering.Scene;
-using Rendering.Render;
-using Rendering.Font;
-using Rendering.Util.HotLoading;
 
 using App.UI;
 using App.Doc;
-using App.Prop;
-using App.Gizmo;
-using App.Edit;
-using App.Cfig;
-using App.Load;
 using App.Core;
-using App.View;
 
 //**************************************************************************************************************
 

@@ -3,7 +3,6 @@ using Rendering.Platform;
 using Rendering.Core;
 using Rendering.Tools;
 using Tools.Common;
-using Translucent;
 using Tools.Platform;
 
 using OpenTK;
@@ -13,7 +12,6 @@ using OpenTK.Input;
 using System;
 using System.Windows.Forms;
 using App.Menus;
-using Magick;
 using App.Doc;
 
 namespace App.Core {

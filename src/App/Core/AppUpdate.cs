@@ -4,18 +4,12 @@ using System.Xml.Serialization;
 
 namespace App.Core
 {
-using App.Languages;
 
-using Rendering.Atlases;
 using Rendering.FileIO;
-using Rendering.Formats;
-using Rendering.GUI;
 using Rendering.Model;
 using Rendering.Platform;
-using Rendering.Transforms;
 
 using Tools.Common;
-using Tools.Inputs;
 using Tools.Metadata;
 using Tools.Platform;
 

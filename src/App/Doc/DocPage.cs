@@ -1,8 +1,6 @@
 using System;
 using Rendering.Mathe;
 using Rendering.Platform;
-using Rendering.Texture;
-using Rendering.View;
 using Tools.Common;
 using OpenTK.Graphics.OpenGL;
 

@@ -1,7 +1,6 @@
 using System;
 
 using App.Core;
-using Rendering.Control;
 
 using Tools;
 using Tools.Common;
@@ -13,7 +12,6 @@ using Rendering.Core;
 using Rendering.Model;
 using Rendering.Shapes;
 using Rendering.Tools;
-using Tools.Forms;
 
 
 

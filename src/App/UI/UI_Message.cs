@@ -4,7 +4,6 @@ using Tools.Platform;
 using Rendering.Core;
 using Rendering.Model;
 using Rendering.Shapes;
-using Rendering.Texture;
 using App.Core;
 
 namespace App.UI

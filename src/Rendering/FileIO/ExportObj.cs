@@ -4,9 +4,7 @@ using Rendering.FileIO;
 using Rendering.Mathe;
 using Rendering.Geometry;
 using Rendering.Model;
-using Rendering.Radial;
 using Rendering.Platform;
-using Rendering.Texture;
 
 namespace Rendering.FileIO {
 	/// <summary>

@@ -1,4 +1,3 @@
-using ExceptionAid;
 using Rendering.Mathe;
 using System;
 

@@ -3,10 +3,7 @@ using System.Windows.Forms;
 namespace Rendering.Geometry
 {
 using Mathe;
-using Transforms;
 
-using Tools.Common;
-using Tools.Images;
 
 /// <summary>
 /// Containment result: disjoint, fully inside, or partly overlapping.

@@ -1,8 +1,6 @@
 namespace Rendering.Geometry
 {
-using Rendering.Atlases;
 using Rendering.Mathe;
-using Rendering.Transforms;
 
 /// <summary>
 /// none is 0. numTypes stays last and counts the shape kinds.

@@ -2,8 +2,6 @@ namespace Rendering.Mathe
 {
 using Core;
 
-using Tools.Common;
-using Tools.Platform;
 
 /// <summary>
 /// Layout of a 360 source image; none is 0, the default value.

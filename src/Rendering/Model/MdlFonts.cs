@@ -5,18 +5,8 @@ using OpenTK.Graphics.OpenGL;
 
 namespace Rendering.Model
 {
-using Atlases;
-using Base;
-using Buffers;
-using GUI;
 using Mathe;
-using Programs;
-using Shaders;
-using Transforms;
-using Windows;
 
-using Tools.Common;
-using Tools.Platform;
 
 /// <summary>
 /// Font weights for text; normal is 0, the default value.

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 
 using Rendering.Core;
-using Rendering.File;
 using Rendering.Mathe;
 using Rendering.Platform;
 using Rendering.Shapes;
