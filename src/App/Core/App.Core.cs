@@ -1285,7 +1285,7 @@ namespace App.Core
             {
                 return;
             }
-            if (appInstance != null)
+            if (numApps != 0)
             {
                 appInstance[focusedApp].clipboardPaste(clipText);
             }

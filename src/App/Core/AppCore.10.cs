@@ -28,7 +28,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuOptions.Values msg=App.Menus.MenuOptions.convertIntToValue(valuei);
 
-				if(msg == App.Menus.MenuOptions.Values.showHelp)
+				if(msg == App.Menus.MenuOptions.Values.help)
 					setHelp(!getHelp(),2);
 				else if(msg == App.Menus.MenuOptions.Values.saveAs)
 					{
@@ -140,11 +140,11 @@ internal partial class AppCore
 				{
 				App.Menus.MenuPrint.Values msg=App.Menus.MenuPrint.convertIntToValue(valuei);
 
-				if(msg == App.Menus.MenuPrint.Values.print)
+				if(msg == App.Menus.MenuPrint.Values.numValues)
 					processCommand(AppCmds.CmdTypes.print);
 				else if(msg == App.Menus.MenuPrint.Values.exitPrinting)
 					processCommand(AppCmds.CmdTypes.togglePrint);
-				else if(msg == App.Menus.MenuPrint.Values.stylesMenu)
+				else if(msg == App.Menus.MenuPrint.Values.printerSettings)
 					{
 					// The print document is given the active file's path only when a playlist
 					// entry is active.
@@ -195,7 +195,7 @@ internal partial class AppCore
 				break;
 
 			case AppCmds.ValuesInt.margins:					// Margins menu
-				if(App.Menus.MenuMargins.convertIntToValue(valuei) == App.Menus.MenuMargins.Values.customSetup)
+				if(App.Menus.MenuMargins.convertIntToValue(valuei) == App.Menus.MenuMargins.Values.editMargins)
 					{
 					editMargins=!editMargins;
 					// Toggling custom margin editing clears any margin field the UI was editing.
@@ -261,7 +261,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuSlideshow.Values msg=App.Menus.MenuSlideshow.convertIntToValue(valuei);
 
-				if(msg == App.Menus.MenuSlideshow.Values.startStop)
+				if(msg == App.Menus.MenuSlideshow.Values.numValues)
 					processCommand(AppCmds.CmdTypes.toggleSlideshow);
 				else if(msg == App.Menus.MenuSlideshow.Values.shuffle)
 					{
@@ -338,7 +338,7 @@ internal partial class AppCore
 										initialZoom == App.Menus.MenuZoomDefault.Values.fill_cap_100 ||
 										initialZoom == App.Menus.MenuZoomDefault.Values.fill_cap_200);
 						
-					double scale=getDocScaleViaMode(fill ? App.Menus.MenuZoom.Values.fillScreen : App.Menus.MenuZoom.Values.fitScreen);
+					double scale=getDocScaleViaMode(fill ? App.Menus.MenuZoom.Values.fillScreen : App.Menus.MenuZoom.Values.fitInScreen);
 					
 					// The capped modes only limit enlargement. For example, a fit scale of 3.4
 					// becomes 1.0 with fit_cap_100 and 2.0 with fit_cap_200, while 0.6 is left
@@ -361,13 +361,13 @@ internal partial class AppCore
 					if(isViewing360())
 						{
 						// In 360 viewing, fit and fill screen have no meaning and are ignored.
-						if(v != App.Menus.MenuZoom.Values.fitScreen &&
+						if(v != App.Menus.MenuZoom.Values.fitInScreen &&
 							 v != App.Menus.MenuZoom.Values.fillScreen)
 							setValuef(AppCmds.ValuesFloat.zoomScale,getDocScaleViaMode(v));
 						}
 					else
 						{
-						if(v == App.Menus.MenuZoom.Values.fitScreen ||
+						if(v == App.Menus.MenuZoom.Values.fitInScreen ||
 							 v == App.Menus.MenuZoom.Values.fillScreen)
 							{						// stay centered on screen
 							// Fit and fill reset any panning, so the picture sits at the centre of
@@ -427,7 +427,7 @@ internal partial class AppCore
 
 					// The projection type is stored per file in dataFile. "none" is the default,
 					// so its entry is removed rather than written.
-					if(active360.type360 == App.Menus.MenuType360.Values.none)
+					if(active360.type360 == App.Menus.MenuType360.Values.auto)
 						dataFile.removeEntry("type360");	// default, so no need
 					else
 						{
@@ -490,7 +490,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuOptions360.Values msg=App.Menus.MenuOptions360.convertIntToValue(valuei);
 
-				if(msg == App.Menus.MenuOptions360.Values.view360)
+				if(msg == App.Menus.MenuOptions360.Values.numValues)
 					processCommand(AppCmds.CmdTypes.toggle360Viewing);
 				else if(msg == App.Menus.MenuOptions360.Values.gridlines)
 					{
@@ -538,7 +538,7 @@ internal partial class AppCore
 					// applies, so it is removed.
 					dataFile.removeEntry("forward");
 					}
-				else if(msg == App.Menus.MenuViewDir360.Values.front)	// forward
+				else if(msg == App.Menus.MenuViewDir360.Values.ahead)	// forward
 					{
 					active360.angles.x=0.0;
 					active360.angles.y=0.0;
@@ -597,7 +597,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuOptionsMeta.Values msg=App.Menus.MenuOptionsMeta.convertIntToValue(valuei);
 
-				if(msg == App.Menus.MenuOptionsMeta.Values.viewImageInfo)
+				if(msg == App.Menus.MenuOptionsMeta.Values.numValues)
 					processCommand(AppCmds.CmdTypes.toggleMetadataViewing);
 				else if(msg == App.Menus.MenuOptionsMeta.Values.viewEXIF)
 					processCommand(AppCmds.CmdTypes.metadataEXIF);
@@ -666,7 +666,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuZoom.Values v=App.Menus.MenuZoom.convertIntToValue(value);
 
-				if(v == App.Menus.MenuZoom.Values.fitScreen || v == App.Menus.MenuZoom.Values.fillScreen)
+				if(v == App.Menus.MenuZoom.Values.fitInScreen || v == App.Menus.MenuZoom.Values.fillScreen)
 					{
 					if(isViewing360())
 						status|=2;
@@ -713,7 +713,7 @@ internal partial class AppCore
 
 				// The entry is disabled when the choice of cubemap versus not disagrees with the
 				// detected type. "none" is never disabled.
-				if(v != App.Menus.MenuType360.Values.none && (
+				if(v != App.Menus.MenuType360.Values.auto && (
 					v == App.Menus.MenuType360.Values.cubemap) != (active360.auto360 == Rendering.Mathe.MathUV360.cubemap))
 					status|=2;		// detected type did not match selected type; user had selected a type
 				}
@@ -723,7 +723,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuOptions360.Values v=App.Menus.MenuOptions360.convertIntToValue(value);
 
-				if(v == App.Menus.MenuOptions360.Values.view360)
+				if(v == App.Menus.MenuOptions360.Values.numValues)
 					{
 					if(view360Active)
 						status|=1;
@@ -741,7 +741,7 @@ internal partial class AppCore
 
 				// Apart from the 360 view toggle itself, these entries are disabled unless a 360
 				// view is showing.
-				if(v != App.Menus.MenuOptions360.Values.view360 && !isViewing360())		// other options only available in 360 mode
+				if(v != App.Menus.MenuOptions360.Values.numValues && !isViewing360())		// other options only available in 360 mode
 					status|=2;
 				}
 				break;
@@ -755,7 +755,7 @@ internal partial class AppCore
 					if(active360.defaultView.isIdentity())
 						status|=2;
 					}
-				else if(v == App.Menus.MenuViewDir360.Values.front)	// forward
+				else if(v == App.Menus.MenuViewDir360.Values.ahead)	// forward
 					{
 					if(active360.angles.x == 0.0 && active360.angles.y == 0.0 && active360.angles.z == 0.0)
 						status|=1;
@@ -792,7 +792,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuOptionsMeta.Values msg=App.Menus.MenuOptionsMeta.convertIntToValue(value);
 
-				if(msg == App.Menus.MenuOptionsMeta.Values.viewImageInfo)
+				if(msg == App.Menus.MenuOptionsMeta.Values.numValues)
 					{
 					if(viewMetadataActive)
 						status|=1;
@@ -813,7 +813,7 @@ internal partial class AppCore
 
 				// Apart from the Image Info toggle, these entries are disabled unless metadata is
 				// being viewed.
-				if(msg != App.Menus.MenuOptionsMeta.Values.viewImageInfo && !isViewingMetadata())
+				if(msg != App.Menus.MenuOptionsMeta.Values.numValues && !isViewingMetadata())
 					status|=2;
 				}
 				break;
@@ -847,7 +847,7 @@ internal partial class AppCore
 					// print preview, media that is ready, and no save in progress.
 					if(thePlaylist.numEntries < 2 || showingPromo || printPreviewOn || !mediaIsReady())
 						status|=2;
-					else if(saveState != Rendering.Platform.MyBitmap.bitmapSaveState.off)
+					else if(saveState != Rendering.Platform.MyBitmap.bitmapSaveState.none)
 						status|=2;
 					}
 				else if(value == 1)	// speed
@@ -871,9 +871,9 @@ internal partial class AppCore
 				{
 				App.Menus.MenuPrint.Values msg=App.Menus.MenuPrint.convertIntToValue(value);
 
-				if(msg == App.Menus.MenuPrint.Values.print)
+				if(msg == App.Menus.MenuPrint.Values.numValues)
 					status|=getCommandStatus(AppCmds.CmdTypes.print);
-				else if(msg == App.Menus.MenuPrint.Values.stylesMenu)
+				else if(msg == App.Menus.MenuPrint.Values.printerSettings)
 					{
 					if(gettingPrintSpecs)
 						status|=2;
@@ -895,7 +895,7 @@ internal partial class AppCore
 				break;
 
 			case AppCmds.ValuesInt.margins:					// Margins menu
-				if(App.Menus.MenuMargins.convertIntToValue(value) == App.Menus.MenuMargins.Values.customSetup)
+				if(App.Menus.MenuMargins.convertIntToValue(value) == App.Menus.MenuMargins.Values.editMargins)
 					{
 					if(editMargins)
 						status|=1;
@@ -906,7 +906,7 @@ internal partial class AppCore
 				{
 				App.Menus.MenuSlideshow.Values msg=App.Menus.MenuSlideshow.convertIntToValue(value);
 
-				if(msg == App.Menus.MenuSlideshow.Values.startStop)
+				if(msg == App.Menus.MenuSlideshow.Values.numValues)
 					status|=getCommandStatus(AppCmds.CmdTypes.toggleSlideshow);
 				else if(msg == App.Menus.MenuSlideshow.Values.shuffle)
 					{
@@ -935,12 +935,8 @@ internal partial class AppCore
 		switch(typef)
 			{
 			case AppCmds.ValuesFloat.zoomScale:
-			case AppCmds.ValuesFloat.zoomPower2:
 			case AppCmds.ValuesFloat.zoomPercent:
-			case AppCmds.ValuesFloat.zoomPixelsWide:
-			case AppCmds.ValuesFloat.zoomPixelsHigh:
-			case AppCmds.ValuesFloat.printScale:
-				// Zoom and print-scale values are disabled before any export settings exist and
+				// Zoom values are disabled before any export settings exist and
 				// when the export target is flat360.
 				if(saveSettings == null || saveSettings.exportSpecs.destSampler.uvType == Rendering.Mathe.MathUV360.flat360)
 					status|=2;

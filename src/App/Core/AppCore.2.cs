@@ -449,10 +449,10 @@ namespace App.Core
 				if (parser.readTag == kTagBackground)
 				{
 					int value = MenuBGColor.convertIdentifierToInt(parser.readData);
-					// The numColors sentinel means the identifier was not recognised, and the
-					// current value is kept; the numValues, numUnits and numModes checks below
-					// work the same way.
-					if (value != (int) MenuBGColor.Values.numColors)
+					// The numValues sentinel means the identifier was not recognised, and the
+					// current value is kept; the numValues and numUnits checks below work the
+					// same way.
+					if (value != (int) MenuBGColor.Values.numValues)
 					{
 						activeBackground = MenuBGColor.convertIntToValue(value);
 					}
@@ -591,7 +591,7 @@ namespace App.Core
 				else if (parser.readTag == kTag360MoveMode)
 				{
 					int value = MenuMoveMode360.convertIdentifierToInt(parser.readData);
-					if (value != (int) MenuMoveMode360.Values.numModes)
+					if (value != (int) MenuMoveMode360.Values.numValues)
 					{
 						moveMode360 = MenuMoveMode360.convertIntToValue(value);
 					}

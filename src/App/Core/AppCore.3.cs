@@ -1017,7 +1017,7 @@ namespace App.Core
             return true;
         }
 
-        public void setBounds(double[] fullBounds, double[] usableBounds)
+        public void setBounds(double[] fullBounds, double[] usableBounds = null)
         {
             // Without separate usable bounds, the full bounds are used for both and the stored
             // copies are not updated. When a screenshot scale is active, the stored bounds are

@@ -647,7 +647,7 @@ namespace App.Core
 				loca.x = thisTouch.appCurLocX - touchOffset.x;
 				loca.y = thisTouch.appCurLocY - touchOffset.y;
 
-				activePage.screenToPage(loca, loca);
+				activePage.screenToPage(loca, loca, true, false);
 
 				double resultMargin = 0.0;
 
@@ -757,7 +757,7 @@ namespace App.Core
 
 				MathVec2 loca = new MathVec2(thisTouch.appCurLocX - touchOffset.x, thisTouch.appCurLocY - touchOffset.y);
 
-				activePage.screenToPage(loca, loca);
+				activePage.screenToPage(loca, loca, true, false);
 
 				// Modifier bit 2 turns off snapping here and in moveItem.
 				if ((touches.modifiers & 2) == 0)
@@ -790,7 +790,7 @@ namespace App.Core
 					}
 				}
 
-				activeItem.pageToItem(loca, loca);
+				activeItem.pageToItem(loca, loca, true);
 
 				if (symmetrical != 0)
 				{
@@ -840,7 +840,7 @@ namespace App.Core
 				activeItem.unitCenter.x = thisTouch.appCurLocX - touchOffset.x;
 				activeItem.unitCenter.y = thisTouch.appCurLocY - touchOffset.y;
 
-				activePage.screenToPage(activeItem.unitCenter, activeItem.unitCenter);
+				activePage.screenToPage(activeItem.unitCenter, activeItem.unitCenter, true, false);
 
 				if ((touches.modifiers & 2) == 0)
 				{
@@ -1205,8 +1205,8 @@ namespace App.Core
 
 			if (is360)
 			{
-				string tstr1 = localizer.stringFromAngle(-active360.angles.y, 1, 1);
-				string tstr2 = localizer.stringFromAngle(active360.angles.x, 1, 1);
+				string tstr1 = localizer.stringFromAngle(-active360.angles.y, 1, 1, false);
+				string tstr2 = localizer.stringFromAngle(active360.angles.x, 1, 1, false);
 
 				if (tstr1.Length < 7)
 				{

@@ -268,7 +268,7 @@ namespace App.Core
                                 touchOffset.y = theTouch.appCurLocY - nodeLoc.y;
 
                                 // set touch process
-                                touchProcess = (touchNode == 0 ? AppTouchProcess.moveItem : AppTouchProcess.rotate360);
+                                touchProcess = (touchNode == 0 ? AppTouchProcess.moveItem : AppTouchProcess.scaleItem);
                                 break;
                             }
                         }
@@ -455,7 +455,7 @@ namespace App.Core
                         // 360 movement
                         if (touchProcess == AppTouchProcess.move360)
                         {
-                            if (moveMode360 != Menus.MenuMoveMode360.Values.flyThrough)
+                            if (moveMode360 != Menus.MenuMoveMode360.Values.unrestricted)
                             {
                                 if (constrainAxis == 2)
                                 {

@@ -39,7 +39,7 @@ namespace App.Core
                             // relaunched with the success and no-change messages as arguments.
                             // Spaces become underscores so each translated message stays a single
                             // argument token.
-                            string alert = Program.launchSelfAsAdmin("associate " +
+                            string alert = Platform.MyFileAssoc.launchSelfAsAdmin("associate " +
                                 localizer.translate("Success").Replace(' ', '_') + " " +
                                 localizer.translate("File association is already complete. No changes were made.").Replace(' ', '_'));
                             // A null or empty result means nothing needs to be shown. Only the
@@ -828,7 +828,7 @@ namespace App.Core
                         flags |= 0x2;
                     else if (!this.mediaIsReady())
                         flags |= 0x2;
-                    else if (this.saveState != MyBitmap.bitmapSaveState.ready || this.stillLoadingFrames)
+                    else if (this.saveState != MyBitmap.bitmapSaveState.none || this.stillLoadingFrames)
                     {
                         flags |= 0x2;
                     }

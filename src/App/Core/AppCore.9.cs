@@ -429,7 +429,7 @@ namespace App.Core {
 
             // The item's current center is captured in item coordinates so resizing keeps it in
             // place.
-            activeItem.pageToItem(MathVec2.zero, itemCenterOld);
+            activeItem.pageToItem(MathVec2.zero, itemCenterOld, false);
             activeItem.setItemRadius(desiredItemWidth, desiredItemHeight, itemCenterOld);
             needsRefresh = true;
          }

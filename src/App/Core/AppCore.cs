@@ -909,7 +909,7 @@ namespace App.Core
                     for (int i = 0; i < MyBitmapSave.kCompressionTIFF.Length; i++)
                     {
                         int index = MyBitmapSave.compressionToInt(MyBitmapSave.kCompressionTIFF[i]);
-                        if (MyBitmapSave.kCompressionTIFF[i] == MyBitmap.bitmapCompression.none)
+                        if (MyBitmapSave.kCompressionTIFF[i] == BitmapCompression.none)
                             item = theMenu.addMenuItem(localizer.translate("No compression"));
                         else
                             item = theMenu.addMenuItem(localizer.translate("LZW compression").Replace("LZW", MyBitmapSave.kCompressionNames[index]));

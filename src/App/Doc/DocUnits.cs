@@ -51,23 +51,23 @@ namespace App.Doc {
 		public static double cPixelToCm = kInchToCm / DocUnits.screenDPI;
 
 		public static double cPointToPixel = 0.013888888888888888 * DocUnits.screenDPI;
-		public static double cPicaToPixel = 0.013888888888888888 * DocUnits.screenDPI;
+		public static double cPicaToPixel = 0.16666666666666666 * DocUnits.screenDPI;
 		public static double cCiceroToPixel = 0.177625 * DocUnits.screenDPI;
 		public static double cInchToPixel = DocUnits.screenDPI;
 		public static double c100thInchToPixel =  0.01 * DocUnits.screenDPI;
 		public static double cMmToPixel = 0.03937007874015748 * DocUnits.screenDPI;
 		public static double cCmToPixel = 0.39370078740157477 * DocUnits.screenDPI;
 
-		public const double kPointToPica = 12.0;		// exact
+		public const double kPointToPica = 0.08333333333333333;		// exact
 		public const double kPointToCicero = 0.0781921964187974;		// exact
 		public const double kPointToInch = 0.013888888888888888;		// exact
 		public const double kPointTo100thInch = 1.3888888888888888;
 		public const double kPointToMm = 0.35277777777777775;			// *exact*
 		public const double kPointToCm = 0.035277777777777776;		// *exact*
 
-		public const double kPicaToPoint = 0.08333333333333333;		// exact
+		public const double kPicaToPoint = 12.0;		// exact
 		public const double kPicaToCicero = 0.9383063570255689;		// exact
-		public const double kPicaToInch = 0.013888888888888888;		// exact
+		public const double kPicaToInch = 0.16666666666666666;		// exact
 		public const double kPicaTo100thInch = 16.666666666666668;
 		public const double kPicaToMm = 4.233333333333333;				// *exact*
 		public const double kPicaToCm = 0.42333333333333334;			// *exact*
@@ -98,14 +98,14 @@ namespace App.Doc {
 		public const double kMmToCicero = 0.22164717095092176;  // *exact*
 		public const double kMmToInch = 0.03937007874015748;    // *exact*
 		public const double kMmTo100thInch = 3.937007874015748;
-		public const double kMmToCm = 10.0;										// *exact*
+		public const double kMmToCm = 0.1;										// *exact*
 
 		public const double kCmToPoint = 28.346456692913385;		// *exact*
 		public const double kCmToPica = 2.3622047244094486;			// *exact*
 		public const double kCmToCicero = 2.216471709509218;	  // *exact*
 		public const double kCmToInch = 0.39370078740157477;		// *exact*
 		public const double kCmTo100thInch = 39.37007874015748;
-		public const double kCmToMm = 0.1;
+		public const double kCmToMm = 10.0;
 
 		/// <summary>
 		/// The num_units entry lets convertUnitToIdentifier accept DocUnit.numUnits without going
@@ -359,7 +359,7 @@ namespace App.Doc {
 				DocUnits.cPixelToCm = kInchToCm / screenDPI;
 
 				DocUnits.cPointToPixel = 0.013888888888888888 * screenDPI;
-				DocUnits.cPicaToPixel = 0.013888888888888888 * screenDPI;
+				DocUnits.cPicaToPixel = 0.16666666666666666 * screenDPI;
 				DocUnits.cCiceroToPixel = kCiceroToInch * screenDPI;
 				DocUnits.cInchToPixel = screenDPI;
 				DocUnits.c100thInchToPixel = k100thInchToInch * screenDPI;
