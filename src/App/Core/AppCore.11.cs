@@ -28,7 +28,7 @@ namespace App.Core
         // export sizes in pixels
         public static int[] kSize360 = { 512, 1024, 1536, 2048, 3072, 4096, 6144, 8192 };
         public static int kSize360MaxIndex = kSize360.Length - 1;
-        public static int[] kWidthHeight = { 320, 480, 640, 800, 1024, 1280, 1600, 1920, 2560, 3840, 4096, 7680, 8192 };
+        public static int[] kWidthHeight = { 320, 480, 640, 720, 800, 1024, 1080, 1280, 1440, 1600, 1920, 2160, 2560, 3840, 4096, 7680, 8192 };
         public static int kWidthHeightMaxIndex = kWidthHeight.Length - 1;
 
         // RGBA colours of the print preview frames, margins and nodes
