@@ -556,7 +556,8 @@ namespace App.Core
                     break;
                 case AppCmds.CmdTypes.copy:
                     {
-                        Clipboard.SetText(clipboardCopy());
+                        string text = clipboardCopy();
+                        if (text.Length != 0) Clipboard.SetText(text);
                     }
                     break;
                 case AppCmds.CmdTypes.invokeLink:
