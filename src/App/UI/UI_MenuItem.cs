@@ -21,7 +21,7 @@ namespace App.UI
 {
 	class UI_MenuItem
 	{
-		public static MdlFonts textFont = null;
+		public static MdlFonts textFont = MdlFonts.normal;
 		public static MdlText.MdlTextDisplay textStyle;
 
 		 // the parent menu
@@ -535,7 +535,7 @@ namespace App.UI
 			 return parent.getCenterY(true) + centerY;
 		 }
 
-		 public void setText(string theText, int whichText)
+		 public void setText(string theText, int whichText = 0)
 		 {
 			 // is this some brute-force method of doing the locales
 			 if (whichText == 0 &&
@@ -748,7 +748,7 @@ namespace App.UI
 			 {
 				 // if there's no storage, get it from the command
 				 int status;
-				 if (theControl.commandFloat != AppCommands.noFloat)
+				 if (theControl.commandFloat != AppCmds.ValuesFloat.none)
 				 {
 					 // get the state of the onControl
 					 status = owner.getValuefStatus(theControl.commandFloat);

@@ -158,7 +158,7 @@ namespace App.UI
 
             //-  match any option control to System Options
 
-            if (userControl.commandFloat != AppFloats.FloatTypes.none)
+            if (userControl.commandFloat != AppCmds.ValuesFloat.none)
             {
                 // Bit 1 of the float status disables the control. For checkbox commands, bit 0
                 // sets the highlight and bit 1 disables.
@@ -166,7 +166,7 @@ namespace App.UI
                 int fStatus = owner.getValuefStatus(userControl.commandFloat);
                 userControl.isDisabled = (fStatus & 2) != 0;
             }
-            else if (userControl.commandInt != AppInts.IntTypes.none)
+            else if (userControl.commandInt != AppCmds.ValuesInt.none)
             {
                 userControl.setValue(owner.getValuei(userControl.commandInt));
             }
@@ -660,7 +660,7 @@ namespace App.UI
 
                 //- enforce option controls
 
-                if (userControls[a].commandFloat != AppFloats.FloatTypes.none)
+                if (userControls[a].commandFloat != AppCmds.ValuesFloat.none)
                 {
                     setUserControl(userControls[a]);
                 }
