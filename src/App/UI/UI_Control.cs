@@ -854,7 +854,7 @@ namespace App.UI
 						if (sliderShowValue)
 						{
 							double shown = (displayFloat != AppCmds.ValuesFloat.none && owner != null) ? owner.getValuef(displayFloat) : value;
-							int places = valueInterval == 0.0 || valueInterval >= 1.0 ? 0 : (int) Math.Ceiling(-Math.Log10(valueInterval));
+							int places = valueInterval == 0.0 || valueInterval >= 1.0 ? 0 : (int) Math.Round(-Math.Log10(valueInterval));
 							modelValue = makeText(modelValue, AppCore.localizer.stringFromDouble(roundDouble(shown, places), 0, places, true));
 							modelValue.flagNumericSpacing = true;
 							colorText(modelValue, UI_Colors.fore, 0);
