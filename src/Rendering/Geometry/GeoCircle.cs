@@ -254,7 +254,7 @@ namespace Rendering.Geometry {
 			if ( ( box.intersectsPlane( this.plane ) != GeoPlaneSect.intersecting ) || !box.intersectsSphere( this.sphere ) )
 				return false;
 			// A disc center inside the box is an overlap without further tests.
-			if ( box.containsVector( this.sphere.center ) != GeoHitType.noHit )
+			if ( box.containsVector( this.sphere.center ) != GeoContain.disjoint )
 				return true;
 
 			// check intersect with box planes
@@ -262,7 +262,7 @@ namespace Rendering.Geometry {
 				box.getPlane( i, plane );
 				if ( ( this.intersectsPlane( plane, workerRay, intersect2D ) == GeoPlaneSect.intersecting ) && 
 						( box.containsLine( intersect2D.pointOfEntry, intersect2D.pointOfExit, 
-						workerRay, workerRaySect, i ) != GeoHitType.noHit ) )
+						workerRay, workerRaySect, i ) != GeoContain.disjoint ) )
 					return true;
 				}
 			return false;
@@ -349,7 +349,7 @@ namespace Rendering.Geometry {
 			// Tests the single radius segment from the center to that rim point against the
 			// capsule.
 			if ( capsule.containsLine( this.sphere.center, tempPoint1, workerRay, 
-					workerRaySect ) != GeoHitType.noHit )
+					workerRaySect ) != GeoContain.disjoint )
 				return true;
 
 			// handle intersections with capsule end-spheres
@@ -430,7 +430,7 @@ namespace Rendering.Geometry {
 			tempPoint1.multiply( this.sphere.radius / tempPoint1.length() );
 			tempPoint1.add( this.sphere.center );
 			if ( cylinder.containsLine( this.sphere.center, tempPoint1, workerRay, 
-					workerRaySect ) != GeoHitType.noHit )
+					workerRaySect ) != GeoContain.disjoint )
 				return true;
 
 			// handle intersections with cylinder end-circles
@@ -535,7 +535,7 @@ namespace Rendering.Geometry {
 			if ( ( frustum.intersectsPlane( this.plane ) != GeoPlaneSect.intersecting ) || 
 					!frustum.intersectsSphere( this.sphere ) )
 				return false;
-			if ( frustum.containsVector( this.sphere.center ) != GeoHitType.noHit )
+			if ( frustum.containsVector( this.sphere.center ) != GeoContain.disjoint )
 				return true;
 
 			// check if close to any planes
@@ -543,7 +543,7 @@ namespace Rendering.Geometry {
 				if ( this.intersectsPlane( frustum.planes[i], workerRay, intersect2D ) == 
 						GeoPlaneSect.intersecting ) {
 					if ( frustum.containsLine( intersect2D.pointOfEntry, intersect2D.pointOfExit, 
-							workerRay, workerRaySect, i ) != GeoHitType.noHit )
+							workerRay, workerRaySect, i ) != GeoContain.disjoint )
 						return true;
 					}
 				}

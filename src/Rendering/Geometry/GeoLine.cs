@@ -246,32 +246,32 @@ namespace Rendering.Geometry
         ) {
             // Each intersects* wrapper only reduces the shape's result to hit or miss. Any detail
             // about the hit goes into the caller's lineRaySect.
-            return (box.containsLine(this, lineRaySect) != GeoRaySect.NoIntersect);
+            return (box.containsLine(this, lineRaySect) != GeoContain.disjoint);
         }
 
         public bool intersectsCapsule(
             GeoCapsule capsule,
             GeoRaySect lineRaySect
         ) {
-            return (capsule.containsLine(this, lineRaySect) != GeoRaySect.NoIntersect);
+            return (capsule.containsLine(this, lineRaySect) != GeoContain.disjoint);
         }
 
         public bool intersectsCylinder(
             GeoCylinder cylinder,
             GeoRaySect lineRaySect
         ) {
-            return (cylinder.containsLine(this, lineRaySect) != GeoRaySect.NoIntersect);
+            return (cylinder.containsLine(this, lineRaySect) != GeoContain.disjoint);
         }
 
         public bool intersectsFrustum(
             GeoFrustum frustum,
             GeoRaySect lineRaySect
         ) {
-            return (frustum.containsLine(this, lineRaySect) != GeoRaySect.NoIntersect);
+            return (frustum.containsLine(this, lineRaySect) != GeoContain.disjoint);
         }
 
         public bool intersectsSphere(GeoSphere sphere, GeoRaySect lineRaySect) {
-            return (sphere.containsLine(this, lineRaySect) != GeoRaySect.NoIntersect);
+            return (sphere.containsLine(this, lineRaySect) != GeoContain.disjoint);
         }
 
         public bool intersectsSphere(
@@ -279,7 +279,7 @@ namespace Rendering.Geometry
             double sphereRadius,
             GeoRaySect lineRaySect
         ) {
-            return (GeoSphere.containsLine(sphereCenter, sphereRadius, this, lineRaySect) != GeoRaySect.NoIntersect);
+            return (GeoSphere.containsLine(sphereCenter, sphereRadius, this, lineRaySect) != GeoContain.disjoint);
         }
 
         public GeoPlaneSect intersectsPlane(GeoPlane plane) {

@@ -873,7 +873,7 @@ namespace Rendering.Geometry
             for (int i = 0; i < 6; i++) {
                 // Each intersectsPlane call resets hitBackSide, so afterwards it reflects the last
                 // plane tested, not the chosen one.
-                if (intersectsPlane(frustum.planes[i], geoRaySect) && (frustum.containsVector(geoRaySect.pointOfEntry, i, ignoreThisPlane) != MathViewSpace.Outside)) {
+                if (intersectsPlane(frustum.planes[i], geoRaySect) && (frustum.containsVector(geoRaySect.pointOfEntry, i, ignoreThisPlane) != GeoContain.disjoint)) {
                     // num and num2 stay -1 until some plane hit lies inside. They double as the
                     // hit flags below.
                     if (num < 0 || geoRaySect.distanceToEntry < num3) {

@@ -354,7 +354,7 @@ namespace Rendering.Model
 			{
 				fileWriter.writeTagWithInt(kTagNumIndices, numIndices, ' ');
 				fileWriter.theFile.appendNewLine();
-				fileWriter.writeTagWithIntArray(kTagIndices, indiceArray, numIndices);
+				fileWriter.writeTagWithIntArray(kTagIndices, indiceArray, numIndices, '\0');
 				fileWriter.theFile.appendNewLine();
 			}
 

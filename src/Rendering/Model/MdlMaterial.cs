@@ -289,10 +289,10 @@ namespace Rendering.Model
 			int textureIndex = -1;
 			if (fileName != null)
 			{
-				CoreTextures.alphaProcs alphaProc = CoreTextures.alphaProcs.unset;
+				CoreTextures.alphaProcs alphaProc = CoreTextures.alphaProcs.normal;
 				if (stripUnusedAlpha)
 				{
-					alphaProc = CoreTextures.alphaProcs.checkForAlpha;
+					alphaProc = CoreTextures.alphaProcs.discardIfUnused;
 				}
 				// Every map except diffuse discards alpha, overriding the checkForAlpha choice
 				// made from stripUnusedAlpha.

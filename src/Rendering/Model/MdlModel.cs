@@ -29,6 +29,9 @@ namespace Rendering.Model
             busy, notReady, readyToPrepare, readyToRender, failed
         }
 
+        // Vertex roles of MTSplitFaces: source corners, marked split centres, other split points.
+        public enum SplitVertice { kCORNER, kUSED, kUNUSED }
+
         private MdlState currentState;
         private Action<MdlModel, MdlSkeleton> taskPostProcess;
         private bool readyToFinishSetup;
@@ -790,7 +793,7 @@ namespace Rendering.Model
                 }
             }
         }
-        public int addShape(ShapeCore theShape, int smoothingGroup, int addToGroup)
+        public int addShape(ShapeCore theShape, int smoothingGroup = 0, int addToGroup = -1)
         {
             // An out-of-range target group, or a model that had no meshes before this call, makes
             // the shape become a group of its own.
@@ -1271,7 +1274,7 @@ namespace Rendering.Model
             {
                 if (materialArray[i].materialAlpha < 1.0f)
                 {
-                    if (materialArray[i].culling == MdlMaterial.MdlCullType.backFace)
+                    if (materialArray[i].culling == MdlMaterial.MdlCullType.cullBack)
                     {
                         materialArray[i].culling = MdlMaterial.MdlCullType.translucent;
                     }

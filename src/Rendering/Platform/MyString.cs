@@ -77,7 +77,7 @@ namespace Rendering.Platform
             return Math.Round(value, maxDecimalPlaces);
         }
 
-        public static string stringFromBoolean(bool value, MyCulture culture, bool formatted)
+        public static string stringFromBoolean(bool value, MyCulture culture = null, bool formatted = false)
         {
             CultureInfo theInfo;
 
@@ -102,7 +102,7 @@ namespace Rendering.Platform
             return formatted ? value.ToString("n0", theInfo) : value.ToString(theInfo);
         }
 
-        public static string stringFromInt32(Int32 value, MyCulture culture, bool formatted)
+        public static string stringFromInt32(Int32 value, MyCulture culture = null, bool formatted = false)
         {
             CultureInfo theInfo;
 
@@ -150,7 +150,7 @@ namespace Rendering.Platform
             return formatted ? value.ToString("n0", theInfo) : value.ToString(theInfo);
         }
         
-        public static string stringFromDouble(double value, int minDecimalPlaces, int maxDecimalPlaces, MyCulture culture, bool formatted)
+        public static string stringFromDouble(double value, int minDecimalPlaces, int maxDecimalPlaces, MyCulture culture = null, bool formatted = false)
         {
             CultureInfo theInfo;
             int         numPlaces;

@@ -175,7 +175,7 @@ namespace Rendering.Shapes
         /// Appends target's vertices and faces to this mesh. If either side uses normals, tangents
         /// or UVs, the result uses them too; the side that lacked them fills its part with zeros.
         /// </summary>
-        public void merge(ShapeCore target, bool disposeTarget)
+        public void merge(ShapeCore target, bool disposeTarget = true)
         {
             // Uses the non-short-circuit '&', so both sides are evaluated; the result is the same
             // as '&&'. An empty mesh simply takes over target's arrays, but only when target may
@@ -1164,7 +1164,7 @@ namespace Rendering.Shapes
         /// and can copy that vertex's normal, tangent or UV. A vertex with no target vertex in
         /// range is not changed. Distances are compared squared, so no square root is needed.
         /// </summary>
-        public void copySimilarVertices(ShapeCore target, double range, bool copyNormal, bool copyUV)
+        public void copySimilarVertices(ShapeCore target, double range, bool copyNormal = true, bool copyUV = false)
         {
             double maxRangeSquared = range * range;
             double distX, distY, distZ, testRange;

@@ -52,7 +52,7 @@ namespace Tools.Common
 			// half-width and half-height.
 			rectShape										=	new ShapeRect(1.0, 1.0);
 
-			rectGroupIndex									=	modelRect.addShape(rectShape, (CoreShape.ShapeAttrib.normal), -1);
+			rectGroupIndex									=	modelRect.addShape(rectShape, 0, -1);
 
 			rectGroup										=	modelRect.groupArray[rectGroupIndex];
 			rectGroup.materialIndex							=	rectMaterialIndex;
@@ -84,7 +84,7 @@ namespace Tools.Common
 
 			shapeRndRect									=	new ShapeRect(1.0, 1.0, 1.0);
 
-			groupRndRectIndex								=	modelRndRect.addShape(shapeRndRect, (CoreShape.ShapeAttrib.normal), -1);
+			groupRndRectIndex								=	modelRndRect.addShape(shapeRndRect, 0, -1);
 
 			groupRndRect									=	modelRndRect.groupArray[groupRndRectIndex];
 			groupRndRect.materialIndex						=	materialRndRectIndex;
@@ -116,7 +116,7 @@ namespace Tools.Common
 
 			shapeRndRectFrame								=	new ShapeRect(1.0, 1.0, 1.0);
 
-			groupRndRectFrameIndex							=	modelRndRectFrame.addShape(shapeRndRectFrame, (CoreShape.ShapeAttrib.normal), -1);
+			groupRndRectFrameIndex							=	modelRndRectFrame.addShape(shapeRndRectFrame, 0, -1);
 
 			groupRndRectFrame								=	modelRndRectFrame.groupArray[groupRndRectFrameIndex];
 			groupRndRectFrame.materialIndex					=	materialRndRectFrameIndex;
@@ -165,7 +165,7 @@ namespace Tools.Common
 
 			shapeRect										=	new ShapeRect(1.0, 1.0, 1.0, false);
 
-			groupIndex										=	modelShadow.addShape(shapeRect, (CoreShape.ShapeAttrib.normal), -1);
+			groupIndex										=	modelShadow.addShape(shapeRect, 0, -1);
 
 			group											=	modelShadow.groupArray[groupIndex];
 			// Starts on the edge material; renderShadow switches this index to 1 for the corners

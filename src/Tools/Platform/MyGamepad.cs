@@ -315,8 +315,8 @@ namespace Tools.Platform
 				// Stick mapping index n reads axes 2n and 2n+1. With the defaults, the left stick
 				// reads axes 0 and 1 and the right stick reads axes 2 and 3. This matches the
 				// AxisCount checks of more than 1 and more than 3 in determineCapabilities.
-				gpState.lStickAxisX = theState.GetAxis(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.leftStick]) * 2);
-				gpState.lStickAxisY = theState.GetAxis(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.leftStick]) * 2 + 1);
+				gpState.lStickAxisX = theState.GetAxis((OpenTK.Input.JoystickAxis)(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.leftStick]) * 2));
+				gpState.lStickAxisY = theState.GetAxis((OpenTK.Input.JoystickAxis)(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.leftStick]) * 2 + 1));
 				{
 					double cx = gpState.lStickAxisX;
 					double cy = gpState.lStickAxisY;
@@ -327,8 +327,8 @@ namespace Tools.Platform
 					gpState.lStickPressure = System.Math.Sqrt(cx * cx + cy * cy);
 				}
 
-				gpState.rStickAxisX = theState.GetAxis(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.rightStick]) * 2);
-				gpState.rStickAxisY = theState.GetAxis(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.rightStick]) * 2 + 1);
+				gpState.rStickAxisX = theState.GetAxis((OpenTK.Input.JoystickAxis)(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.rightStick]) * 2));
+				gpState.rStickAxisY = theState.GetAxis((OpenTK.Input.JoystickAxis)(((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.rightStick]) * 2 + 1));
 				{
 					double cx = gpState.rStickAxisX;
 					double cy = gpState.rStickAxisY;
@@ -338,7 +338,7 @@ namespace Tools.Platform
 
 				// Load State of Buttons.
 				for (int i=0;i<kMaxButtons;i++)
-					buttonPressed[i] = theState.IsButtonDown(i);
+					buttonPressed[i] = theState.IsButtonDown((OpenTK.Input.JoystickButton)i);
 
 				gpState.lStickPressed  = buttonPressed[((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.leftStickButton])];
 				gpState.rStickPressed  = buttonPressed[((int)featureIndex[(int)Tools.Common.CmnGamepadState.CmnFeatures.rightStickButton])];
