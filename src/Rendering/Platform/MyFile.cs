@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using NaturalSort.Extension;
 
 namespace Rendering.Platform
 {
@@ -76,6 +77,9 @@ namespace Rendering.Platform
                 return MyFile.compareStrings(s1, s2);
             }
         }
+
+        private static readonly IComparer<String> logicalComparer =
+            StringComparison.CurrentCultureIgnoreCase.WithNaturalSort();
 
         [DllImport("shlwapi.dll", CharSet = CharSet.Unicode)]
         private static extern int StrCmpLogicalW(String psz1, String psz2);
@@ -161,6 +165,11 @@ namespace Rendering.Platform
         /// </summary>
         public static int compareStrings(String s1, String s2)
         {
+            // Mono has no shlwapi: the same logical order comes from NaturalSort.Extension.
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                return logicalComparer.Compare(s1, s2);
+            }
             return (StrCmpLogicalW(s1, s2));
         }
 
@@ -216,8 +225,8 @@ namespace Rendering.Platform
             try
             {
                 // The switches are set and then read back. longFileNames is enabled only if both
-                // reads succeed and both report false. Any failure here just leaves long paths
-                // off.
+                // reads succeed and both report false, and never on Unix, whose paths take no
+                // \\?\ prefix. Any failure here just leaves long paths off.
                 System.AppContext.SetSwitch
                   (@"Switch.System.IO.UseLegacyPathHandling", false);
                 System.AppContext.SetSwitch
@@ -235,7 +244,8 @@ namespace Rendering.Platform
                      out longFileName2);
                 // The single & evaluates both comparisons. On bools the result is the same as &&.
                 if (getLongFileName1 && getLongFileName2 &&
-                    (longFileName1 == false) & (longFileName2 == false))
+                    (longFileName1 == false) & (longFileName2 == false) &&
+                    Environment.OSVersion.Platform != PlatformID.Unix)
                 {
                     longFileNames = true;
                 }

@@ -242,7 +242,8 @@ namespace Tools.Platform {
 
       // The backup is refreshed only after a clean load that did not come from the backup, so a
       // corrupt file never overwrites a good copy.
-      if ((!error) && (!classBackupUsed)) {
+      // Mono keeps its settings elsewhere and never writes this path, so there is nothing to copy.
+      if ((!error) && (!classBackupUsed) && File.Exists(path)) {
         //Copy to bakPath is successful only if no error occurred.
         //If error in loading config, backup was used.
         File.Copy(path, path.Replace("user.config", "user.bak"), true);

@@ -162,6 +162,9 @@ namespace Tools.Platform
                 System.Drawing.Graphics g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero);
                 screenDPIx = g.DpiX;
                 screenDPIy = g.DpiY;
+                // Mono has no gdi32: GetDeviceCaps would throw with the HDC still held, and the
+                // Graphics finalizer then aborts the process. The scale stays 1 there.
+                if (Environment.OSVersion.Platform == PlatformID.Unix) { g.Dispose(); return; }
                 IntPtr hDC = g.GetHdc();
                 int reg1 = GetDeviceCaps(hDC, 10);
                 int reg2 = GetDeviceCaps(hDC, 117);
