@@ -29,7 +29,7 @@ public static class FileOperationAPIWrapper
                 try
                 {
                     using (StreamWriter w = new StreamWriter(new FileStream(infoPath, FileMode.CreateNew)))
-                        w.Write("[Trash Info]\nPath=" + new Uri(fullPath).AbsolutePath + "\nDeletionDate=" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss") + "\n");
+                        w.Write("[Trash Info]\nPath=" + string.Join("/", Array.ConvertAll(fullPath.Split('/'), Uri.EscapeDataString)) + "\nDeletionDate=" + DateTime.Now.ToString("yyyy-MM-dd'T'HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) + "\n");
                     break;
                 }
                 catch (IOException) when (File.Exists(infoPath)) { }

@@ -418,6 +418,13 @@ namespace Rendering.Platform
                                         pathActualAppData);
             pathName = pathName.Replace(kPathEmbedUserData,
                                         pathActualUserData);
+            // Mono on Unix takes no backslash as a separator, so absolute paths get slashes;
+            // relative ones stay as they are for the embedded resource lookups.
+            if (Environment.OSVersion.Platform == PlatformID.Unix &&
+                (pathName.StartsWith("/") || pathName.StartsWith(@"\")))
+            {
+                pathName = pathName.Replace('\\', '/');
+            }
             // Adds the prefix only to rooted paths that do not start with a backslash, such as
             // "C:\a" becoming "\\?\C:\a". UNC and root-relative paths are left alone. A path that
             // already has the prefix is never given a second one.
