@@ -294,7 +294,7 @@ namespace Rendering.Model
 				{
 					alphaProc = CoreTextures.alphaProcs.discardIfUnused;
 				}
-				// Every map except diffuse discards alpha, overriding the checkForAlpha choice
+				// Every map except diffuse discards alpha, overriding the discardIfUnused choice
 				// made from stripUnusedAlpha.
 				if (whichTexture != MdlMapType.diffuse)
 				{
