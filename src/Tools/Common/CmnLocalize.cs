@@ -669,7 +669,7 @@ namespace Tools.Common
 		/// The value is printed as given and not scaled, e.g. 12.5 becomes "12.5%". The space is a
 		/// narrow no-break space, so the sign can't wrap away from the number.
 		/// </summary>
-		public string stringFromPercent(double percent, int minDecimalPlaces, int maxDecimalPlaces, bool formatted)
+		public string stringFromPercent(double percent, int minDecimalPlaces, int maxDecimalPlaces, bool formatted = false)
 		{
                     string result = MyString.stringFromDouble(percent, minDecimalPlaces, maxDecimalPlaces, theCulture, formatted);
 
