@@ -33,6 +33,8 @@ namespace Platform {
     private static extern int SHChangeNotify ( int eventId, int flags, nint item1, nint item2 );
     private const int SHCNE_ASSOCCHANGED = 0x8000000;                 // Value of 0 to update everything vs a specific folder.
     private const int SHCNF_IDLIST = 0;
+    // Mono's registry (off Windows) takes no values of kind None and has no shell32 to notify.
+    private static readonly bool onWindows = System.Environment.OSVersion.Platform==System.PlatformID.Win32NT;
 
     public static void classInit () {
       if ( classIsInitialized ) { return; }
@@ -76,7 +78,7 @@ namespace Platform {
       }
       using ( RegistryKey key = Registry.CurrentUser.CreateSubKey ( keyPath ) ) {     // Errors throw exceptions.
         if ( key.GetValue ( name )==null ) {
-          key.SetValue ( name, new byte[0], RegistryValueKind.None );
+          key.SetValue ( name, new byte[0], onWindows ? RegistryValueKind.None : RegistryValueKind.Binary );
           return true;
         }
       }
@@ -268,7 +270,7 @@ namespace Platform {
     }
 
     public static void issueNotification () {
-      SHChangeNotify ( SHCNE_ASSOCCHANGED, SHCNF_IDLIST, System.IntPtr.Zero, System.IntPtr.Zero );
+      if ( onWindows ) SHChangeNotify ( SHCNE_ASSOCCHANGED, SHCNF_IDLIST, System.IntPtr.Zero, System.IntPtr.Zero );
     }
   }
 }

@@ -751,7 +751,7 @@ namespace Platform
 		{
 			// Ignore original touch mouse messages.
 
-			if ((GetMessageExtraInfo() & MOUSEEVENTF_MASK) == MOUSEEVENTF_FROMTOUCH)
+			if (OpenTK.Configuration.RunningOnWindows && (GetMessageExtraInfo() & MOUSEEVENTF_MASK) == MOUSEEVENTF_FROMTOUCH)
 			{
 				return;
 			}
@@ -782,7 +782,7 @@ namespace Platform
 		{
 			// Ignore original touch mouse messages.
 
-			if ((GetMessageExtraInfo() & MOUSEEVENTF_MASK) == MOUSEEVENTF_FROMTOUCH)
+			if (OpenTK.Configuration.RunningOnWindows && (GetMessageExtraInfo() & MOUSEEVENTF_MASK) == MOUSEEVENTF_FROMTOUCH)
 			{
 				return;
 			}
@@ -811,7 +811,7 @@ namespace Platform
 		{
 			// Ignore original touch mouse messages.
 
-			if ((GetMessageExtraInfo() & MOUSEEVENTF_MASK) == MOUSEEVENTF_FROMTOUCH)
+			if (OpenTK.Configuration.RunningOnWindows && (GetMessageExtraInfo() & MOUSEEVENTF_MASK) == MOUSEEVENTF_FROMTOUCH)
 			{
 				return;
 			}
