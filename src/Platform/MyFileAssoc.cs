@@ -33,7 +33,7 @@ namespace Platform {
     private static extern int SHChangeNotify ( int eventId, int flags, nint item1, nint item2 );
     private const int SHCNE_ASSOCCHANGED = 0x8000000;                 // Value of 0 to update everything vs a specific folder.
     private const int SHCNF_IDLIST = 0;
-    // Mono's registry (off Windows) takes no values of kind None and has no shell32 to notify.
+    // Mono's registry (off Windows) takes no values of kind None; there is no shell32 to notify either.
     private static readonly bool onWindows = System.Environment.OSVersion.Platform==System.PlatformID.Win32NT;
 
     public static void classInit () {
@@ -78,7 +78,8 @@ namespace Platform {
       }
       using ( RegistryKey key = Registry.CurrentUser.CreateSubKey ( keyPath ) ) {     // Errors throw exceptions.
         if ( key.GetValue ( name )==null ) {
-          key.SetValue ( name, new byte[0], onWindows ? RegistryValueKind.None : RegistryValueKind.Binary );
+          if ( onWindows ) key.SetValue ( name, new byte[0], RegistryValueKind.None );
+          else key.SetValue ( name, "" );                                       // Mono reads an empty byte array back as null.
           return true;
         }
       }
