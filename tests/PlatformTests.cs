@@ -1,0 +1,64 @@
+using Platform;
+using Tools.Platform;
+using Xunit;
+
+namespace Gallery.Tests
+{
+	public class PlatformTests
+	{
+		[Fact]
+		public void LaunchFiles_PlainArgumentsAreOpened()
+		{
+			Assert.Equal(new[] { "/tmp/a.jpg", "/tmp/b.png" }, Program.launchFiles(new[] { "/tmp/a.jpg", "/tmp/b.png" }));
+		}
+
+		[Fact]
+		public void LaunchFiles_UpdateDoneIsNotOpened()
+		{
+			Assert.Null(Program.launchFiles(new[] { "update-done" }));
+		}
+
+		[Fact]
+		public void LaunchFiles_UpdateZipIsNotOpenedAndTurnsOnAutoUpdate()
+		{
+			try
+			{
+				Assert.Null(Program.launchFiles(new[] { "update-Gallery.2.0.zip" }));
+				Assert.True(MyUpdate.autoUpdate);
+			}
+			finally
+			{
+				MyUpdate.autoUpdate = false;
+			}
+		}
+
+		/// <summary>
+		/// Runs on the per-user registry (Mono keeps it under ~/.mono/registry) and leaves the types
+		/// unassociated.
+		/// </summary>
+		[Fact]
+		public void Association_RoundTrip_QueriesFollow()
+		{
+			try
+			{
+				Program.unassociateFileTypes();
+				Assert.True(Program.fileTypesAreUnassociated());
+				Assert.False(Program.fileTypesAreAssociated());
+
+				Assert.True(Program.associateFileTypes());
+				Assert.True(Program.fileTypesAreAssociated());
+				Assert.False(Program.fileTypesAreUnassociated());
+				Assert.False(Program.associateFileTypes());    // Nothing left to change.
+
+				Assert.True(Program.unassociateFileTypes());
+				Assert.True(Program.fileTypesAreUnassociated());
+				Assert.False(Program.fileTypesAreAssociated());
+				Assert.False(Program.unassociateFileTypes());
+			}
+			finally
+			{
+				Program.unassociateFileTypes();
+			}
+		}
+	}
+}
