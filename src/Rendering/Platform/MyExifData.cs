@@ -348,7 +348,7 @@ namespace Rendering.Platform {
 
         public bool parseEXIF(Stream fileStream) {
             // search for EXIF tag at start of JPEG file and levels up
-            MyExifGroup group = (numIFDs != 0 && exifIFDs[0].exifGroup == MyExifGroup.RawPanasonic) ? MyExifGroup.ExifSubIFDGroup : MyExifGroup.IFD0;
+            MyExifGroup group = (numIFDs != 0 && exifIFDs[0].exifGroup == MyExifGroup.RawPanasonic) ? MyExifGroup.Exif : MyExifGroup.IFD0;
 
             int block = addNewIFD();
             int firstIFD = block;

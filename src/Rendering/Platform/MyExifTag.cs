@@ -696,7 +696,7 @@ namespace Rendering.Platform
 		/// </summary>
 		static System.Text.UTF8Encoding encodingUTF8 = new System.Text.UTF8Encoding(false, true);
 
-		public int getValueUShort(int index, bool isByteIndex)
+		public int getValueUShort(int index, bool isByteIndex = false)
 		{
 			// Component indexes are scaled to byte offsets. For example, component 3 starts at
 			// byte 6.
@@ -727,7 +727,7 @@ namespace Rendering.Platform
 			}
 		}
 
-		public uint getValueULong(int index, bool isByteIndex)
+		public uint getValueULong(int index, bool isByteIndex = false)
 		{
 			if (!isByteIndex) { index *= 4; }
 			if (index < 0 || index > (bytesPerComponent * numComponents) - 4)
@@ -1069,7 +1069,7 @@ namespace Rendering.Platform
 			}
 		}
 
-		public int getValueShort(int index, bool isByteIndex)
+		public int getValueShort(int index, bool isByteIndex = false)
 		{
 			if (!isByteIndex) { index *= 2; }
 			if (index < 0 || index > (bytesPerComponent * numComponents) - 2)
@@ -1093,7 +1093,7 @@ namespace Rendering.Platform
 			}
 		}
 
-		public int getValueLong(int index, bool isByteIndex)
+		public int getValueLong(int index, bool isByteIndex = false)
 		{
 			if (!isByteIndex) { index *= 4; }
 			if (index < 0 || index > (bytesPerComponent * numComponents) - 4)
@@ -1209,7 +1209,7 @@ namespace Rendering.Platform
 			return "0x" + s + " (" + exifTag.ToString() + ")";
 		}
 
-		public string valueToString(int index, bool isByteIndex)
+		public string valueToString(int index, bool isByteIndex = false)
 		{
 			// Special case for scaled values to decipher for display
 

@@ -1019,7 +1019,7 @@ namespace Rendering.Platform {
 			if ( (format == MagickFormat.Tif) || (format == MagickFormat.Tiff) ) compressType = saveSettings.compressionTIFF;
 			else if (format == MagickFormat.Tga) compressType = saveSettings.compressionTGA;
 			CompressionMethod compressionMethod = CompressionMethod.Undefined;
-			if (compressType == BitmapCompression.uncompressed) compressionMethod = CompressionMethod.NoCompression;
+			if (compressType == BitmapCompression.none) compressionMethod = CompressionMethod.NoCompression;
 			else if (compressType == BitmapCompression.rle) compressionMethod = CompressionMethod.RLE;
 			else if (compressType == BitmapCompression.lzw) compressionMethod = CompressionMethod.LZW;
 			else if (compressType == BitmapCompression.zip) compressionMethod = CompressionMethod.Zip;

@@ -936,7 +936,7 @@ namespace Tools.Metadata
         // unknown maker whose camera make contains "arashi" in any case.
         if (theTag.exifTag == 0x927C && theTag.numIFDs == 0 && ((flags & kFlagTypesMaker) != 0))       // MakerNotes
         {
-          if ((exifIFD.makerGroup == MyExifGroup.MakerCasio) || (exifIFD.makerGroup == MyExifGroup.Unknown && exifIFD.cameraMake.ToLower().Contains("arashi")))
+          if ((exifIFD.makerGroup == MyExifGroup.MakerCasio) || (exifIFD.makerGroup == MyExifGroup.none && exifIFD.cameraMake.ToLower().Contains("arashi")))
           {
             int groupIndex = (int)exifIFD.makerGroup;
 
