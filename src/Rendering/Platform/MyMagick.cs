@@ -115,17 +115,44 @@ namespace Rendering.Platform {
 			// Builds a mip chain by halving both sides until either side reaches 0. For example,
 			// 100x60 gives 100x60, 50x30, 25x15, 12x7, 6x3 and 3x1. The first level is an
 			// unresized clone.
-			for (int w = target.Width, h = target.Height; (w > 0) && (h > 0); w /= 2, h /= 2) {
+			for (int w = (int)target.Width, h = (int)target.Height; (w > 0) && (h > 0); w /= 2, h /= 2) {
 				mipmaps.Add(target.Clone());
 				// Only the reduced levels are resized, and IgnoreAspectRatio keeps the halved
 				// sizes exact.
 				if (w != target.Width) {
-					MagickGeometry size = new MagickGeometry(w,h);
+					MagickGeometry size = new MagickGeometry((uint)w,(uint)h);
 					size.IgnoreAspectRatio = true;
 					mipmaps[mipmaps.Count - 1].Resize(size);
 				}
 			}
 			return mipmaps;
+		}
+
+	// private global methods
+
+		// Stand in for Magick.NET.SystemDrawing's ToBitmap() and Image.Create(bitmap): the pixels
+		// are copied through LockBits, 32-bit ARGB with alpha, else 24-bit RGB.
+		private static Bitmap magickToBitmap(IMagickImage<byte> image) {
+			bool alpha = image.HasAlpha;
+			Bitmap bitmap = new Bitmap((int)image.Width,(int)image.Height,alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb);
+			byte[] pixels = image.GetPixels().ToByteArray(alpha ? "BGRA" : "BGR");
+			BitmapData data = bitmap.LockBits(new Rectangle(0,0,bitmap.Width,bitmap.Height),ImageLockMode.WriteOnly,bitmap.PixelFormat);
+			int rowBytes = bitmap.Width * (alpha ? 4 : 3);
+			for (int y = 0; y < bitmap.Height; y++) System.Runtime.InteropServices.Marshal.Copy(pixels,y * rowBytes,data.Scan0 + y * data.Stride,rowBytes);
+			bitmap.UnlockBits(data);
+			return bitmap;
+		}
+
+		private static MagickImage bitmapToMagick(Bitmap bitmap) {
+			bool alpha = Image.IsAlphaPixelFormat(bitmap.PixelFormat);
+			BitmapData data = bitmap.LockBits(new Rectangle(0,0,bitmap.Width,bitmap.Height),ImageLockMode.ReadOnly,alpha ? PixelFormat.Format32bppArgb : PixelFormat.Format24bppRgb);
+			int rowBytes = bitmap.Width * (alpha ? 4 : 3);
+			byte[] pixels = new byte[rowBytes * bitmap.Height];
+			for (int y = 0; y < bitmap.Height; y++) System.Runtime.InteropServices.Marshal.Copy(data.Scan0 + y * data.Stride,pixels,y * rowBytes,rowBytes);
+			bitmap.UnlockBits(data);
+			MagickImage image = new MagickImage();
+			image.ReadPixels(pixels,new PixelReadSettings((uint)bitmap.Width,(uint)bitmap.Height,StorageType.Char,alpha ? "BGRA" : "BGR"));
+			return image;
 		}
 
 	// private global methods
@@ -208,7 +235,7 @@ namespace Rendering.Platform {
 					if (fcTL != null) {
 						// The fcTL delay numerator and denominator map directly to ticks and ticks
 						// per second. For example, 1/10 gives a 0.1 s frame.
-						frame.AnimationDelay = fcTL.getInt16(20);
+						frame.AnimationDelay = (ushort)fcTL.getInt16(20);
 						frame.AnimationTicksPerSecond = fcTL.getInt16(22);
 					}
 					if (coalesce) {
@@ -216,7 +243,7 @@ namespace Rendering.Platform {
 						// last with no leftover to restore.
 						frame.GifDisposeMethod = GifDisposeMethod.Background;
 					} else {
-						frame.Page = new MagickGeometry(xOffset,yOffset,width,height);
+						frame.Page = new MagickGeometry(xOffset,yOffset,(uint)width,(uint)height);
 						if (dispose == PngDisposeOps.none) frame.GifDisposeMethod = GifDisposeMethod.None;
 						else if (dispose == PngDisposeOps.background) frame.GifDisposeMethod = GifDisposeMethod.Background;
 						else if (dispose == PngDisposeOps.previous) frame.GifDisposeMethod = GifDisposeMethod.Previous;
@@ -239,7 +266,7 @@ namespace Rendering.Platform {
 
 			// take care of image size mismatch
 			if ((magickImages[0].Width != width) || (magickImages[0].Height != height)) {
-				MagickImage magickImage = new MagickImage(MagickColors.Transparent,width,height);
+				MagickImage magickImage = new MagickImage(MagickColors.Transparent,(uint)width,(uint)height);
 				magickImage.Composite(magickImages[0],magickImages[0].Page.X,magickImages[0].Page.Y,CompositeOperator.Copy);
 				magickImage.AnimationDelay = magickImages[0].AnimationDelay;
 				magickImage.AnimationTicksPerSecond = magickImages[0].AnimationTicksPerSecond;
@@ -266,7 +293,7 @@ namespace Rendering.Platform {
 					// from indexed to 24- or 32-bit pixels before being written as PNG.
 					if (magickImages[f].TotalColors <= 256) {
 						// use Bitmap, because ImageMagick might save paletted as Format32bppPArgb
-						Bitmap bitmap = magickImages[f].ToBitmap(ImageFormat.Png);
+						Bitmap bitmap = magickToBitmap(magickImages[f]);
 						// convert indexed pixels to RGB, or to aRGB if there's transparency
 						if ( (bitmap.PixelFormat == PixelFormat.Indexed) ||
 							 (bitmap.PixelFormat == PixelFormat.Format1bppIndexed) ||
@@ -292,7 +319,7 @@ namespace Rendering.Platform {
 					else if (magickImages[f].GifDisposeMethod == GifDisposeMethod.Previous) dispose = PngDisposeOps.previous;
 					else dispose = PngDisposeOps.none;
 					blend = PngBlendOps.source;
-					thePNG.addFrame(mem,magickImages[f].Page.X,magickImages[f].Page.Y,magickImages[f].AnimationDelay,magickImages[f].AnimationTicksPerSecond,dispose,blend);
+					thePNG.addFrame(mem,magickImages[f].Page.X,magickImages[f].Page.Y,(int)magickImages[f].AnimationDelay,magickImages[f].AnimationTicksPerSecond,dispose,blend);
 				}
 			}
 
@@ -307,24 +334,24 @@ namespace Rendering.Platform {
 					width = 0;
 					height = 0;
 				} else {
-					width = magickImage.Width;
-					height = magickImage.Height;
+					width = (int)magickImage.Width;
+					height = (int)magickImage.Height;
 				}
 				return;
 			}
-			width = magickImages[0].Width;
-			height = magickImages[0].Height;
+			width = (int)magickImages[0].Width;
+			height = (int)magickImages[0].Height;
 			bool sizesDiffer = false;
 			bool pageSizeIsMaximum = false;
 			for (int f = 0; f < magickImages.Count; f++) {
 				if (magickImages[f].Width != width) sizesDiffer = true;
 				if (magickImages[f].Height != height) sizesDiffer = true;
 				if (magickImages[f].Page.Width > width) {
-					width = magickImages[f].Page.Width;
+					width = (int)magickImages[f].Page.Width;
 					pageSizeIsMaximum = true;
 				}
 				if (magickImages[f].Page.Height > height) {
-					height = magickImages[f].Page.Height;
+					height = (int)magickImages[f].Page.Height;
 					pageSizeIsMaximum = true;
 				}
 			}
@@ -335,9 +362,9 @@ namespace Rendering.Platform {
 				// Remembered so that saveFile can coalesce again for JPEG output of a file
 				// sequence, where the transparent border has no alpha to fall back on.
 				taskAnimAlphaForBorder = !magickImages[0].HasAlpha;
-				MagickImage expanded = new MagickImage(MagickColors.Transparent,width,height);
-				int x = width - magickImages[0].Width;
-				int y = height - magickImages[0].Height;
+				MagickImage expanded = new MagickImage(MagickColors.Transparent,(uint)width,(uint)height);
+				int x = width - (int)magickImages[0].Width;
+				int y = height - (int)magickImages[0].Height;
 				// Centres frame 0. For example, a 150x100 frame on a 200x100 canvas lands at x =
 				// 25, y = 0.
 				expanded.Composite(magickImages[0],x / 2,y / 2,CompositeOperator.Copy);
@@ -346,8 +373,8 @@ namespace Rendering.Platform {
 			}
 			if (centerFrames & sizesDiffer) {
 				for (int f = 0; f < magickImages.Count; f++) {
-					int x = width - magickImages[f].Width;
-					int y = height - magickImages[f].Height;
+					int x = width - (int)magickImages[f].Width;
+					int y = height - (int)magickImages[f].Height;
 					// Only the page offset changes; the pixel size of each frame stays the same.
 					magickImages[f].Page = new MagickGeometry(x / 2,y / 2,magickImages[f].Width,magickImages[f].Height);
 				}
@@ -443,10 +470,10 @@ namespace Rendering.Platform {
 					if (platformBitmap != null) platformBitmap.Dispose();
 					if (magickImages == null) {
 						if (magickImage != null){
-							platformBitmap = magickImage.ToBitmap();
+							platformBitmap = magickToBitmap(magickImage);
 						}
 					} else {
-						platformBitmap = magickImages[frameIndex].ToBitmap();
+						platformBitmap = magickToBitmap(magickImages[frameIndex]);
 						// A frame smaller than the canvas is drawn at its page offset into a
 						// transparent canvas-sized bitmap. A 32-bit alpha format is forced so the
 						// uncovered area stays transparent.
@@ -465,7 +492,7 @@ namespace Rendering.Platform {
 						}
 					}
 				} else {
-					Bitmap src = magickImages[frameIndex].ToBitmap();
+					Bitmap src = magickToBitmap(magickImages[frameIndex]);
 					if (src != null) {
 						Bitmap temp = platformPrevBitmap;
 						platformPrevBitmap = null;
@@ -611,8 +638,7 @@ namespace Rendering.Platform {
 			}
 			if (platformBitmap == null) return false;
 			try {
-				MagickFactory factory = new MagickFactory();
-				magickImage = new MagickImage(factory.Image.Create(platformBitmap));
+				magickImage = bitmapToMagick(platformBitmap);
 			} catch { return false; }
 			if (disposePlatformBitmap) {
 				platformBitmap.Dispose();
@@ -646,7 +672,7 @@ namespace Rendering.Platform {
 			if (src == null) return;
 			IExifProfile profile = src.GetExifProfile();
 			if (profile == null) return;
-			byte[] data = profile.GetData();
+			byte[] data = profile.ToByteArray();
 			if ( (data == null) || (data.Length == 0) ) return;
 			using (MemoryStream ms = new MemoryStream(data)) {
 				exifData.extractMetadata(ms,true,false,false);
@@ -660,7 +686,7 @@ namespace Rendering.Platform {
 			if (src == null) return;
 			IXmpProfile profile = src.GetXmpProfile();
 			if (profile == null) return;
-			byte[] data = profile.GetData();
+			byte[] data = profile.ToByteArray();
 			if ( (data == null) || (data.Length == 0) ) return;
 			exifData.xmpStringXML = Encoding.UTF8.GetString(data);
 		}
@@ -672,7 +698,7 @@ namespace Rendering.Platform {
 			if (src == null) return;
 			IIptcProfile profile = src.GetIptcProfile();
 			if (profile == null) return;
-			exifData.iptcBytes = profile.GetData();
+			exifData.iptcBytes = profile.ToByteArray();
 		}
 
 	// public instance methods
@@ -798,7 +824,7 @@ namespace Rendering.Platform {
 									int delay, timeScale;
 									if (Int32.TryParse(times[f].Substring(0,ndx),out delay) &&
 										Int32.TryParse(times[f].Substring(ndx + 1),out timeScale)) {
-										magickImages[f].AnimationDelay = delay;
+										magickImages[f].AnimationDelay = (uint)delay;
 										magickImages[f].AnimationTicksPerSecond = timeScale;
 									}
 								}
@@ -826,7 +852,7 @@ namespace Rendering.Platform {
 						magickImage = new MagickImage(fileName,settings);
 					} else if (suffixIsDNG(suffix)) {
 						// Camera raw files are decoded as DNG with the camera's own white balance.
-						MagickReadSettings settings = new MagickReadSettings(new DngReadDefines { UseCameraWhitebalance = true });
+						MagickReadSettings settings = new MagickReadSettings(new DngReadDefines { UseCameraWhiteBalance = true });
 						settings.Format = MagickFormat.Dng;
 						magickImage = new MagickImage(fileName,settings);
 					} else {
@@ -874,7 +900,7 @@ namespace Rendering.Platform {
 						settings.BackgroundColor.A = 0;
 						theImage = new MagickImage(MyFile.getFullPath(taskAnimPath,taskAnimFiles[f],true),settings);
 					} else if (suffixIsDNG(suffix)) {
-						MagickReadSettings settings = new MagickReadSettings(new DngReadDefines { UseCameraWhitebalance = true });
+						MagickReadSettings settings = new MagickReadSettings(new DngReadDefines { UseCameraWhiteBalance = true });
 						settings.Format = MagickFormat.Dng;
 						theImage = new MagickImage(MyFile.getFullPath(taskAnimPath,taskAnimFiles[f],true),settings);
 					} else {
@@ -887,7 +913,7 @@ namespace Rendering.Platform {
 				}
 				if (theImage != null) {
 					convertCYMK2RGB(theImage);
-					int w = theImage.Width, h = theImage.Height;
+					int w = (int)theImage.Width, h = (int)theImage.Height;
 					if (rescale) {
 						// Scale is rounded to the nearest pixel. For example, 641 * 0.5 + 0.5 =
 						// 321.
@@ -906,7 +932,7 @@ namespace Rendering.Platform {
 					}
 					if ((w != theImage.Width) || (h != theImage.Height)) {
 						try {
-							MagickGeometry size = new MagickGeometry(w,h);
+							MagickGeometry size = new MagickGeometry((uint)w,(uint)h);
 							size.IgnoreAspectRatio = true;
 							theImage.Resize(size);
 						} catch {}
@@ -934,7 +960,7 @@ namespace Rendering.Platform {
 			animDuration = 0.0;
 			for (int f = 0; f < magickImages.Count; f++) {
 				magickImages[f].GifDisposeMethod = GifDisposeMethod.Background;
-				magickImages[f].AnimationDelay = taskAnimDelay;
+				magickImages[f].AnimationDelay = (uint)taskAnimDelay;
 				// Every frame gets the same delay, counted in hundredths of a second.
 				magickImages[f].AnimationTicksPerSecond = 100;
 				animDuration += frameDuration(f);
@@ -991,7 +1017,7 @@ namespace Rendering.Platform {
 						settings.BackgroundColor.A = 0;
 						magickImage = new MagickImage(fileName,settings);
 					} else if (suffixIsDNG(sourceFileSuffix)) {
-						MagickReadSettings settings = new MagickReadSettings(new DngReadDefines { UseCameraWhitebalance = true });
+						MagickReadSettings settings = new MagickReadSettings(new DngReadDefines { UseCameraWhiteBalance = true });
 						settings.Format = MagickFormat.Dng;
 						magickImage = new MagickImage(fileName,settings);
 					} else {
@@ -1061,12 +1087,12 @@ namespace Rendering.Platform {
 			if (format == MagickFormat.Dds) {
 				if (saveSettings.includeMipmaps) {
 					DdsWriteDefines ddsDefines = new DdsWriteDefines();
-					ddsDefines.Mipmaps = 0;
+					ddsDefines.MipmapCount = 0;
 					if ( (magickImages == null) || (magickImages.Count == 1) ) {
 						IMagickImage<byte> img = (magickImages == null) ? magickImage : magickImages[0];
 						// An explicit mip chain is built only for a single image whose sides are
 						// not both powers of two.
-						if (!MathUtils.isPowerOfTwo(img.Width) || !MathUtils.isPowerOfTwo(img.Height)) {
+						if (!MathUtils.isPowerOfTwo((int)img.Width) || !MathUtils.isPowerOfTwo((int)img.Height)) {
 							mipmaps = createMipmaps(img);
 							ddsDefines.MipmapsFromCollection = (mipmaps != null);
 						}
@@ -1157,7 +1183,7 @@ namespace Rendering.Platform {
 						if ( (saveSettings.frameTimes != null) && (f < saveSettings.frameTimes.Length) ) {
 							// Frame times in seconds become hundredths of a second. For example,
 							// 0.125 s gives 13 ticks.
-							magickImages[f].AnimationDelay = (int)(saveSettings.frameTimes[f] * 100 + 0.5);
+							magickImages[f].AnimationDelay = (uint)(saveSettings.frameTimes[f] * 100 + 0.5);
 							magickImages[f].AnimationTicksPerSecond = 100;
 						}
 						if (setAnimTimes) {
@@ -1165,7 +1191,7 @@ namespace Rendering.Platform {
 							animTimes = animTimes + magickImages[f].AnimationDelay + "/" + magickImages[f].AnimationTicksPerSecond;
 						}
 						if (compressionMethod != CompressionMethod.Undefined) magickImages[f].Settings.Compression = compressionMethod;
-						magickImages[f].Quality = quality;
+						magickImages[f].Quality = (uint)quality;
 						// Every frame reports progress, so abort() can cancel whichever frame is
 						// being written.
 						magickImages[f].Progress += new EventHandler<ProgressEventArgs>(imageProgressCB);
@@ -1192,7 +1218,7 @@ namespace Rendering.Platform {
 					IMagickImage<byte> img = (magickImages == null) ? magickImage : magickImages[0];
 					autoOrient(img);
 					if (compressionMethod != CompressionMethod.Undefined) img.Settings.Compression = compressionMethod;
-					img.Quality = quality;
+					img.Quality = (uint)quality;
 					img.Progress += new EventHandler<ProgressEventArgs>(imageProgressCB);
 					if (autoGrayscale) {
 						img.SetAttribute("colorspace:auto-grayscale","false");
@@ -1269,7 +1295,7 @@ namespace Rendering.Platform {
 
 		public double frameDuration(int frameIndex) {
 			if ( (magickImages == null) || (frameIndex < 0) || (frameIndex >= magickImages.Count) ) return 0.1;
-			int delayTicks = magickImages[frameIndex].AnimationDelay;
+			int delayTicks = (int)magickImages[frameIndex].AnimationDelay;
 			int numTicks = magickImages[frameIndex].AnimationTicksPerSecond;
 			int minimumTicks = (magickImages[frameIndex].Format == MagickFormat.Gif) ? 2 : 1;
 			// A delay below the minimum falls back to 10 ticks, and missing ticks per second falls
@@ -1288,7 +1314,7 @@ namespace Rendering.Platform {
 			// second.
 			int delayTicks = (int)(duration / magickImages.Count * 100 + 0.5);
 			for (int f = 0; f < magickImages.Count; f++) {
-				magickImages[f].AnimationDelay = delayTicks;
+				magickImages[f].AnimationDelay = (uint)delayTicks;
 			}
 			animDuration = magickImages.Count * delayTicks / 100.0;
 		}
