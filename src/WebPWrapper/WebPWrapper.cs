@@ -36,6 +36,31 @@ internal struct WebPRGBABuffer
 	public UIntPtr size;
 }
 
+/// <summary>
+/// Mirrors libwebp's WEBP_CSP_MODE (decode.h). The YUV modes come after the RGB ones.
+/// </summary>
+internal enum WEBP_CSP_MODE
+{
+	MODE_RGB = 0, MODE_RGBA = 1,
+	MODE_BGR = 2, MODE_BGRA = 3,
+	MODE_ARGB = 4, MODE_RGBA_4444 = 5,
+	MODE_RGB_565 = 6,
+	MODE_rgbA = 7, MODE_bgrA = 8, MODE_Argb = 9, MODE_rgbA_4444 = 10,
+	MODE_YUV = 11, MODE_YUVA = 12,
+	MODE_LAST = 13
+}
+
+internal struct WebPYUVABuffer
+{
+	public IntPtr y, u, v, a;
+	public int y_stride;
+	public int u_stride, v_stride;
+	public int a_stride;
+	public UIntPtr y_size;
+	public UIntPtr u_size, v_size;
+	public UIntPtr a_size;
+}
+
 internal enum DecState 
 {
 	STATE_WEBP_HEADER,
@@ -79,6 +104,40 @@ internal struct WebPBitstreamFeatures
 /// <summary>
 /// Passed to native decoding, so field order and sizes must match libwebp's WebPDecoderConfig.
 /// </summary>
+/// <summary>
+/// Mirrors libwebp's WebPDecBuffer, the decoder's output description.
+/// </summary>
+internal struct WebPDecBuffer
+{
+	public WEBP_CSP_MODE colorspace;
+	public int width, height;
+	public int is_external_memory;
+	public RGBA_YUVA_Buffer u;
+	[MarshalAs(UnmanagedType.ByValArray, SizeConst = 4, ArraySubType = UnmanagedType.U4)]
+	private readonly uint[] pad;
+	public IntPtr private_memory;
+}
+
+/// <summary>
+/// Mirrors libwebp's WebPDecoderOptions.
+/// </summary>
+internal struct WebPDecoderOptions
+{
+	public int bypass_filtering;
+	public int no_fancy_upsampling;
+	public int use_cropping;
+	public int crop_left, crop_top;
+	public int crop_width, crop_height;
+	public int use_scaling;
+	public int scaled_width, scaled_height;
+	public int use_threads;
+	public int dithering_strength;
+	public int flip;
+	public int alpha_dithering_strength;
+	[MarshalAs(UnmanagedType.ByValArray, SizeConst = 5, ArraySubType = UnmanagedType.U4)]
+	private readonly uint[] pad;
+}
+
 internal struct WebPDecoderConfig {
 	public WebPBitstreamFeatures input;
 	public WebPDecBuffer output;
