@@ -1,0 +1,126 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Threading;
+using ImageMagick;
+using OpenTK.Graphics.OpenGL;
+using Rendering.Platform;
+using Xunit;
+
+namespace Gallery.Tests
+{
+    public class PictureTests : IDisposable
+    {
+        readonly string dir = Path.Combine(Path.GetTempPath(), "pictures-" + Guid.NewGuid().ToString("N"));
+
+        public PictureTests() { Directory.CreateDirectory(dir); }
+
+        public void Dispose() { Directory.Delete(dir, true); }
+
+        static MagickImageCollection TwoFrames()
+        {
+            var frames = new MagickImageCollection();
+            frames.Add(new MagickImage(MagickColors.Red, 16, 12));
+            frames.Add(new MagickImage(MagickColors.Blue, 16, 12));
+            foreach (var f in frames) f.AnimationDelay = 10;
+            return frames;
+        }
+
+        // Loads through MyBitmap's own loader thread and waits for it to finish.
+        MyBitmap Load(string file)
+        {
+            var bitmap = new MyBitmap();
+            bitmap.loadFromFile(dir, file);
+            for (int i = 0; i < 400 && bitmap.getState() == MyBitmap.bitmapState.loading; i++) Thread.Sleep(50);
+            Assert.Equal(MyBitmap.bitmapState.ready, bitmap.getState());
+            Assert.Equal(16, bitmap.specWidth);
+            Assert.Equal(12, bitmap.specHeight);
+            return bitmap;
+        }
+
+        [Fact]
+        public void ApngLoadsWithOwnReader()
+        {
+            using (var frames = TwoFrames()) frames.Write(Path.Combine(dir, "a.png"), MagickFormat.APng);
+            Assert.Equal(2, Load("a.png").numFrames());
+        }
+
+        [Fact]
+        public void GifLoadsWithOwnReader()
+        {
+            using (var frames = TwoFrames()) frames.Write(Path.Combine(dir, "a.gif"), MagickFormat.Gif);
+            Assert.Equal(2, Load("a.gif").numFrames());
+        }
+
+        [Fact]
+        public void TgaLoadsWithOwnReader()
+        {
+            using (var img = new MagickImage(MagickColors.Green, 16, 12)) img.Write(Path.Combine(dir, "a.tga"), MagickFormat.Tga);
+            Load("a.tga");
+        }
+
+        [Fact]
+        public void JpgLoadsThroughSystemDrawing()
+        {
+            using (var bmp = new Bitmap(16, 12)) bmp.Save(Path.Combine(dir, "a.jpg"), ImageFormat.Jpeg);
+            Load("a.jpg");
+        }
+
+        [Fact]
+        public void WebpLoadsThroughMagick()
+        {
+            using (var img = new MagickImage(MagickColors.Yellow, 16, 12)) img.Write(Path.Combine(dir, "a.webp"), MagickFormat.WebP);
+            Load("a.webp");
+        }
+
+        // No GL library is at hand under xvfb here, so the DDS fast path is tried on a file it
+        // hands back: an uncompressed 8x8 DDS with 4 mip levels. Its header is read, no texture
+        // is made, and the caller falls back to the general loader.
+        [Fact]
+        public void DdsWithoutS3tcFallsBack()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(0x20534444); w.Write(124); w.Write(0x1007 | 0x20000); w.Write(8); w.Write(8); w.Write(32); w.Write(0); w.Write(4);
+            w.Write(new byte[44]);
+            w.Write(32); w.Write(0x41); w.Write(0); w.Write(32); w.Write(0xFF0000); w.Write(0xFF00); w.Write(0xFF); w.Write(unchecked((int)0xFF000000));
+            w.Write(0x401008); w.Write(new byte[16]);
+            w.Write(new byte[(64 + 16 + 4 + 1) * 4]);
+            string file = Path.Combine(dir, "a.dds");
+            File.WriteAllBytes(file, ms.ToArray());
+
+            var dds = new MyDDS();
+            dds.LoadFromDisk(file, out uint texture, out TextureTarget target);
+            Assert.Equal(TextureLoaderParameters.OpenGLDefaultTexture, texture);
+            Assert.Equal(8, dds._Width);
+            Assert.Equal(8, dds._Height);
+            Assert.Equal(4, dds._MipMapCount);
+        }
+
+        [Theory]
+        [InlineData(".avif")]
+        [InlineData(".bmp")]
+        [InlineData(".dds")]
+        [InlineData(".jpg")]
+        [InlineData(".gif")]
+        [InlineData(".png")]
+        [InlineData(".tga")]
+        [InlineData(".tif")]
+        [InlineData(".webp")]
+        public void SaveMenuFormatsReadBack(string extension)
+        {
+            string source = Path.Combine(dir, "source.png"), dest = Path.Combine(dir, "saved" + extension);
+            using (var img = new MagickImage(MagickColors.Orange, 16, 12)) img.Write(source, MagickFormat.Png);
+            var magick = new MyMagick();
+            Assert.True(magick.loadFile(source), magick.errorText);
+            Assert.True(magick.saveFile(source, new MyBitmapSave { saveName = dest }), magick.errorText);
+            magick.dispose();
+            using (var back = new MagickImage(dest))
+            {
+                Assert.Equal(16u, back.Width);
+                Assert.Equal(12u, back.Height);
+            }
+        }
+    }
+}
