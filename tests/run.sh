@@ -3,7 +3,7 @@
 cd "$(dirname "$0")"
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe 2>/dev/null | head -1)
 out=bin/Debug/net48
-export FONTCONFIG_PATH=/etc/fonts MONO_IOMAP=all
+export FONTCONFIG_PATH=/etc/fonts MONO_IOMAP=all LANG=${LANG:-en_US.UTF-8}
 xvfb-run -a -s "-screen 0 1280x800x24" mono "$runner" "$out/Gallery.Tests.dll" -noshadow -noappdomain -parallel none -xml /tmp/gallery-tests.xml 2>&1 | tail -60
 python3 - <<'PY'
 import xml.etree.ElementTree as E, sys
