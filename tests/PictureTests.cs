@@ -5,6 +5,7 @@ using System.IO;
 using System.Threading;
 using ImageMagick;
 using OpenTK.Graphics.OpenGL;
+using Rendering.FileIO;
 using Rendering.Platform;
 using Xunit;
 
@@ -42,7 +43,13 @@ namespace Gallery.Tests
         [Fact]
         public void ApngLoadsWithOwnReader()
         {
-            using (var frames = TwoFrames()) frames.Write(Path.Combine(dir, "a.png"), MagickFormat.APng);
+            // Magick writes APNG only through its ffmpeg delegate, so the frames are written as
+            // truecolour PNGs and joined by the PngImage writer.
+            var apng = new PngImage();
+            using (var frames = TwoFrames())
+                foreach (var f in frames)
+                    apng.addFrame(new MemoryStream(f.ToByteArray(MagickFormat.Png24)), 0, 0, 10, 100, PngDisposeOps.none, PngBlendOps.source);
+            apng.saveFile(Path.Combine(dir, "a.png"), false);
             Assert.Equal(2, Load("a.png").numFrames());
         }
 
