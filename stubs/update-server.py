@@ -10,6 +10,7 @@
 import argparse, datetime, http.server, os, sys, urllib.parse, zipfile
 
 def make(folder, build, version):
+    os.makedirs(folder, exist_ok=True)
     zip_path = os.path.join(folder, "viewer.zip")
     with zipfile.ZipFile(zip_path, "w", zipfile.ZIP_DEFLATED) as z:
         for root, dirs, files in os.walk(build):
