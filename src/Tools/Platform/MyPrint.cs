@@ -100,6 +100,12 @@ namespace Tools.Platform {
 
       printArea = defaultPageSettings.PrintableArea;
 
+      // Mono reports an empty printable area and prints from the sheet's corner, so the whole
+      // sheet is then taken as printable.
+      if ( printArea.IsEmpty ) {
+        printArea = new RectangleF( 0, 0, (float)paperSizeX, (float)paperSizeY );
+      }
+
       d = printArea.Width;
 
       hardMarginL = printArea.Left;
