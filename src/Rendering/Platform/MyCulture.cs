@@ -15,8 +15,8 @@ namespace Rendering.Platform {
             this.languageCode = languageCode;
             this.regionCode   = regionCode;
 
-            string lang = (languageCode.Length == 0) ? systemCulture.languageCode : languageCode;
-            string reg  = (regionCode.Length   == 0) ? systemCulture.regionCode   : regionCode;
+            string lang = (languageCode.Length == 0 && systemCulture != null) ? systemCulture.languageCode : languageCode;
+            string reg  = (regionCode.Length   == 0 && systemCulture != null) ? systemCulture.regionCode   : regionCode;
 
             try {
                 cultureInfo = CultureInfo.GetCultureInfo(lang + "-" + reg);
@@ -118,8 +118,8 @@ namespace Rendering.Platform {
             this.languageCode = languageCode;
             this.regionCode   = regionCode;
 
-            string lang = (languageCode.Length == 0) ? systemCulture.languageCode : languageCode;
-            string reg  = (regionCode.Length   == 0) ? systemCulture.regionCode   : regionCode;
+            string lang = (languageCode.Length == 0 && systemCulture != null) ? systemCulture.languageCode : languageCode;
+            string reg  = (regionCode.Length   == 0 && systemCulture != null) ? systemCulture.regionCode   : regionCode;
 
             try {
                 cultureInfo = CultureInfo.GetCultureInfo(lang + "-" + reg);
