@@ -1,101 +1,11 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
-using System.Reflection;
-using System.Threading;
 using App.Core;
 using App.Doc;
-using Rendering.Platform;
-using Tools.Platform;
 using Xunit;
 
 namespace Gallery.Tests
 {
-    // Starts the program once the way MyForm does (MyFile with embedded resources, MyPrefs, a GL
-    // context, AppEntry.classInit, screen bounds, frames until startup is done) and runs every
-    // call on that one GL thread. The embedded resources live in Gallery.exe, not in the runner.
-    static class Host
-    {
-        static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
-        static readonly object startLock = new object();
-        static bool started;
-        static OpenTK.GameWindow window;
-        static double time;
-        const BindingFlags kStatic = BindingFlags.NonPublic | BindingFlags.Static;
-
-        public static void Run(Action action)
-        {
-            lock (startLock)
-            {
-                if (!started)
-                {
-                    started = true;
-                    Thread thread = new Thread(() => { foreach (Action a in work.GetConsumingEnumerable()) a(); });
-                    thread.IsBackground = true;
-                    thread.SetApartmentState(ApartmentState.STA);
-                    thread.Start();
-                    work.Add(Start);
-                }
-            }
-            Exception error = null;
-            ManualResetEventSlim done = new ManualResetEventSlim();
-            work.Add(() => { try { action(); } catch (Exception e) { error = e; } done.Set(); });
-            done.Wait();
-            if (error != null)
-                throw new Exception("failed on the GL thread", error);
-        }
-
-        static void Start()
-        {
-            MyFile.classInit("Renvevik's Gallery", false, false, true);
-            Assembly gallery = typeof(AppEntry).Assembly;
-            typeof(MyFile).GetField("appAssembly", kStatic).SetValue(null, gallery);
-            typeof(MyFile).GetField("resourceNames", kStatic).SetValue(null, gallery.GetManifestResourceNames());
-            MyPrefs.classInit();
-            window = new OpenTK.GameWindow(640, 480);
-            window.MakeCurrent();
-            AppEntry.classInit();
-            double[] bounds = { 0, 0, 640, 480 };
-            AppEntry.setScreenBounds(bounds, bounds);
-            FramesUntil(AppEntry.isDoneStartup);
-            Frame();
-        }
-
-        public static void Frame()
-        {
-            time += 1.0 / 60.0;
-            AppEntry.processFrame(time);
-            AppEntry.renderFrame();
-        }
-
-        public static bool FramesUntil(Func<bool> ready)
-        {
-            for (int i = 0; i < 3000 && !ready(); i++)
-            {
-                Frame();
-                Thread.Sleep(5);
-            }
-            return ready();
-        }
-
-        public static AppCore Pane
-        {
-            get { return (AppCore)((AppCore[])typeof(AppEntry).GetField("appInstance", kStatic).GetValue(null))[0]; }
-        }
-
-        public static string NewFolderWithPictures(params string[] names)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "gallery-core-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            foreach (string name in names)
-            {
-                using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(16, 8))
-                    bitmap.Save(Path.Combine(folder, name), System.Drawing.Imaging.ImageFormat.Png);
-            }
-            return folder;
-        }
-    }
-
     public class CoreTests
     {
         const int kShift = 1;   // MyForm's shift bit; AppCore reads it as its "control" modifier
@@ -103,22 +13,22 @@ namespace Gallery.Tests
         [Fact]
         public void PlusKeyAndWheelStepThroughZoomLevels()
         {
-            Host.Run(() =>
+            AppHost.run(() =>
             {
-                AppCore pane = Host.Pane;
+                AppCore pane = AppHost.pane;
                 int start = Array.IndexOf(AppCore.kZoomLevel, 1.0);
                 pane.setValuef(AppCmds.ValuesFloat.zoomScale, 1.0);
 
                 AppEntry.processKeyPress('+', 0);
-                Host.Frame();
+                AppHost.frames();
                 Assert.Equal(AppCore.kZoomLevel[start + 1], pane.getValuef(AppCmds.ValuesFloat.zoomScale), 6);
 
                 AppEntry.processMouseWheel(1.0, 320, 240, 0);
-                Host.Frame();
+                AppHost.frames();
                 Assert.Equal(1.0, pane.getValuef(AppCmds.ValuesFloat.zoomScale), 6);
 
                 AppEntry.processKeyPress('-', 0);
-                Host.Frame();
+                AppHost.frames();
                 Assert.Equal(AppCore.kZoomLevel[start - 1], pane.getValuef(AppCmds.ValuesFloat.zoomScale), 6);
             });
         }
@@ -126,13 +36,13 @@ namespace Gallery.Tests
         [Fact]
         public void ZoomInStopsAtTheLargestLevel()
         {
-            Host.Run(() =>
+            AppHost.run(() =>
             {
-                AppCore pane = Host.Pane;
+                AppCore pane = AppHost.pane;
                 double largest = AppCore.kZoomLevel[AppCore.kZoomLevelMaxIndex];
                 pane.setValuef(AppCmds.ValuesFloat.zoomScale, largest);
                 AppEntry.processMouseWheel(-1.0, 320, 240, 0);
-                Host.Frame();
+                AppHost.frames();
                 Assert.Equal(largest, pane.getValuef(AppCmds.ValuesFloat.zoomScale), 6);
             });
         }
@@ -140,20 +50,20 @@ namespace Gallery.Tests
         [Fact]
         public void ConfirmedDeleteQueryDeletesTheShownFile()
         {
-            string folder = Host.NewFolderWithPictures("a.png", "b.png");
+            string folder = AppHost.folderWith("a.png", "b.png");
             string shown = null;
-            Host.Run(() =>
+            AppHost.run(() =>
             {
                 AppEntry.openFiles(new[] { Path.Combine(folder, "a.png") });
-                Assert.True(Host.FramesUntil(() => Host.Pane.mediaIsActive()));
-                shown = Path.Combine(folder, Host.Pane.thePlaylist.fileNames[Host.Pane.thePlaylist.activeIndex]);
+                AppHost.pump(() => AppHost.pane.mediaIsActive());
+                shown = Path.Combine(folder, AppHost.pane.thePlaylist.fileNames[AppHost.pane.thePlaylist.activeIndex]);
 
                 AppEntry.processKeyPress((char)127, kShift);
-                Host.Frame();
+                AppHost.frames();
                 Assert.True(AppEntry.messageIsActive());
 
                 AppEntry.processKeyPress('\r', 0);
-                Host.Frame();
+                AppHost.frames();
                 Assert.False(AppEntry.messageIsActive());
             });
             Assert.False(File.Exists(shown));
@@ -163,21 +73,21 @@ namespace Gallery.Tests
         [Fact]
         public void EscapeDismissesTheDeleteQueryAndKeepsTheFile()
         {
-            string folder = Host.NewFolderWithPictures("c.png");
-            Host.Run(() =>
+            string folder = AppHost.folderWith("c.png");
+            AppHost.run(() =>
             {
                 AppEntry.openFiles(new[] { Path.Combine(folder, "c.png") });
-                Assert.True(Host.FramesUntil(() => Host.Pane.mediaIsActive()));
+                AppHost.pump(() => AppHost.pane.mediaIsActive());
 
                 AppEntry.processKeyPress((char)127, kShift);
-                Host.Frame();
+                AppHost.frames();
                 Assert.True(AppEntry.messageIsActive());
 
                 AppEntry.processKeyPress((char)27, 0);
-                Host.Frame();
+                AppHost.frames();
                 Assert.False(AppEntry.messageIsActive());
                 AppEntry.processKeyPress('\r', 0);
-                Host.Frame();
+                AppHost.frames();
             });
             Assert.True(File.Exists(Path.Combine(folder, "c.png")));
         }
@@ -185,9 +95,9 @@ namespace Gallery.Tests
         [Fact]
         public void PreferencesWrittenByOnePaneAreReadByTheNext()
         {
-            Host.Run(() =>
+            AppHost.run(() =>
             {
-                AppCore pane = Host.Pane;
+                AppCore pane = AppHost.pane;
                 int background = pane.getValuei(AppCmds.ValuesInt.background) == 5 ? 4 : 5;
                 int moveMode = pane.getValuei(AppCmds.ValuesInt.moveMode360) == 2 ? 1 : 2;
                 pane.setValuei(AppCmds.ValuesInt.background, background);

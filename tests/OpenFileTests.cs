@@ -1,11 +1,6 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
-using System.Drawing;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -16,84 +11,17 @@ using Xunit;
 namespace Gallery.Tests
 {
     /// <summary>
-    /// Opening folders, stepping, watching and quitting, driven as the program runs them: one
-    /// MyForm (run under xvfb-run) whose GL control holds the context and whose timer calls
-    /// AppEntry.processFrame and renderFrame. The form lives on one thread for all tests.
+    /// Opening folders, stepping, watching and quitting, driven as the program runs them
+    /// (AppHost).
     /// </summary>
     public class OpenFileTests
     {
-        static readonly BlockingCollection<Action> uiWork = new BlockingCollection<Action>();
-        static Platform.MyForm form;
-
-        static OpenFileTests()
-        {
-            Thread ui = new Thread(() => { foreach (Action work in uiWork.GetConsumingEnumerable()) work(); });
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-        }
-
-        // Run a test body on the form's thread
-        static void onUi(Action body)
-        {
-            ExceptionDispatchInfo failure = null;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                uiWork.Add(() =>
-                {
-                    try { body(); }
-                    catch (Exception e) { failure = ExceptionDispatchInfo.Capture(e); }
-                    done.Set();
-                });
-                done.Wait();
-            }
-            failure?.Throw();
-        }
-
-        // Let the form run frames until done() holds
-        static void pump(Func<bool> done)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                Assert.True(clock.Elapsed.TotalSeconds < 60, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
-
-        static AppCore pane()
-        {
-            if (form == null)
-            {
-                form = new Platform.MyForm(new string[0]);
-                form.Show();
-            }
-            pump(AppEntry.isDoneStartup);
-            return ((AppCore[])typeof(AppEntry).GetField("appInstance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[0];
-        }
-
-        static string folderWith(params string[] names)
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "gallery-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            foreach (string name in names)
-                writePicture(Path.Combine(folder, name));
-            return folder;
-        }
-
-        static void writePicture(string path)
-        {
-            using (Bitmap picture = new Bitmap(4, 4))
-                picture.Save(path, ImageFormat.Png);
-        }
-
         // Open a folder as a drop or the command line does, and wait until its entry is loaded
         static AppCore open(string folder)
         {
-            AppCore core = pane();
+            AppCore core = AppHost.pane;
             AppEntry.openFiles(new[] { folder });
-            pump(() => core.thePlaylist.playlistPath == folder && core.thePlaylist.pendingIndex < 0);
+            AppHost.pump(() => core.thePlaylist.playlistPath == folder && core.thePlaylist.pendingIndex < 0);
             return core;
         }
 
@@ -107,9 +35,9 @@ namespace Gallery.Tests
         [Fact]
         public void OpeningAFolderListsItsPicturesInNaturalOrderAndShowsTheFirst()
         {
-            onUi(() =>
+            AppHost.run(() =>
             {
-                string folder = folderWith("img10.png", "img2.png", "img1.png");
+                string folder = AppHost.folderWith("img10.png", "img2.png", "img1.png");
                 File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a picture");
 
                 AppCore core = open(folder);
@@ -122,27 +50,27 @@ namespace Gallery.Tests
         [Fact]
         public void SteppingWrapsAroundBothEnds()
         {
-            onUi(() =>
+            AppHost.run(() =>
             {
-                AppCore core = open(folderWith("a.png", "b.png", "c.png"));
+                AppCore core = open(AppHost.folderWith("a.png", "b.png", "c.png"));
 
                 AppEntry.processCommand(AppCmds.CmdTypes.stepBack);
-                pump(() => core.thePlaylist.activeIndex == 2);
+                AppHost.pump(() => core.thePlaylist.activeIndex == 2);
                 AppEntry.processCommand(AppCmds.CmdTypes.stepForward);
-                pump(() => core.thePlaylist.activeIndex == 0);
+                AppHost.pump(() => core.thePlaylist.activeIndex == 0);
             });
         }
 
         [Fact]
         public void APictureAddedToTheFolderAppearsInThePlaylist()
         {
-            onUi(() =>
+            AppHost.run(() =>
             {
-                string folder = folderWith("a.png", "c.png");
+                string folder = AppHost.folderWith("a.png", "c.png");
                 AppCore core = open(folder);
 
-                writePicture(Path.Combine(folder, "b.png"));
-                pump(() => core.thePlaylist.convertFileNameToIndex("b.png") >= 0);
+                AppHost.writePicture(Path.Combine(folder, "b.png"));
+                AppHost.pump(() => core.thePlaylist.convertFileNameToIndex("b.png") >= 0);
                 Thread.Sleep(500);
                 Application.DoEvents();
 
@@ -153,13 +81,13 @@ namespace Gallery.Tests
         [Fact]
         public void DeletingTheShownPictureShowsTheNextOne()
         {
-            onUi(() =>
+            AppHost.run(() =>
             {
-                string folder = folderWith("a.png", "b.png");
+                string folder = AppHost.folderWith("a.png", "b.png");
                 AppCore core = open(folder);
 
                 File.Delete(Path.Combine(folder, "a.png"));
-                pump(() => core.thePlaylist.numEntries == 1 && core.thePlaylist.pendingIndex < 0);
+                AppHost.pump(() => core.thePlaylist.numEntries == 1 && core.thePlaylist.pendingIndex < 0);
 
                 Assert.Equal(new[] { "b.png" }, entries(core));
                 Assert.Equal(0, core.thePlaylist.activeIndex);
@@ -169,9 +97,9 @@ namespace Gallery.Tests
         [Fact]
         public void PastingTextThatIsNoPathKeepsTheFolder()
         {
-            onUi(() =>
+            AppHost.run(() =>
             {
-                string folder = folderWith("a.png");
+                string folder = AppHost.folderWith("a.png");
                 AppCore core = open(folder);
 
                 AppEntry.clipboardPaste("no such picture");
@@ -184,9 +112,9 @@ namespace Gallery.Tests
         [Fact]
         public void ReadyToQuitIsFalseWhileASaveRuns()
         {
-            onUi(() =>
+            AppHost.run(() =>
             {
-                AppCore core = pane();
+                AppCore core = AppHost.pane;
                 FieldInfo saveState = typeof(AppCore).GetField("saveState", BindingFlags.NonPublic | BindingFlags.Instance);
 
                 saveState.SetValue(core, MyBitmap.bitmapSaveState.saving);
