@@ -13,6 +13,14 @@ namespace Gallery.Tests
 		// the program's own render engine (AppHost starts the program)
 		static CoreRender engine => (CoreRender)typeof(AppEntry).GetField("renderEngine", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 
+		// a pane holding the save settings that saveAs makes before its option query shows these controls
+		static AppCore saveQueryOwner()
+		{
+			AppCore owner = new AppCore();
+			typeof(AppCore).GetField("saveSettings", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(owner, new Rendering.Platform.MyBitmapSave());
+			return owner;
+		}
+
 		// a control laid out at the origin, as UI_Main and the save queries lay theirs out
 		static UI_Control makeControl(AppCore owner, UI_Control.ControlTypes type)
 		{
@@ -40,7 +48,7 @@ namespace Gallery.Tests
 		{
 			AppHost.run(() =>
 			{
-				AppCore owner = new AppCore();
+				AppCore owner = saveQueryOwner();
 				UI_Control button = makeControl(owner, UI_Control.ControlTypes.button);
 				button.command = AppCmds.CmdTypes.toggleLossless;
 				int before = owner.getCommandStatus(AppCmds.CmdTypes.toggleLossless) & 1;
@@ -61,7 +69,7 @@ namespace Gallery.Tests
 		{
 			AppHost.run(() =>
 			{
-				AppCore owner = new AppCore();
+				AppCore owner = saveQueryOwner();
 				UI_Control button = makeControl(owner, UI_Control.ControlTypes.button);
 				button.command = AppCmds.CmdTypes.toggleLossless;
 				int before = owner.getCommandStatus(AppCmds.CmdTypes.toggleLossless) & 1;
@@ -81,7 +89,7 @@ namespace Gallery.Tests
 		{
 			AppHost.run(() =>
 			{
-				AppCore owner = new AppCore();
+				AppCore owner = saveQueryOwner();
 				UI_Control slider = makeControl(owner, UI_Control.ControlTypes.slider);
 				slider.commandFloat = AppCmds.ValuesFloat.quality;
 				slider.setValueInterval(1.0);
@@ -105,7 +113,7 @@ namespace Gallery.Tests
 		{
 			AppHost.run(() =>
 			{
-				AppCore owner = new AppCore();
+				AppCore owner = saveQueryOwner();
 				UI_Control slider = makeControl(owner, UI_Control.ControlTypes.slider);
 				slider.commandFloat = AppCmds.ValuesFloat.quality;
 				slider.setValueInterval(1.0);
@@ -125,7 +133,7 @@ namespace Gallery.Tests
 		{
 			AppHost.run(() =>
 			{
-				AppCore owner = new AppCore();
+				AppCore owner = saveQueryOwner();
 				UI_Control control = makeControl(owner, UI_Control.ControlTypes.menu);
 				UI_Menu theMenu = control.popupMenu;
 				theMenu.commandInt = AppCmds.ValuesInt.compression;
@@ -155,7 +163,7 @@ namespace Gallery.Tests
 		{
 			AppHost.run(() =>
 			{
-				AppCore owner = new AppCore();
+				AppCore owner = saveQueryOwner();
 				UI_Control checkbox = makeControl(owner, UI_Control.ControlTypes.checkbox);
 				checkbox.command = AppCmds.CmdTypes.toggleMipmaps;
 				bool before = (owner.getCommandStatus(AppCmds.CmdTypes.toggleMipmaps) & 1) != 0;
