@@ -10,6 +10,13 @@ namespace Gallery.Tests
     {
         const int kShift = 1;   // MyForm's shift bit; AppCore reads it as its "control" modifier
 
+        // The pane shows a picture of folder (the playlist path of an opened file is written with '\\')
+        static bool shows(string folder)
+        {
+            AppCore pane = AppHost.pane;
+            return pane.thePlaylist.playlistPath.Replace('\\', '/').TrimEnd('/') == folder && pane.thePlaylist.pendingIndex < 0 && pane.mediaIsActive();
+        }
+
         [Fact]
         public void PlusKeyAndWheelStepThroughZoomLevels()
         {
@@ -55,7 +62,7 @@ namespace Gallery.Tests
             AppHost.run(() =>
             {
                 AppEntry.openFiles(new[] { Path.Combine(folder, "a.png") });
-                AppHost.pump(() => AppHost.pane.mediaIsActive());
+                AppHost.pump(() => shows(folder));
                 shown = Path.Combine(folder, AppHost.pane.thePlaylist.fileNames[AppHost.pane.thePlaylist.activeIndex]);
 
                 AppEntry.processKeyPress((char)127, kShift);
@@ -77,7 +84,7 @@ namespace Gallery.Tests
             AppHost.run(() =>
             {
                 AppEntry.openFiles(new[] { Path.Combine(folder, "c.png") });
-                AppHost.pump(() => AppHost.pane.mediaIsActive());
+                AppHost.pump(() => shows(folder));
 
                 AppEntry.processKeyPress((char)127, kShift);
                 AppHost.frames();
