@@ -70,6 +70,8 @@ public class MdlTextFont {
 			else {
 				width = graph.MeasureString (uni.ToString(), font, PointF.Empty, format).Width;
 				if (!char.IsWhiteSpace (uni)) {
+					// Kept inside its cell (less a texel), so a low glyph such as '_' shows in no other.
+					graph.SetClip (new RectangleF ((a % kColumns) * cellSize + 1, (a / kColumns) * cellSize + 1, cellSize - 2, cellSize - 2));
 					graph.DrawString (uni.ToString(), font, Brushes.White, (a % kColumns + 0.5f) * cellSize, (a / kColumns) * cellSize + top, format);
 				}
 			}
