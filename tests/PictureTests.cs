@@ -81,8 +81,8 @@ namespace Gallery.Tests
             Load("a.webp");
         }
 
-        // No GL library is at hand under xvfb here, so the DDS fast path is tried on a file it
-        // hands back: an uncompressed 8x8 DDS with 4 mip levels. Its header is read, no texture
+        // The DDS fast path is tried on a file it hands back: an uncompressed 8x8 DDS with 4 mip
+        // levels. Its header is read, no texture
         // is made, and the caller falls back to the general loader.
         [Fact]
         public void DdsWithoutS3tcFallsBack()
@@ -128,6 +128,40 @@ namespace Gallery.Tests
                 Assert.Equal(16u, back.Width);
                 Assert.Equal(12u, back.Height);
             }
+        }
+    }
+
+    // In a process of its own: the program's window (GTK) and Magick's native library do not load
+    // into one process here.
+    public class DdsTests
+    {
+        // The fast path on a DXT1 file: 8x8, one level of four red blocks, uploaded while the
+        // program's own GL context is current.
+        [Fact]
+        public void Dxt1DdsLoadsIntoAGlTexture()
+        {
+            var ms = new MemoryStream();
+            var w = new BinaryWriter(ms);
+            w.Write(0x20534444); w.Write(124); w.Write(0x1007 | 0x80000); w.Write(8); w.Write(8); w.Write(32); w.Write(0); w.Write(1);
+            w.Write(new byte[44]);
+            w.Write(32); w.Write(0x4); w.Write(0x31545844); w.Write(new byte[20]);
+            w.Write(0x1000); w.Write(new byte[16]);
+            for (int i = 0; i < 4; i++) { w.Write((ushort)0xF800); w.Write((ushort)0xF800); w.Write(0); }
+            string file = Path.Combine(Path.GetTempPath(), "gallery-dxt1.dds");
+            File.WriteAllBytes(file, ms.ToArray());
+
+            AppHost.run(() =>
+            {
+                var dds = new MyDDS();
+                dds.LoadFromDisk(file, out uint texture, out TextureTarget target);
+                Assert.NotEqual(TextureLoaderParameters.OpenGLDefaultTexture, texture);
+                Assert.Equal(TextureTarget.Texture2D, target);
+                GL.BindTexture(TextureTarget.Texture2D, texture);
+                GL.GetTexLevelParameter(TextureTarget.Texture2D, 0, GetTextureParameter.TextureWidth, out int width);
+                Assert.Equal(8, width);
+                GL.DeleteTexture(texture);
+            });
+            File.Delete(file);
         }
     }
 }
