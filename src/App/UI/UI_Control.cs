@@ -733,30 +733,21 @@ namespace App.UI
 		// colors the label like the menu items do
 		static void colorText(MdlText theText, UI_Colors whichColor, int mode)
 		{
+			colorStyle(theText, 0, whichColor, mode);
+			if (theText.displayType == MdlText.MdlTextDisplay.fillStroke || theText.displayType == MdlText.MdlTextDisplay.fillStrokeShadow)
+				colorStyle(theText, 8, UI_Colors.stroke, mode);
+			if (theText.displayType == MdlText.MdlTextDisplay.fillShadow || theText.displayType == MdlText.MdlTextDisplay.fillStrokeShadow)
+				colorStyle(theText, 9, UI_Colors.shadow, mode);
+		}
+
+		static void colorStyle(MdlText theText, int styleIndex, UI_Colors whichColor, int mode)
+		{
 			float[] theColor = getColorUI(whichColor, mode);
-			MdlMaterial theMat = theText.getStyleMat(0, true);
+			MdlMaterial theMat = theText.getStyleMat(styleIndex, true);
 			theMat.materialDiffuse[0] = theColor[0];
 			theMat.materialDiffuse[1] = theColor[1];
 			theMat.materialDiffuse[2] = theColor[2];
 			theMat.materialAlpha = theColor[3];
-			if (theText.displayType == MdlText.MdlTextDisplay.fillStroke || theText.displayType == MdlText.MdlTextDisplay.fillStrokeShadow)
-			{
-				theColor = getColorUI(UI_Colors.stroke, mode);
-				theMat = theText.getStyleMat(8, true);
-				theMat.materialDiffuse[0] = theColor[0];
-				theMat.materialDiffuse[1] = theColor[1];
-				theMat.materialDiffuse[2] = theColor[2];
-				theMat.materialAlpha = theColor[3];
-			}
-			if (theText.displayType == MdlText.MdlTextDisplay.fillShadow || theText.displayType == MdlText.MdlTextDisplay.fillStrokeShadow)
-			{
-				theColor = getColorUI(UI_Colors.shadow, mode);
-				theMat = theText.getStyleMat(9, true);
-				theMat.materialDiffuse[0] = theColor[0];
-				theMat.materialDiffuse[1] = theColor[1];
-				theMat.materialDiffuse[2] = theColor[2];
-				theMat.materialAlpha = theColor[3];
-			}
 		}
 
 		static void renderText(CoreRender renderEngine, MdlText theText, double x, double y, double scale, float alpha)
