@@ -95,6 +95,20 @@ namespace Gallery.Tests
         }
 
         [Fact]
+        public void ATiffIsShownThroughMagickBesideTheWindowsGLib()
+        {
+            AppHost.run(() =>
+            {
+                string folder = AppHost.folderWith();
+                using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(6, 4))
+                    picture.Save(Path.Combine(folder, "a.tif"), System.Drawing.Imaging.ImageFormat.Tiff);
+                AppCore core = open(folder);
+
+                AppHost.pump(() => core.mediaIsActive());
+            });
+        }
+
+        [Fact]
         public void PastingTextThatIsNoPathKeepsTheFolder()
         {
             AppHost.run(() =>

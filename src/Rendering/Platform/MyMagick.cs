@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 using ImageMagick;
 using ImageMagick.Formats;
@@ -22,6 +23,10 @@ namespace Rendering.Platform {
 		public bool saveHasBegun;   // assigned in saveFile()
 
 		private static bool loadedDLL;   // assigned in magickInit()
+		private const int kRTLD_NOW_DEEPBIND = 2 | 8;
+
+		[DllImport("libdl.so.2")]
+		private static extern IntPtr dlopen(string fileName, int flags);
 
 
 	// instance
@@ -83,6 +88,12 @@ namespace Rendering.Platform {
 					} else {
 						MyFile.loadDLLFromEmbeddedResource("Magick.Native-Q8-x86.dll","Magick.Native-7.1.0.30");
 					}
+				}
+				if (magickIsEnabled() && Environment.OSVersion.Platform == PlatformID.Unix) {
+					// The native library carries its own GLib. Bound deep, it keeps to it instead of
+					// the GLib that WinForms already loaded; mixing the two aborts the process.
+					dlopen(Path.Combine(Path.GetDirectoryName(typeof(MagickImage).Assembly.Location), "libMagick.Native-Q8-" +
+						RuntimeInformation.ProcessArchitecture.ToString().ToLowerInvariant() + ".dll.so"), kRTLD_NOW_DEEPBIND);
 				}
 			}
 		}
