@@ -131,8 +131,8 @@ namespace Gallery.Tests
         }
     }
 
-    // In a process of its own: the program's window (GTK) and Magick's native library do not load
-    // into one process here.
+    // In a process of its own: PictureTests loads Magick's native library before any window, and
+    // the GLib it exports would then stand in for the one the window loads.
     public class DdsTests
     {
         // The fast path on a DXT1 file: 8x8, one level of four red blocks, uploaded while the
