@@ -1608,7 +1608,7 @@ namespace Rendering.Platform
                         {
                             using (System.IO.FileStream fileStream = new System.IO.FileStream(fullName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                             {
-                                platformBitmap = new System.Drawing.Bitmap(fileStream);
+                                platformBitmap = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(fileStream);
                             }
                         }
                         else
@@ -1720,7 +1720,7 @@ namespace Rendering.Platform
                             displayErrIfNotFull = true;
                             using (System.IO.FileStream fileStream = new System.IO.FileStream(fullName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                             {
-                                platformBitmap = new System.Drawing.Bitmap(fileStream);
+                                platformBitmap = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(fileStream);
                                 if (fileParams.Contains(kFileParamMetadata))
                                 {
                                     fileStream.Seek(0, System.IO.SeekOrigin.Begin);
