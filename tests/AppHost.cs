@@ -26,6 +26,16 @@ namespace Gallery.Tests
 
         static AppHost()
         {
+            // The program finds its shaders and ui images among the entry assembly's resources;
+            // under the test runner that is the runner, so they are pointed at the Gallery
+            // assembly (as DataTests does) before the form starts.
+            Type t = typeof(Rendering.Platform.MyFile);
+            Rendering.Platform.MyFile.classInit("Renvevik's Gallery", false, false, true);
+            BindingFlags f = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+            t.GetField("appAssembly", f).SetValue(null, t.Assembly);
+            t.GetField("resourceNames", f).SetValue(null, t.Assembly.GetManifestResourceNames());
+            t.GetField("pathActualAppData", f).SetValue(null, @"Source_Data\");
+
             Thread ui = new Thread(() => { foreach (Action work in uiWork.GetConsumingEnumerable()) work(); });
             ui.IsBackground = true;
             ui.SetApartmentState(ApartmentState.STA);

@@ -23,19 +23,6 @@ namespace Gallery.Tests
     /// </summary>
     public class ViewTests
     {
-        // The program finds its shaders and ui images among the entry assembly's resources; under
-        // the test runner that is the runner, so they are pointed at the Gallery assembly (as
-        // DataTests does) before AppHost starts the form. Without this nothing textured is drawn.
-        static ViewTests()
-        {
-            Type t = typeof(Rendering.Platform.MyFile);
-            Rendering.Platform.MyFile.classInit("Renvevik's Gallery", false, false, true);
-            BindingFlags f = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-            t.GetField("appAssembly", f).SetValue(null, t.Assembly);
-            t.GetField("resourceNames", f).SetValue(null, t.Assembly.GetManifestResourceNames());
-            t.GetField("pathActualAppData", f).SetValue(null, @"Source_Data\");
-        }
-
         const int kShift = 1;   // MyForm's shift bit, AppCore's "control" modifier
         const CmnTouch.CmnTouchType left = CmnTouch.CmnTouchType.left, right = CmnTouch.CmnTouchType.right;
         static readonly Color sky = Color.FromArgb(150, 200, 255), ground = Color.FromArgb(90, 60, 30);
