@@ -28,6 +28,7 @@ public class MdlTextFont {
 	private MyFont   sysFont, sysFontLarge;
 	private float[]  charWidths;	// advance of each cell's glyph, in cells
 	private float    cellU, cellV;	// one cell's size in texture coordinates
+	private float    padU, padV;	// the blank border around each cell, so mipmaps mix no neighbours
 
 
 	/// <summary>
@@ -41,12 +42,15 @@ public class MdlTextFont {
 
 		int numRows  = (kAtlasChars.Length + kColumns - 1) / kColumns;
 		int cellSize = (int) Math.Ceiling (sysFontLarge.fullHeight);
-		cellU = 1.0f / kColumns;
-		cellV = 1.0f / numRows;
+		int pad = cellSize / 8, step = cellSize + 2 * pad;
+		cellU = (float) cellSize / (step * kColumns);
+		cellV = (float) cellSize / (step * numRows);
+		padU = (float) pad / (step * kColumns);
+		padV = (float) pad / (step * numRows);
 		charWidths = new float [kAtlasChars.Length];
 
 		MyBitmap image = new MyBitmap();
-		if (!image.createBitmap (cellSize * kColumns, cellSize * numRows)) { return; }
+		if (!image.createBitmap (step * kColumns, step * numRows)) { return; }
 		Graphics graph = Graphics.FromImage (image.platformBitmap);
 		graph.TextRenderingHint = TextRenderingHint.AntiAlias;
 		StringFormat format = new StringFormat (StringFormat.GenericTypographic);
@@ -70,9 +74,10 @@ public class MdlTextFont {
 			else {
 				width = graph.MeasureString (uni.ToString(), font, PointF.Empty, format).Width;
 				if (!char.IsWhiteSpace (uni)) {
-					// Kept inside its cell (less a texel), so a low glyph such as '_' shows in no other.
-					graph.SetClip (new RectangleF ((a % kColumns) * cellSize + 1, (a / kColumns) * cellSize + 1, cellSize - 2, cellSize - 2));
-					graph.DrawString (uni.ToString(), font, Brushes.White, (a % kColumns + 0.5f) * cellSize, (a / kColumns) * cellSize + top, format);
+					// Kept inside its cell, so a low glyph such as '_' shows in no other.
+					float x = (a % kColumns) * step + pad, y = (a / kColumns) * step + pad;
+					graph.SetClip (new RectangleF (x, y, cellSize, cellSize));
+					graph.DrawString (uni.ToString(), font, Brushes.White, x + 0.5f * cellSize, y + top, format);
 				}
 			}
 			charWidths [a] = Math.Min (width / cellSize, 1.0f);
@@ -144,8 +149,8 @@ public class MdlTextFont {
 	/// </summary>
 	public int addCharToMesh (MdlMesh m, char uni, int charIndex, float charWidth, float lineWidth, float xLeft, float xRight, bool hasNormals) {
 		int numExtra = extraQuads (uni);
-		float u0 = (charIndex % kColumns) * cellU, u1 = u0 + cellU;
-		float v1 = 1.0f - (charIndex / kColumns) * cellV, v0 = v1 - cellV;
+		float u0 = (charIndex % kColumns) * (cellU + 2 * padU) + padU, u1 = u0 + cellU;
+		float v1 = 1.0f - (charIndex / kColumns) * (cellV + 2 * padV) - padV, v0 = v1 - cellV;
 		float xMid = lineWidth + charWidth * 0.5f, yMid = (xLeft + xRight) * 0.5f;
 
 		for (int q = 0;  q <= numExtra;  q++) {
