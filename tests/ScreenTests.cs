@@ -36,15 +36,6 @@ namespace Gallery.Tests
 
         static ScreenTests()
         {
-            // The program reads its data (shaders, UI images, help texts) from the entry
-            // assembly's resources; under the test runner that is the runner, so MyFile is pointed
-            // at the Gallery assembly before MyForm starts (MyForm's own classInit is then a no-op)
-            Rendering.Platform.MyFile.classInit("Renvevik's Gallery", false, false, true);
-            Type myFile = typeof(Rendering.Platform.MyFile);
-            Assembly gallery = myFile.Assembly;
-            myFile.GetField("appAssembly", kAny).SetValue(null, gallery);
-            myFile.GetField("resourceNames", kAny).SetValue(null, gallery.GetManifestResourceNames());
-
             string bin = Path.Combine(Path.GetTempPath(), "gallery-opener-" + Guid.NewGuid().ToString("N"));
             foreach (string page in new[] { "photo-viewer", "apps" })
             {
