@@ -287,7 +287,7 @@ internal partial class AppCore
 					// When subfolders are turned off while the playlist includes them, the current
 					// file is opened again so the playlist is rebuilt without them.
 					if(!slideshowSubFolders && thePlaylist.includesSubFolders && thePlaylist.activeIndex >= 0)
-						openFile(thePlaylist.playlistPath+thePlaylist.fileNames[thePlaylist.activeIndex]);
+						openFile(Rendering.Platform.MyFile.getFullPath(thePlaylist.playlistPath,thePlaylist.fileNames[thePlaylist.activeIndex],false));
 
 					prefsWrite(false);
 					}

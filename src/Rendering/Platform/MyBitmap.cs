@@ -305,7 +305,7 @@ namespace Rendering.Platform
         public void loadFromFile(String path, String file, alphaProcs alphaProc)
         {
             // Check for the special case in which this particular file is currently pending animation load.
-            if (file.Equals(getQueuedSequenceName()))
+            if (file.Split(kFileParamTag[0])[0].Equals(getQueuedSequenceName()))
             {
                 filePath = path;
                 fileName = file;

@@ -401,7 +401,7 @@ namespace Rendering.Platform
             }
             else if (fileName != null)
             {
-                if (!pathName.EndsWith("\\") &&
+                if (!pathName.EndsWith("\\") && !pathName.EndsWith("/") &&
                     !fileName.StartsWith("\\"))
                 {
                     pathName = pathName + "\\";
@@ -779,7 +779,7 @@ namespace Rendering.Platform
                 return new String[0];
             }
             pathName = getFullPath(pathName, null, true);
-            if (!pathName.EndsWith("\\"))
+            if (!pathName.EndsWith("\\") && !pathName.EndsWith("/"))
             {
                 pathName += "\\";
             }
@@ -867,7 +867,7 @@ namespace Rendering.Platform
                 return new String[0];
             }
             pathName = getFullPath(pathName, null, true);
-            if (!pathName.EndsWith("\\"))
+            if (!pathName.EndsWith("\\") && !pathName.EndsWith("/"))
             {
                 pathName += "\\";
             }
