@@ -335,6 +335,24 @@ namespace Gallery.Tests
             });
         }
 
+        // The Options button sits at the top left; on this wide window its menu opens to its right
+        // with every item on screen
+        [Fact]
+        public void OptionsMenuOpensBesideItsButtonWithEveryItemOnScreen()
+        {
+            AppHost.run(() =>
+            {
+                reset();
+                UI_Menu menu = openOptionsMenu().popupMenu;
+                AppHost.frames();
+                Assert.True(menu.menuIsOpen);
+                Assert.True(menu.getCenterX(true) > menu.getCenterX(false));
+                for (int i = 0; i < menu.numMenuItems; i++)
+                    Assert.Equal(0, menu.menuItems[i].getVisibility());
+                key(Keys.Escape);
+            });
+        }
+
         // Escape closes one thing at a time, the topmost first: an open menu, then a drag in
         // progress, then a query, then the help box (here on its About page), then fullscreen; with
         // nothing left it does nothing

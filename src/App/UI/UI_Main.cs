@@ -1775,12 +1775,12 @@ namespace App.UI {
       double usableHorzY = usableRadius.y - iconRadius - iconHeight;
       double textPadding = heightButton * 0.4;
       this.owner.printPreviewActive();
-      // Tall menus open downward unless the screen is wider than about 1.1 times its height; wide
-      // menus use 1.2.
+      // Tall menus open downward unless the screen is wider than about 1.1 times its height, then
+      // to the right as built; wide menus use 1.2.
       UI_Menu.UI_MenuDir dirTallMenu = (UI_Menu.UI_MenuDir)(usableRadius.x < (usableRadius.y *
-        1.1) ? UI_Menu.UI_MenuDir.openBelow : UI_Menu.UI_MenuDir.openAbove);
+        1.1) ? UI_Menu.UI_MenuDir.openBelow : UI_Menu.UI_MenuDir.openToTheRight);
       UI_Menu.UI_MenuDir dirWideMenu = (UI_Menu.UI_MenuDir)(usableRadius.x < (usableRadius.y *
-        1.2) ? UI_Menu.UI_MenuDir.openBelow : UI_Menu.UI_MenuDir.openAbove);
+        1.2) ? UI_Menu.UI_MenuDir.openBelow : UI_Menu.UI_MenuDir.openToTheRight);
       UI_Control control;
       control = this.getControl(UI_Main.Controls.iconGoBack);
       control.renderRadius = iconRadius;
