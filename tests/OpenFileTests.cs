@@ -139,4 +139,25 @@ namespace Gallery.Tests
             });
         }
     }
+    /// <summary>
+    /// In a process of its own, as it ends the program: Ctrl+Q as MyForm hands it.
+    /// </summary>
+    public class QuitTests
+    {
+        [Fact]
+        public void CtrlQClosesTheWindowAndStoresItsBounds()
+        {
+            AppHost.run(() =>
+            {
+                Platform.MyForm form = Platform.MyForm.appInstance;
+                Tools.Platform.MyPrefs.writeInt("window_width", -1);
+                MethodInfo keyDown = typeof(Platform.MyForm).GetMethod("glControl1_KeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+                keyDown.Invoke(form, new object[] { form, new KeyEventArgs(Keys.ControlKey) });
+                keyDown.Invoke(form, new object[] { form, new KeyEventArgs(Keys.Q) });
+
+                AppHost.pump(() => form.IsDisposed);
+                Assert.True(Tools.Platform.MyPrefs.readInt("window_width", -1) > 0);
+            });
+        }
+    }
 }
