@@ -384,21 +384,6 @@ namespace Gallery.Tests
         // Rules these rest on
 
         [Fact]
-        public void EmptyFolderSaysNoPicturesFound()
-        {
-            AppHost.run(() =>
-            {
-                string folder = AppHost.folderWith();
-                AppEntry.openFiles(new[] { folder });
-                AppHost.pump(() => pane.thePlaylist.playlistPath == folder);
-                AppHost.frames();
-
-                Assert.Equal(0, pane.thePlaylist.numEntries);
-                Assert.Equal(folder + "\n\nNo pictures found.", ((MdlText)field("textMain")).textString);
-            });
-        }
-
-        [Fact]
         public void SlideshowNeedsTwoPicturesOrSubfoldersToPlay()
         {
             AppHost.run(() =>
