@@ -815,6 +815,122 @@ namespace Gallery.Tests
             });
         }
 
+        // ---- the other projection types ----
+
+        // The world the test pictures show, by direction (x right, y up, z behind): round the
+        // horizon red ahead, yellow to the left, green to the right and blue behind; above it sky
+        // ahead and white elsewhere, below it ground ahead and grey elsewhere
+        static Color world(double x, double y, double z)
+        {
+            double lon = Math.Atan2(x, -z) * 180 / Math.PI, lat = Math.Atan2(y, Math.Sqrt(x * x + z * z)) * 180 / Math.PI;
+            if (Math.Abs(lat) > 15)
+                return Math.Abs(lon) < 60 ? (lat > 0 ? sky : ground) : (lat > 0 ? Color.White : Color.Gray);
+            return Math.Abs(lon) < 20 ? Color.Red : Math.Abs(lon) > 160 ? Color.Blue : lon < 0 ? Color.Yellow : Color.Lime;
+        }
+
+        // The world in a layout: look(u, v) is the direction seen u across and v up the picture
+        // (0 to 1), or null where the layout leaves it black
+        static Bitmap worldPicture(int width, int height, Func<double, double, double[]> look)
+        {
+            Bitmap b = new Bitmap(width, height);
+            for (int i = 0; i < width; i++)
+                for (int j = 0; j < height; j++)
+                {
+                    double[] d = look((i + 0.5) / width, 1 - (j + 0.5) / height);
+                    b.SetPixel(i, j, d == null ? Color.Black : world(d[0], d[1], d[2]));
+                }
+            return b;
+        }
+
+        // A fisheye lens circle, x and y -1 to 1 across it, its rim 90 degrees off the lens axis
+        static double[] lens(double x, double y, bool ahead)
+        {
+            double r = Math.Sqrt(x * x + y * y), s = r > 0 ? Math.Sin(r * Math.PI / 2) / r : 0, c = Math.Cos(r * Math.PI / 2);
+            return r > 1 ? null : ahead ? new[] { x * s, y * s, -c } : new[] { -x * s, y * s, c };
+        }
+
+        // The 3x2 equi-angular cubemap as the program's EAC detection pairs its edges: left, front
+        // and right on top; down, back and up below, that row turned a quarter clockwise
+        static double[] eac(double u, double v)
+        {
+            int col = Math.Min((int)(u * 3), 2);
+            double x = Math.Tan((u * 6 - col * 2 - 1) * Math.PI / 4), y = Math.Tan((v * 4 - (v < 0.5 ? 1 : 3)) * Math.PI / 4);
+            if (v >= 0.5)
+                return col == 0 ? new[] { -1, y, -x } : col == 1 ? new[] { x, y, -1 } : new[] { 1, y, x };
+            return col == 0 ? new[] { y, -1, x } : col == 1 ? new[] { y, x, 1 } : new[] { y, 1, -x };
+        }
+
+        // Cube faces named as the playlist finds them (px right ... pz front, nz back), each
+        // upright as seen from inside: x and y -1 to 1 across the face
+        static readonly (string side, Func<double, double, double[]> look)[] cubeFaces = {
+            ("px", (x, y) => new[] { 1, y, x }), ("nx", (x, y) => new[] { -1, y, -x }),
+            ("py", (x, y) => new[] { x, 1, y }), ("ny", (x, y) => new[] { x, -1, -y }),
+            ("pz", (x, y) => new[] { x, y, -1 }), ("nz", (x, y) => new[] { -x, y, 1 }) };
+
+        // The world in each layout, that type chosen in the 360 menu and seen in the natural view
+        // ahead, and behind where the layout holds the whole sphere: every point shows the
+        // world's colour in its direction, so sky above, ground below, left on the left
+        [Theory]
+        [InlineData(MathUV360.flat360)]
+        [InlineData(MathUV360.fisheye)]
+        [InlineData(MathUV360.unstitchedHorz)]
+        [InlineData(MathUV360.unstitchedVert)]
+        [InlineData(MathUV360.equiAngularCubemap)]
+        [InlineData(MathUV360.cubemap)]
+        public void EachProjectionTypeShowsItsPictureUpright(MathUV360 type)
+        {
+            string folder = AppHost.folderWith(), path = Path.Combine(folder, type + ".png");
+            Bitmap picture = null;
+            switch (type)
+            {
+                case MathUV360.flat360:     // spread 150 degrees high and wide, as set below
+                    picture = worldPicture(160, 160, (u, v) =>
+                    {
+                        double lon = (u - 0.5) * Math.PI * 5 / 6, lat = (v - 0.5) * Math.PI * 5 / 6;
+                        return new[] { Math.Cos(lat) * Math.Sin(lon), Math.Sin(lat), -Math.Cos(lat) * Math.Cos(lon) };
+                    });
+                    break;
+                case MathUV360.fisheye: picture = worldPicture(160, 160, (u, v) => lens(2 * u - 1, 2 * v - 1, true)); break;
+                case MathUV360.unstitchedHorz: picture = worldPicture(256, 128, (u, v) => lens(4 * u - (u < 0.5 ? 1 : 3), 2 * v - 1, u < 0.5)); break;
+                case MathUV360.unstitchedVert: picture = worldPicture(128, 256, (u, v) => lens(2 * u - 1, 4 * v - (v < 0.5 ? 1 : 3), v >= 0.5)); break;
+                case MathUV360.equiAngularCubemap: picture = worldPicture(192, 128, eac); break;
+                default:
+                    foreach (var (side, look) in cubeFaces)
+                        using (Bitmap face = worldPicture(64, 64, (u, v) => look(2 * u - 1, 2 * v - 1)))
+                            face.Save(path = Path.Combine(folder, "sky_" + side + ".png"), ImageFormat.Png);
+                    break;
+            }
+            picture?.Save(path, ImageFormat.Png);
+            AppHost.run(() =>
+            {
+                open360(path);
+                try
+                {
+                    Assert.Equal(type, view360.auto360);    // the program takes it for that layout
+                    pane.setValuei(AppCmds.ValuesInt.type360, (int)MenuType360.convertType360ToValue(type));
+                    Assert.Equal(type, pane.getType360(false));
+                    if (type == MathUV360.flat360)
+                        pane.setValuef(AppCmds.ValuesFloat.heightAngle, 150.0);
+                    pane.setValuei(AppCmds.ValuesInt.view360, (int)MenuView360.Values.natural);
+                    pane.setValuei(AppCmds.ValuesInt.scaleMode, (int)MenuZoom.Values.scale50);
+                    settle(() => member<double>("morphTime360") == 0.0 && Math.Abs(view360.chaseScale - 0.5) < 1e-4);
+                    // the fisheye and the flat picture show only what lies ahead
+                    bool whole = type != MathUV360.fisheye && type != MathUV360.flat360;
+                    foreach (var dir in whole ? new[] { MenuViewDir360.Values.ahead, MenuViewDir360.Values.behind } : new[] { MenuViewDir360.Values.ahead })
+                    {
+                        double turn = dir == MenuViewDir360.Values.behind ? -1 : 1;
+                        pane.setValuei(AppCmds.ValuesInt.viewDir360, (int)dir);
+                        settle(() => Math.Abs(view360.chaseAngles.y - (turn < 0 ? 180 : 0)) < 1e-3);
+                        Bitmap shot = grab("type-" + type + "-" + dir);
+                        // at 50%, a point k half view heights off the middle looks along (2k, -1)
+                        foreach (var (kx, ky) in new[] { (0.0, 0.0), (0, 0.35), (0, 0.7), (0, -0.35), (0, -0.7), (-0.35, 0), (-1, 0), (0.35, 0), (1, 0) })
+                            AssertColor(world(2 * kx * turn, 2 * ky, -turn), at(shot, kx * center.y, ky * center.y), $"{type}, {dir}, at {kx},{ky}");
+                    }
+                }
+                finally { leave360(); }
+            });
+        }
+
         // ---- the rules these rest on ----
 
         [Fact]
