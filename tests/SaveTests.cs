@@ -367,8 +367,7 @@ namespace Gallery.Tests
                 // Ctrl+P: the preview shows the printer, paper and orientation beside the page
                 AppEntry.processKeyPress((char)16, kControl);
                 bool hidden = true;
-                AppHost.pump(() => pane.printPreviewActive() && (boxText("textBoxPrint", out hidden) ?? "").StartsWith("PDF\n"));
-                Assert.False(hidden);
+                AppHost.pump(() => pane.printPreviewActive() && (boxText("textBoxPrint", out hidden) ?? "").StartsWith("PDF\n") && !hidden);
 
                 AppHost.pump(() => (pane.getCommandStatus(AppCmds.CmdTypes.print) & 2) == 0);
                 AppEntry.processCommand(AppCmds.CmdTypes.print);
@@ -383,6 +382,37 @@ namespace Gallery.Tests
                     System.Threading.Thread.Sleep(250);
                 }
 
+                AppEntry.processKeyPress((char)16, kControl);
+                AppHost.pump(() => !pane.printPreviewActive());
+            });
+        }
+
+        // The preview's page takes the printer's paper once its specs arrive, however fast the
+        // printer answers, and turns with the orientation
+        [Fact]
+        public void PreviewPageTakesThePrintersPaperAndTurnsWithTheOrientation()
+        {
+            AppHost.run(() =>
+            {
+                AppCore pane = open(halves(AppHost.folderWith(), "paper.png", 200, 100, kGreen, kMagenta));
+                Func<string, object> field = name => typeof(AppCore).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
+                Action<bool> pageIs = landscape =>
+                {
+                    var paper = (Tools.Platform.MyPrint)field("printDoc");
+                    AppHost.pump(() => !paper.obtainingSpecs && paper.landscape == landscape);
+                    AppHost.frames();
+                    var radius = ((App.Doc.DocPage)field("activePage")).unitRadius;
+                    Assert.Equal(paper.paperSizeX / paper.paperSizeY, radius.x / radius.y, 6);
+                    Assert.Equal(landscape, radius.x > radius.y);
+                };
+
+                AppEntry.processKeyPress((char)16, kControl);
+                AppHost.pump(() => pane.printPreviewActive());
+                pageIs(false);
+                AppEntry.processCommand(AppCmds.CmdTypes.toggleLandscape);
+                pageIs(true);
+                AppEntry.processCommand(AppCmds.CmdTypes.toggleLandscape);
+                pageIs(false);
                 AppEntry.processKeyPress((char)16, kControl);
                 AppHost.pump(() => !pane.printPreviewActive());
             });

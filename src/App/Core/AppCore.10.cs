@@ -156,6 +156,7 @@ internal partial class AppCore
 					Tools.Platform.MySystem.setCursorVisible(true);
 					if(printDoc.queryPrintSetup())
 						{
+						gettingPrintSpecs=true;
 						obtainPaperSpecs();
 						refreshPrintInfo=true;
 						needsRefresh=true;

@@ -226,6 +226,7 @@ namespace App.Core
                             // only refreshed while the preview is visible.
                             this.printAutoFit = this.activeItem.getPictureSize();
                             this.printDoc.setLandscape(!this.printDoc.landscape, false);
+                            this.gettingPrintSpecs = true;
                             if (this.printPreviewOn)
                                 obtainPaperSpecs();
                         }
@@ -341,6 +342,7 @@ namespace App.Core
                         if (this.printDoc == null)
                         {
                             this.printDoc = new Tools.Platform.MyPrint(false);
+                            this.gettingPrintSpecs = true;
                             this.printDoc.theDoc = this.theDoc;
                         }
                         this.printPreviewOn = !this.printPreviewOn;
