@@ -26,20 +26,24 @@ namespace Gallery.Tests
 
         static AppHost()
         {
-            // The program finds its shaders and ui images among the entry assembly's resources;
-            // under the test runner that is the runner, so they are pointed at the Gallery
-            // assembly (as DataTests does) before the form starts.
+            useGalleryData();
+            Thread ui = new Thread(() => { foreach (Action work in uiWork.GetConsumingEnumerable()) work(); });
+            ui.IsBackground = true;
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+        }
+
+        // The program finds its shaders, ui images and texts among the entry assembly's
+        // resources; under the test runner that is the runner, so MyFile is pointed at the
+        // Gallery assembly (before the form starts; MyForm's own classInit is then a no-op)
+        public static void useGalleryData()
+        {
             Type t = typeof(Rendering.Platform.MyFile);
             Rendering.Platform.MyFile.classInit("Renvevik's Gallery", false, false, true);
             BindingFlags f = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
             t.GetField("appAssembly", f).SetValue(null, t.Assembly);
             t.GetField("resourceNames", f).SetValue(null, t.Assembly.GetManifestResourceNames());
             t.GetField("pathActualAppData", f).SetValue(null, @"Source_Data\");
-
-            Thread ui = new Thread(() => { foreach (Action work in uiWork.GetConsumingEnumerable()) work(); });
-            ui.IsBackground = true;
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
         }
 
         // Run a test body on the form's thread, after the program has started

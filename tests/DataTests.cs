@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using OpenTK;
 using OpenTK.Graphics;
 using Rendering.Platform;
@@ -18,14 +17,7 @@ namespace Gallery.Tests
 	{
 		static DataTests()
 		{
-			try { MyFile.classInit("Gallery", false, false, true); } catch { }
-			Assembly gallery = typeof(MyFile).Assembly;
-			Type t = typeof(MyFile);
-			BindingFlags f = BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
-			t.GetField("appAssembly", f).SetValue(null, gallery);
-			t.GetField("resourceNames", f).SetValue(null, gallery.GetManifestResourceNames());
-			t.GetField("embeddedResources", f).SetValue(null, true);
-			t.GetField("pathActualAppData", f).SetValue(null, @"Source_Data\");
+			AppHost.useGalleryData();
 		}
 
 		static string loadText(string path, string name)

@@ -146,6 +146,18 @@ namespace Gallery.Tests
             typeof(AppCore).GetMethod("saveAs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pane, null);
         }
 
+        // A 360 export: confirming its query opens the save dialog, so the query is closed with
+        // Escape and the export saved under the name the dialog would hand back
+        static string exportTo(AppCore pane, string target)
+        {
+            AppEntry.processKeyPress((char)27, 0);
+            AppHost.pump(() => !AppEntry.messageIsActive());
+            chooseSaveName(pane, target);
+            saveWithChosenName(pane);
+            AppHost.pump(() => File.Exists(target) && !saving(pane));
+            return target;
+        }
+
         // Confirm the shown query with Enter, as the keyboard does; wait until it closes, or until
         // the query titled next shows in its place
         static void confirm(string next = null)
@@ -284,13 +296,7 @@ namespace Gallery.Tests
                     Assert.Equal(512, pane.getValuef(AppCmds.ValuesFloat.width360));
                     Assert.Equal(256, pane.getValuef(AppCmds.ValuesFloat.height360));
 
-                    // confirming would ask for the file name: close the query, then take that name
-                    AppEntry.processKeyPress((char)27, 0);
-                    AppHost.pump(() => !AppEntry.messageIsActive());
-                    string target = Path.Combine(folder, "pano [equi].png");
-                    chooseSaveName(pane, target);
-                    saveWithChosenName(pane);
-                    AppHost.pump(() => File.Exists(target) && !saving(pane));
+                    string target = exportTo(pane, Path.Combine(folder, "pano [equi].png"));
 
                     assertPicture(target, MagickFormat.Png, 512, 256, new Point(40, 60), Color.Red, new Point(470, 200), Color.Blue);
                 }
@@ -317,12 +323,7 @@ namespace Gallery.Tests
                     Assert.Equal("Screenshot", messageTitle());
                     pane.setValuef(AppCmds.ValuesFloat.width360, 320);
                     pane.setValuef(AppCmds.ValuesFloat.height360, 200);
-                    AppEntry.processKeyPress((char)27, 0);
-                    AppHost.pump(() => !AppEntry.messageIsActive());
-                    string target = Path.Combine(folder, "pano [screen].png");
-                    chooseSaveName(pane, target);
-                    saveWithChosenName(pane);
-                    AppHost.pump(() => File.Exists(target) && !saving(pane));
+                    string target = exportTo(pane, Path.Combine(folder, "pano [screen].png"));
 
                     // looking at the horizon: sky above, ground below
                     assertPicture(target, MagickFormat.Png, 320, 200, new Point(160, 10), Color.Red, new Point(160, 190), Color.Blue);
@@ -395,13 +396,12 @@ namespace Gallery.Tests
             AppHost.run(() =>
             {
                 AppCore pane = open(halves(AppHost.folderWith(), "paper.png", 200, 100, kGreen, kMagenta));
-                Func<string, object> field = name => typeof(AppCore).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(pane);
                 Action<bool> pageIs = landscape =>
                 {
-                    var paper = (Tools.Platform.MyPrint)field("printDoc");
+                    var paper = (Tools.Platform.MyPrint)field(pane, "printDoc");
                     AppHost.pump(() => !paper.obtainingSpecs && paper.landscape == landscape);
                     AppHost.frames();
-                    var radius = ((App.Doc.DocPage)field("activePage")).unitRadius;
+                    var radius = ((App.Doc.DocPage)field(pane, "activePage")).unitRadius;
                     Assert.Equal(paper.paperSizeX / paper.paperSizeY, radius.x / radius.y, 6);
                     Assert.Equal(landscape, radius.x > radius.y);
                 };
