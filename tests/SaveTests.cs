@@ -336,6 +336,66 @@ namespace Gallery.Tests
             });
         }
 
+        // The box of a colour's pixels: its corner from the picture's middle and its size, in
+        // picture heights
+        static RectangleF box(Bitmap picture, Color color)
+        {
+            int x0 = picture.Width, y0 = picture.Height, x1 = 0, y1 = 0;
+            for (int y = 0; y < picture.Height; y += 2)
+                for (int x = 0; x < picture.Width; x += 2)
+                {
+                    Color c = picture.GetPixel(x, y);
+                    if (Math.Abs(c.R - color.R) + Math.Abs(c.G - color.G) + Math.Abs(c.B - color.B) < 90)
+                    {
+                        x0 = Math.Min(x0, x); y0 = Math.Min(y0, y); x1 = Math.Max(x1, x); y1 = Math.Max(y1, y);
+                    }
+                }
+            float h = picture.Height;
+            return new RectangleF((x0 - picture.Width / 2) / h, (y0 - picture.Height / 2) / h, (x1 - x0) / h, (y1 - y0) / h);
+        }
+
+        [Theory]
+        [InlineData((int)MenuView360.Values.natural)]
+        [InlineData((int)MenuView360.Values.globe)]
+        public void AScreenshotExportFramesTheViewAsTheScreenShowsIt(int view)
+        {
+            AppHost.run(() =>
+            {
+                string folder = AppHost.folderWith(), pano = Path.Combine(folder, "pano.png");
+                using (Bitmap picture = new Bitmap(1024, 512))
+                using (Graphics g = Graphics.FromImage(picture))
+                {
+                    g.Clear(Color.Gray);
+                    g.FillRectangle(Brushes.Yellow, 482, 226, 60, 60);     // ahead, 20 degrees wide and high
+                    picture.Save(pano, ImageFormat.Png);
+                }
+                AppCore pane = open(pano);
+                AppEntry.processCommand(AppCmds.CmdTypes.toggle360Viewing);
+                pane.setValuei(AppCmds.ValuesInt.view360, view);
+                AppHost.pump(() => (double)field(pane, "morphTime360") == 0.0);
+                try
+                {
+                    Bitmap shot = ViewTests.grab("export-" + view);
+                    pane.setValuei(AppCmds.ValuesInt.saveOption, MenuExport360.convertValueToInt(MenuExport360.Values.screenshot));
+                    pane.setValuef(AppCmds.ValuesFloat.width360, 480);
+                    pane.setValuef(AppCmds.ValuesFloat.height360, 270);
+                    using (Bitmap saved = new Bitmap(exportTo(pane, Path.Combine(folder, "pano [screen].png"))))
+                    {
+                        RectangleF drawn = box(shot, Color.Yellow), exported = box(saved, Color.Yellow);
+                        Assert.True(exported.Height > 0.1f, "exported: " + exported);
+                        foreach (float d in new[] { drawn.X - exported.X, drawn.Y - exported.Y, drawn.Width - exported.Width, drawn.Height - exported.Height })
+                            Assert.True(Math.Abs(d) < 0.03f, "drawn " + drawn + ", exported " + exported);
+                    }
+                }
+                finally
+                {
+                    pane.setValuei(AppCmds.ValuesInt.view360, MenuView360.convertValueToInt(MenuView360.Values.natural));
+                    AppEntry.processCommand(AppCmds.CmdTypes.toggle360Viewing);
+                    AppHost.frames();
+                }
+            });
+        }
+
         [Fact]
         public void ASaveThatCannotBeWrittenShowsASaveError()
         {

@@ -176,7 +176,7 @@ namespace Gallery.Tests
 
         // Renders a frame as the form's timer does and reads it back, top row first; kept as
         // /tmp/view-<name>.png
-        static Bitmap grab(string name)
+        internal static Bitmap grab(string name)
         {
             typeof(AppEntry).GetField("numRefreshesNeeded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 1);
             Assert.True(AppEntry.renderFrame());
@@ -483,6 +483,8 @@ namespace Gallery.Tests
                 Assert.True(pane.isViewing360());
                 Assert.Equal(1, pane.getCommandStatus(AppCmds.CmdTypes.toggle360Viewing) & 1);
                 Assert.Equal(MathUV360.equirectangular, sphere.backgroundType);
+                pane.setValuei(AppCmds.ValuesInt.scaleMode, (int)MenuZoom.Values.scale25);
+                settle(() => Math.Abs(view360.chaseScale - 0.25) < 1e-4);
                 Bitmap shot = grab("pano-ahead");
                 AssertColor(Color.Red, at(shot, 0, 0), "ahead");
                 AssertColor(Color.Yellow, at(shot, -400, 0), "to the left");
@@ -509,8 +511,8 @@ namespace Gallery.Tests
                 open360(pano);
                 try
                 {
-                    pane.setValuei(AppCmds.ValuesInt.scaleMode, (int)MenuZoom.Values.scale50);
-                    settle(() => Math.Abs(view360.chaseScale - 0.5) < 1e-4);
+                    pane.setValuei(AppCmds.ValuesInt.scaleMode, (int)MenuZoom.Values.scale25);
+                    settle(() => Math.Abs(view360.chaseScale - 0.25) < 1e-4);
                     Bitmap shot = grab("pano-sky");
                     AssertColor(sky, at(shot, 0, center.y - 20), "straight ahead, at the top of the view");
                     AssertColor(ground, at(shot, 0, 20 - center.y), "straight ahead, at the bottom of the view");
@@ -568,8 +570,8 @@ namespace Gallery.Tests
                 {
                     pane.setValuei(AppCmds.ValuesInt.view360, (int)MenuView360.Values.natural);
                     settle(() => member<double>("morphTime360") == 0.0);
-                    pane.setValuei(AppCmds.ValuesInt.scaleMode, (int)MenuZoom.Values.scale50);
-                    settle(() => Math.Abs(view360.chaseScale - 0.5) < 1e-4);
+                    pane.setValuef(AppCmds.ValuesFloat.zoomScale, 0.1);
+                    settle(() => Math.Abs(view360.chaseScale - 0.1) < 1e-4);
                     AssertColor(Color.Yellow, at(grab("view-natural"), -500, 0), "natural: the whole view is picture");
 
                     pane.setValuei(AppCmds.ValuesInt.view360, (int)MenuView360.Values.elliptical);
@@ -922,9 +924,9 @@ namespace Gallery.Tests
                         pane.setValuei(AppCmds.ValuesInt.viewDir360, (int)dir);
                         settle(() => Math.Abs(view360.chaseAngles.y - (turn < 0 ? 180 : 0)) < 1e-3);
                         Bitmap shot = grab("type-" + type + "-" + dir);
-                        // at 50%, a point k half view heights off the middle looks along (2k, -1)
+                        // at 50%, a point k half view heights off the middle looks along (2k, -3)
                         foreach (var (kx, ky) in new[] { (0.0, 0.0), (0, 0.35), (0, 0.7), (0, -0.35), (0, -0.7), (-0.35, 0), (-1, 0), (0.35, 0), (1, 0) })
-                            AssertColor(world(2 * kx * turn, 2 * ky, -turn), at(shot, kx * center.y, ky * center.y), $"{type}, {dir}, at {kx},{ky}");
+                            AssertColor(world(2 * kx * turn, 2 * ky, -3 * turn), at(shot, kx * center.y, ky * center.y), $"{type}, {dir}, at {kx},{ky}");
                     }
                 }
                 finally { leave360(); }
@@ -1044,7 +1046,8 @@ namespace Gallery.Tests
                     Assert.True(view360.flipHorz);
                     Assert.False(item.flipHorz);
                     Assert.Equal(1, pane.getValueiStatus(AppCmds.ValuesInt.rotation, (int)MenuRotation.Values.flipHorz) & 1);
-                    settle(() => Math.Abs(view360.chaseAngles.z) < 1e-3);
+                    pane.setValuei(AppCmds.ValuesInt.scaleMode, (int)MenuZoom.Values.scale25);
+                    settle(() => Math.Abs(view360.chaseAngles.z) < 1e-3 && Math.Abs(view360.chaseScale - 0.25) < 1e-4);
                     Bitmap shot = grab("pano-flipped");
                     AssertColor(Color.Lime, at(shot, -400, 0), "left, mirrored");
                     AssertColor(Color.Yellow, at(shot, 400, 0), "right, mirrored");
