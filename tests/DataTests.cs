@@ -87,7 +87,7 @@ namespace Gallery.Tests
 			MyString data = new MyString();
 			data.theString = loadText(@"[APP_DATA]\local", name);
 			CmnLocalize localizer = new CmnLocalize(data);
-			localizer.setLanguage("fr", "FR");
+			localizer.setLanguage("fi", "FI");
 			string text = localizer.translate("TEXT");
 			Assert.StartsWith(start, text);
 			Assert.DoesNotContain("\\n", text);

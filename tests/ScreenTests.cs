@@ -225,7 +225,7 @@ namespace Gallery.Tests
         }
 
         [Fact]
-        public void ChoosingALanguageReformatsTheZoomInTheTitleAndEnglishRestoresIt()
+        public void ChoosingALanguageTranslatesTheMenusAndUnitsReformatsTheZoomAndEnglishRestoresIt()
         {
             AppHost.run(() =>
             {
@@ -239,6 +239,8 @@ namespace Gallery.Tests
                 AppHost.pane.setValuei(AppCmds.ValuesInt.language, (int)App.Menus.MenuLanguage.Values.Turkish);
                 AppHost.pump(() => form.Text.EndsWith("| %100"));
                 Assert.Equal((int)App.Menus.MenuLanguage.Values.Turkish, AppHost.pane.getValuei(AppCmds.ValuesInt.language));
+                Assert.Equal("Yardım", App.Menus.MenuOptions.localNames[0]);
+                Assert.Equal("İnç", App.Doc.DocUnits.getUnitName(App.Doc.DocUnits.DocUnit.inch, false));
 
                 AppHost.pane.setValuei(AppCmds.ValuesInt.language, (int)App.Menus.MenuLanguage.Values.English);
                 AppHost.pump(() => form.Text.EndsWith("| 100%"));
