@@ -138,6 +138,29 @@ namespace Gallery.Tests
                 Assert.True(core.readyToQuit(false));
             });
         }
+
+        // Pictures from two folders (a command line or a drop) open as one playlist in the folder
+        // above both, showing the first; Unix paths have no backslash
+        [Fact]
+        public void PicturesFromTwoFoldersOpenInTheFolderAboveBoth()
+        {
+            AppHost.run(() =>
+            {
+                string top = AppHost.folderWith(), x = Path.Combine(top, "a", "x.png"), y = Path.Combine(top, "b", "y.png");
+                Directory.CreateDirectory(Path.GetDirectoryName(x));
+                Directory.CreateDirectory(Path.GetDirectoryName(y));
+                AppHost.writePicture(x);
+                AppHost.writePicture(y);
+                AppCore core = AppHost.pane;
+
+                AppEntry.openFiles(new[] { x, y });
+                AppHost.pump(() => core.thePlaylist.playlistPath == top + "/" && core.thePlaylist.pendingIndex < 0 && core.mediaIsActive());
+                Assert.Equal(new[] { "a/x.png", "b/y.png" }, entries(core));
+
+                AppEntry.processCommand(AppCmds.CmdTypes.stepForward);
+                AppHost.pump(() => core.thePlaylist.activeIndex == 1 && core.mediaIsActive());
+            });
+        }
     }
     /// <summary>
     /// In a process of its own, as it ends the program: Ctrl+Q as MyForm hands it.

@@ -847,7 +847,7 @@ namespace App.Core
                     while (playlistPath.Length != 0 && !fileNames[fileIndex].StartsWith(playlistPath))
                     {
                         string tempString = playlistPath.Substring(0, playlistPath.Length - 1);
-                        int directoryIndex = tempString.LastIndexOf('\\');
+                        int directoryIndex = tempString.LastIndexOfAny(new[] { '\\', '/' });
                         if (directoryIndex < 0)
                         {
                             playlistPath = "";
