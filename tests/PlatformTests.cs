@@ -1,3 +1,5 @@
+using System.Reflection;
+using Microsoft.Win32;
 using Platform;
 using Tools.Platform;
 using Xunit;
@@ -54,6 +56,25 @@ namespace Gallery.Tests
 				Assert.True(Program.fileTypesAreUnassociated());
 				Assert.False(Program.fileTypesAreAssociated());
 				Assert.False(Program.unassociateFileTypes());
+			}
+			finally
+			{
+				Program.unassociateFileTypes();
+			}
+		}
+
+		/// <summary>
+		/// The open command names the program's own file (under Mono the process's main module is
+		/// the runtime).
+		/// </summary>
+		[Fact]
+		public void Association_CommandNamesTheProgram()
+		{
+			try
+			{
+				Program.associateFileTypes();
+				using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Software\Classes\Renvevik.Gallery\shell\open\command"))
+					Assert.Equal("\"" + Assembly.GetEntryAssembly().Location + "\" \"%1\"", key.GetValue(null));
 			}
 			finally
 			{

@@ -39,7 +39,7 @@ namespace Platform {
     public static void classInit () {
       if ( classIsInitialized ) { return; }
       classIsInitialized = true;
-      appPath = Process.GetCurrentProcess ().MainModule.FileName;
+      appPath = System.Reflection.Assembly.GetEntryAssembly ().Location;
       using ( WindowsIdentity identity = WindowsIdentity.GetCurrent () ) {
         userIsAdmin = new WindowsPrincipal ( identity ).IsInRole ( WindowsBuiltInRole.Administrator );
       }
@@ -170,7 +170,7 @@ namespace Platform {
     public static void setAppPath ( string appPath ) {
       classInit ();
       if ( appPath==null || appPath.Length==0 ) {
-        MyFileAssoc.appPath = Process.GetCurrentProcess ().MainModule.FileName;
+        MyFileAssoc.appPath = System.Reflection.Assembly.GetEntryAssembly ().Location;
       } else {
         MyFileAssoc.appPath = appPath;
       }
