@@ -198,6 +198,24 @@ namespace Gallery.Tests
             relaunched.Kill();
         }
 
+        // Applying writes a replaced file anew, so a running copy that maps the old one (here a
+        // second link to it) keeps the old contents
+        [Fact]
+        public void ApplyWritesAReplacedFileAnewAndLeavesTheOldOneToItsHolder()
+        {
+            string app = Path.Combine(work, "app"), zip = Path.Combine(work, "u.zip"), held = Path.Combine(work, "held");
+            Directory.CreateDirectory(app);
+            File.WriteAllText(Path.Combine(app, "a.txt"), "old");
+            Process.Start("ln", "\"" + Path.Combine(app, "a.txt") + "\" \"" + held + "\"").WaitForExit();
+            System.IO.Compression.ZipFile.CreateFromDirectory(SmallBuild(), zip);
+
+            MyZip unzipper = new MyZip();
+            unzipper.beginUnzip(zip, app, MyZipExists.overwrite, false, false);
+            Assert.Equal(MyZipStatus.success, unzipper.status);
+            Assert.Equal("new", File.ReadAllText(Path.Combine(app, "a.txt")));
+            Assert.Equal("old", File.ReadAllText(held));
+        }
+
         static string CommandLine(int pid)
         {
             try { return File.ReadAllText("/proc/" + pid + "/cmdline"); }

@@ -51,7 +51,12 @@ namespace Tools.Platform
                 if (this.existingFiles != MyZipExists.ignore || !System.IO.File.Exists(destinationPath))
                 {
                     if (entry.Name.Length != 0) // Not a directory
+                    {
+                        // Removed first and written anew, so a running copy that maps the old file keeps it
+                        if (this.existingFiles == MyZipExists.overwrite)
+                            System.IO.File.Delete(destinationPath);
                         entry.ExtractToFile(destinationPath, (this.existingFiles == MyZipExists.overwrite));
+                    }
                 }
                 this.numUnzipped += 1;
             }
