@@ -465,5 +465,22 @@ namespace Gallery.Tests
                 AppHost.pane.setValuei(AppCmds.ValuesInt.language, before);
             });
         }
+
+        // Fullscreen covers the screen (under Xvfb no window manager answers a maximize) and
+        // leaving gives back the window's bounds
+        [Fact]
+        public void FullscreenCoversTheScreenAndLeavingGivesBackTheBounds()
+        {
+            AppHost.run(() =>
+            {
+                reset();
+                System.Drawing.Rectangle windowed = form.Bounds;
+
+                key(Keys.F11);
+                Assert.Equal(Screen.FromControl(form).Bounds, form.Bounds);
+                key(Keys.Escape);
+                Assert.Equal(windowed, form.Bounds);
+            });
+        }
     }
 }

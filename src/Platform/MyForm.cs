@@ -101,6 +101,7 @@ namespace Platform
 
 		private FormWindowState fsMemState;
 		private FormBorderStyle fsMemStyle;
+		private System.Drawing.Rectangle fsMemBounds;
 
 		private bool screenSizeChanged;
 		private int windowExtraPosX;
@@ -1236,6 +1237,7 @@ namespace Platform
 				WindowState = FormWindowState.Normal;
 				FormBorderStyle = fsMemStyle;
 				WindowState = fsMemState;
+				if (Environment.OSVersion.Platform == PlatformID.Unix) Bounds = fsMemBounds;
 			}
 
 			else
@@ -1243,13 +1245,17 @@ namespace Platform
 				this.fsFullScreenOn = true;
 				fsMemStyle = FormBorderStyle;
 				fsMemState = WindowState;
+				fsMemBounds = Bounds;
 
 				// We can't apply Maximized from Normal because it gets taxed for the window chrome (12 pixels).
 				// So we drop down to Normal and clear the chrome, before applying Maximized.
 
 				WindowState = FormWindowState.Normal;
 				FormBorderStyle = FormBorderStyle.None;
-				WindowState = FormWindowState.Maximized;
+				// Under X11 Maximized is only a request to a window manager, which may be absent, so
+				// there the form covers the screen itself (and takes back fsMemBounds on leaving).
+				if (Environment.OSVersion.Platform == PlatformID.Unix) Bounds = Screen.FromControl(this).Bounds;
+				else WindowState = FormWindowState.Maximized;
 			}
 
 			// Only user toggles are written to preferences; startup and shutdown pass true.
