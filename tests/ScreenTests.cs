@@ -29,21 +29,16 @@ namespace Gallery.Tests
 
         const BindingFlags kAny = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
-        // Under Mono, Process.Start(url) first looks the URL itself up on PATH as a program (its
-        // fallback to xdg-open never runs), so a stand-in program at <dir>/http:/host/page, with
-        // <dir> on PATH, records each address the program hands over; no browser is started
+        // A stand-in xdg-open, first on PATH, records each address the program hands it; no
+        // browser is started
         static readonly string linkLog = Path.Combine(Path.GetTempPath(), "gallery-links-" + Guid.NewGuid().ToString("N") + ".txt");
 
         static ScreenTests()
         {
             string bin = Path.Combine(Path.GetTempPath(), "gallery-opener-" + Guid.NewGuid().ToString("N"));
-            foreach (string page in new[] { "photo-viewer", "apps" })
-            {
-                string opener = bin + "/http:/www.maker-site.example/" + page;
-                Directory.CreateDirectory(Path.GetDirectoryName(opener));
-                File.WriteAllText(opener, "#!/bin/sh\necho \"$0\" >> '" + linkLog + "'\n");
-                System.Diagnostics.Process.Start("chmod", "+x " + opener).WaitForExit();
-            }
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(bin + "/xdg-open", "#!/bin/sh\necho \"$1\" >> '" + linkLog + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + bin + "/xdg-open").WaitForExit();
             Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 

@@ -297,7 +297,14 @@ namespace Tools.Platform
         public static bool launchURL(string url)
         {
             MySystem.fullScreenAction(1);
-            try { System.Diagnostics.Process.Start(url); }
+            // Mono's Process.Start(url) runs the address as a program; Unix opens it with xdg-open
+            try
+            {
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdg-open", "\"" + url + "\"") { UseShellExecute = false });
+                else
+                    System.Diagnostics.Process.Start(url);
+            }
             catch { return false; }
             return true;
         }
