@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using ImageMagick;
 using OpenTK.Graphics.OpenGL;
@@ -128,6 +129,28 @@ namespace Gallery.Tests
                 Assert.Equal(16u, back.Width);
                 Assert.Equal(12u, back.Height);
             }
+        }
+
+        // Pictures loading side by side check their PNG chunks' CRCs at once: each thread must
+        // see the whole table, never one another thread is still filling.
+        [Fact]
+        public void PngCrcHoldsOnSixThreadsAtOnce()
+        {
+            var png = new MemoryStream();
+            using (var bmp = new Bitmap(16, 12)) bmp.Save(png, ImageFormat.Png);
+            png.Position = 8;
+            var ihdr = new PngChunk(png);
+            int wrong = 0;
+            for (int run = 0; run < 200; run++)
+            {
+                typeof(PngChunk).GetField("crcTable", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                var start = new Barrier(6);
+                var threads = new Thread[6];
+                for (int i = 0; i < 6; i++)
+                    (threads[i] = new Thread(() => { start.SignalAndWait(); if (!ihdr.verifyCRC()) Interlocked.Increment(ref wrong); })).Start();
+                foreach (var t in threads) t.Join();
+            }
+            Assert.Equal(0, wrong);
         }
     }
 

@@ -259,7 +259,7 @@ namespace Rendering.FileIO
 		{
 			if (crcTable == null)
 			{
-				crcTable = new uint[256];
+				uint[] table = new uint[256];
 				for (uint n = 0; n < 256; n++)
 				{
 					uint c = n;
@@ -274,8 +274,9 @@ namespace Rendering.FileIO
 							c = c >> 1;
 						}
 					}
-					crcTable[n] = c;
+					table[n] = c;
 				}
+				crcTable = table;
 			}
 
 			uint v = crc ^ 0xffffffff;
