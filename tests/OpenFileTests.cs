@@ -5,6 +5,7 @@ using System.Threading;
 using System.Windows.Forms;
 
 using App.Core;
+using Rendering.Core;
 using Rendering.Platform;
 using Xunit;
 
@@ -75,6 +76,43 @@ namespace Gallery.Tests
                 Application.DoEvents();
 
                 Assert.Equal(new[] { "a.png", "b.png", "c.png" }, entries(core));
+            });
+        }
+
+        [Fact]
+        public void TheShownPictureOverwrittenWithAnotherSizeTakesItsNewSize()
+        {
+            AppHost.run(() =>
+            {
+                string folder = AppHost.folderWith("a.png");
+                AppCore core = open(folder);
+                App.Doc.DocItem item = (App.Doc.DocItem)typeof(AppCore).GetField("activeItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(core);
+                AppHost.pump(() => item.textureIsReady(false));
+
+                using (System.Drawing.Bitmap picture = new System.Drawing.Bitmap(2, 8))
+                    picture.Save(Path.Combine(folder, "a.png"), System.Drawing.Imaging.ImageFormat.Png);
+                AppHost.pump(() => CoreTextures.getTexture(item.textureIndex)?.specWidth == 2);
+                AppHost.frames();
+
+                Assert.Equal(8, item.textureHeight);
+            });
+        }
+
+        // As editors save: a new file renamed onto the listed name, then d.png marks the end
+        [Fact]
+        public void AFileRenamedOntoAListedNameIsListedOnce()
+        {
+            AppHost.run(() =>
+            {
+                string folder = AppHost.folderWith("a.png", "c.png");
+                AppCore core = open(folder);
+
+                AppHost.writePicture(Path.Combine(folder, "c.png.tmp"));
+                System.Diagnostics.Process.Start("mv", "-f " + folder + "/c.png.tmp " + folder + "/c.png").WaitForExit();
+                AppHost.writePicture(Path.Combine(folder, "d.png"));
+                AppHost.pump(() => core.thePlaylist.convertFileNameToIndex("d.png") >= 0);
+
+                Assert.Equal(new[] { "a.png", "c.png", "d.png" }, entries(core));
             });
         }
 

@@ -154,13 +154,16 @@ namespace App.Core
                         thePlaylist.removeEntry(index, 0);
                     else if (change.isFolder)
                         thePlaylist.renameChildFolder(thePlaylist.convertFolderNameToIndex(change.oldName), change.name);
-                    else if (AppPlaylist.isSupportedFile(change.name))
+                    else if (thePlaylist.convertFileNameToIndex(change.name) < 0 && AppPlaylist.isSupportedFile(change.name))
                         thePlaylist.addEntry(change.name);
                     break;
                 case WatcherChangeTypes.Changed:
                     // The new contents have to be read again.
                     if (wasActive)
+                    {
                         CoreTextures.unloadTexture(activeItem.textureIndex);
+                        activeItem.setTexture(-1);
+                    }
                     break;
             }
             if (wasActive && reloadActive)
