@@ -224,6 +224,29 @@ namespace Gallery.Tests
             });
         }
 
+        // The title screen's drive list holds two names a drive; the receiving pane takes them all
+        [Fact]
+        public void DraggingTheTitleScreenIntoAPaneWithAPictureShowsItsDrives()
+        {
+            AppHost.run(() =>
+            {
+                reset();
+                AppHost.pane.setValuei(AppCmds.ValuesInt.numInstances, 2);
+                AppCore left = pane(0), right = pane(1);
+                left.openFile("");
+                drop(AppHost.folderWith("b.png"), width * 0.75, height * 0.5, right);
+
+                mouse("Move", width * 0.25, height * 0.5);
+                mouse("Down", width * 0.25, height * 0.5);
+                mouse("Move", width * 0.75, height * 0.5);
+                mouse("Up", width * 0.75, height * 0.5);
+
+                AppHost.pump(() => right.showingTopLevel());
+                Assert.Equal(left.thePlaylist.childrenNames, right.thePlaylist.childrenNames);
+                reset();
+            });
+        }
+
         [Fact]
         public void ChoosingALanguageReformatsTheZoomInTheTitleAndEnglishRestoresIt()
         {

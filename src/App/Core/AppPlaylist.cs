@@ -446,8 +446,8 @@ namespace App.Core
                 parentNames[i] = target.parentNames[i];
                 parentNamesFull[i] = target.parentNamesFull[i];
             }
-            childrenNames = new string[numChildren];
-            for (int i = 0; i < numChildren; i++)
+            childrenNames = new string[target.childrenNames.Length];
+            for (int i = 0; i < childrenNames.Length; i++)
             {
                 childrenNames[i] = target.childrenNames[i];
             }
