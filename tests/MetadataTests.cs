@@ -202,5 +202,31 @@ namespace Gallery.Tests
             }
             finally { File.Delete(path); }
         }
+
+        // A JPEG's APP13 IPTC block ("Photoshop 3.0", one 8BIM resource holding City = Bergen)
+        // behind its segment length, whose low byte lenLow is the byte before the header
+        static string app13(char lenLow) => "\u00FF\u00ED\0" + lenLow + "Photoshop 3.0\08BIM\u0004\u0004\0\0\0\0\0\u000B\u001C\u0002\u005A\0\u0006Bergen";
+
+        static MyExifData extract(string file, bool findEXIF)
+        {
+            var exifData = new MyExifData();
+            exifData.extractMetadata(new MemoryStream(Encoding.GetEncoding(28591).GetBytes(file)), findEXIF, true, true);
+            return exifData;
+        }
+
+        // No EXIF: the EXIF pass reads on to the end, and the XMP and IPTC search starts over
+        [Fact]
+        public void XmpAndIptcAreFoundInAFileWithoutExif()
+        {
+            MyExifData exifData = extract("\u00FF\u00D8\u00FF\u00E1\0\u0040<?xpacket begin='' id='W5M0MpCehiHzreSzNTczkc9d'?><x/><?xpacket end='w'?>" + app13('\u0030'), true);
+            Assert.NotNull(exifData.xmpStringXML);
+            Assert.NotNull(exifData.iptcBytes);
+        }
+
+        [Fact]
+        public void IptcIsFoundWhenTheSegmentLengthEndsInP()
+        {
+            Assert.Equal(11, extract(app13('P'), false).iptcBytes?.Length);
+        }
     }
 }

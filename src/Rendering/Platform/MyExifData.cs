@@ -564,7 +564,7 @@ namespace Rendering.Platform {
                                 // remember where a possible xmp string begins
                                 tFileOffset = dataRead-1;
                             }
-                            strNumFound[k] = 0;
+                            strNumFound[k] = (readData == searchStrs[k][0]) ? 1 : 0;
                             continue;
                         }
                     }
@@ -681,6 +681,7 @@ namespace Rendering.Platform {
             }
             if (findXMP || findIPTC) {
                 // find any reamining XMP or IPTC data.
+                fileStream.Seek(0, SeekOrigin.Begin);
                 while(extractMetadata(fileStream, findXMP, findIPTC)) { 
                     hasSomething = true;
                 };
