@@ -418,6 +418,30 @@ namespace Gallery.Tests
             });
         }
 
+        // Landscape refits the picture within the margins even when the printer's specs arrive
+        // before toggleLandscape reads the paper (forced: the paper is read again once they have)
+        [Fact]
+        public void LandscapeRefitsThePictureWhenTheSpecsArriveFirst()
+        {
+            AppHost.run(() =>
+            {
+                AppCore pane = open(halves(AppHost.folderWith(), "turn.png", 200, 100, kGreen, kMagenta));
+                AppEntry.processKeyPress((char)16, kControl);
+                AppHost.pump(() => pane.printPreviewActive() && !pane.gettingPrintSpecs);
+
+                AppEntry.processCommand(AppCmds.CmdTypes.toggleLandscape);
+                System.Threading.SpinWait.SpinUntil(() => !((Tools.Platform.MyPrint)field(pane, "printDoc")).obtainingSpecs, 30000);
+                typeof(AppCore).GetMethod("obtainPaperSpecs", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pane, null);
+                AppHost.pump(() => !pane.gettingPrintSpecs);
+
+                Assert.Equal(App.Menus.MenuPictureSize.Values.fitInMargins, item(pane).getPictureSize());
+                AppEntry.processCommand(AppCmds.CmdTypes.toggleLandscape);
+                AppHost.pump(() => !pane.gettingPrintSpecs);
+                AppEntry.processKeyPress((char)16, kControl);
+                AppHost.pump(() => !pane.printPreviewActive());
+            });
+        }
+
         [Fact]
         public void MetadataPanesShowEachBlockAndCopyPutsTheShownOneOnTheClipboard()
         {

@@ -611,18 +611,12 @@ namespace App.Core
 
             if (gettingPrintSpecs == false)
             {
-                double oldUnitRadiusX = activePage.unitRadius.x;
-                double oldUnitRadiusY = activePage.unitRadius.y;
-
                 obtainPaperSpecs();
 
-                // A changed paper size always re-applies the pending auto-fit. Otherwise only the
-                // page-relative fits are re-applied. Afterwards the pending fit is reset to
-                // custom.
-                if ((oldUnitRadiusX != activePage.unitRadius.x) || (oldUnitRadiusY != activePage.unitRadius.y))
-                    activeItem.setPictureSize(printAutoFit);
-                else if ((printAutoFit == MenuPictureSize.Values.fitInPage) || (printAutoFit == MenuPictureSize.Values.fillPage))
-                    activeItem.setPictureSize(printAutoFit);
+                // The pending auto-fit is re-applied to the paper just read, even when the paper
+                // was read before (toggleLandscape reads it too, and the fetch may have ended by
+                // then). Afterwards the pending fit is reset to custom.
+                activeItem.setPictureSize(printAutoFit);
 
                 printAutoFit = MenuPictureSize.Values.custom;
             }
