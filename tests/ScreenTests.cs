@@ -150,6 +150,8 @@ namespace Gallery.Tests
 
         static string linksOpened() => File.Exists(linkLog) ? File.ReadAllText(linkLog) : "";
 
+        // Fullscreen covers the screen (under Xvfb no window manager answers a maximize) and
+        // leaving gives back the window's bounds
         [Fact]
         public void F11TakesTheFormFullscreenWithoutBorderAndBack()
         {
@@ -157,16 +159,19 @@ namespace Gallery.Tests
             {
                 reset();
                 FormBorderStyle windowed = form.FormBorderStyle;
+                System.Drawing.Rectangle bounds = form.Bounds;
 
                 key(Keys.F11);
                 Assert.True(form.fsFullScreenOn);
                 Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
+                Assert.Equal(Screen.FromControl(form).Bounds, form.Bounds);
                 Assert.Equal(form.Size, form.ClientSize);
                 Assert.Equal(1, AppHost.pane.getValuei(AppCmds.ValuesInt.fullScreen));
 
                 key(Keys.F11);
                 Assert.False(form.fsFullScreenOn);
                 Assert.Equal(windowed, form.FormBorderStyle);
+                Assert.Equal(bounds, form.Bounds);
                 Assert.Equal(0, AppHost.pane.getValuei(AppCmds.ValuesInt.fullScreen));
             });
         }
@@ -483,23 +488,6 @@ namespace Gallery.Tests
                 AppHost.pane.setValuei(AppCmds.ValuesInt.language, App.Menus.MenuLanguage.kNumValues);
                 Assert.Equal(simplified, AppHost.pane.getValuei(AppCmds.ValuesInt.language));
                 AppHost.pane.setValuei(AppCmds.ValuesInt.language, before);
-            });
-        }
-
-        // Fullscreen covers the screen (under Xvfb no window manager answers a maximize) and
-        // leaving gives back the window's bounds
-        [Fact]
-        public void FullscreenCoversTheScreenAndLeavingGivesBackTheBounds()
-        {
-            AppHost.run(() =>
-            {
-                reset();
-                System.Drawing.Rectangle windowed = form.Bounds;
-
-                key(Keys.F11);
-                Assert.Equal(Screen.FromControl(form).Bounds, form.Bounds);
-                key(Keys.Escape);
-                Assert.Equal(windowed, form.Bounds);
             });
         }
     }
