@@ -81,6 +81,15 @@ namespace Gallery.Tests
             AppHost.frames();
         }
 
+        // A left-button drag from the middle of the left pane into the right one
+        static void dragLeftPaneIntoRight()
+        {
+            mouse("Move", width * 0.25, height * 0.5);
+            mouse("Down", width * 0.25, height * 0.5);
+            mouse("Move", width * 0.75, height * 0.5);
+            mouse("Up", width * 0.75, height * 0.5);
+        }
+
         static double width => glControl.Width;
         static double height => glControl.Height - 1;
 
@@ -213,10 +222,7 @@ namespace Gallery.Tests
                 drop(dragged, width * 0.25, height * 0.5, left);
                 drop(other, width * 0.75, height * 0.5, right);
 
-                mouse("Move", width * 0.25, height * 0.5);
-                mouse("Down", width * 0.25, height * 0.5);
-                mouse("Move", width * 0.75, height * 0.5);
-                mouse("Up", width * 0.75, height * 0.5);
+                dragLeftPaneIntoRight();
 
                 AppHost.pump(() => right.thePlaylist.playlistPath == dragged && right.mediaIsActive());
                 Assert.Equal(dragged, left.thePlaylist.playlistPath);
@@ -236,10 +242,7 @@ namespace Gallery.Tests
                 left.openFile("");
                 drop(AppHost.folderWith("b.png"), width * 0.75, height * 0.5, right);
 
-                mouse("Move", width * 0.25, height * 0.5);
-                mouse("Down", width * 0.25, height * 0.5);
-                mouse("Move", width * 0.75, height * 0.5);
-                mouse("Up", width * 0.75, height * 0.5);
+                dragLeftPaneIntoRight();
 
                 AppHost.pump(() => right.showingTopLevel());
                 Assert.Equal(left.thePlaylist.childrenNames, right.thePlaylist.childrenNames);
