@@ -1168,8 +1168,8 @@ namespace App.Arcade
             tempCylinder.offset(lenLineBit / 2.0 + offsetDot, arcadeInsetHeight, 0.0);
             arcadeShape.merge(tempCylinder, true);
 
-            // Each addShape here receives arcadeShape again. Later merges append to the same
-            // shape, so each later group contains every piece added before it.
+            // addShape takes over arcadeShape's arrays and leaves it empty, so each group holds
+            // only the pieces merged since the previous addShape.
             arcadeGroup = theModel.addShape(arcadeShape, 0, -1);
             theModel.groupArray[arcadeGroup].materialIndex = 1;
 
@@ -1310,8 +1310,8 @@ namespace App.Arcade
             {
                 for (int i = 0; i < this.modelGlow.numMaterials; i++)
                 {
-                    // This replaces the glow material's 0.75 alpha with opacity on every frame.
-                    this.modelGlow.materialArray[i].materialAlpha = opacity;
+                    // This scales the glow material's 0.75 alpha by opacity on every frame.
+                    this.modelGlow.materialArray[i].materialAlpha = 0.75f * opacity;
                 }
                 this.modelGlow.render(renderEngine);
             }
