@@ -358,6 +358,7 @@ namespace App.Core
             renderEngine = new CoreRender(false);
             renderEngine.setNearPlane(3.0f);
             renderEngine.activeCamera = new CoreCamera();
+            createOffscreen();
             applyBounds();
 
             MdlText.classInit();
