@@ -215,8 +215,8 @@ namespace App.Core
         private void taskAddSubDirs()
         {
             // The top level lists drives, not a folder, so there is nothing to scan;
-            // scanInProgress is left as set by beginFileScan.
-            if (isTopLevel) { return; }
+            // scanInProgress is cleared so endFileScan can finish.
+            if (isTopLevel) { scanInProgress = false; return; }
             scanInProgress = true;
             scanHasBegun = true;
 
@@ -330,21 +330,22 @@ namespace App.Core
                 {
                     for (int suffixID2 = 0; suffixID2 < numFaces; suffixID2++)
                     {
-                        bool suffixFound = simpleFileNames[playlistIndex].EndsWith(kCubeSimpleSuffixes[suffixID][suffixID2]);
+                        string matchedSuffix = kCubeSimpleSuffixes[suffixID][suffixID2];
+                        bool suffixFound = simpleFileNames[playlistIndex].EndsWith(matchedSuffix);
                         // The first row also accepts the alternate words up, down, forward and
                         // behind for top, bottom, front and back.
                         if (!suffixFound && suffixID == 0)  //REF: right, left, top, bottom, front, behind
                         {
-                            if (suffixID2 == 2) { suffixFound = simpleFileNames[playlistIndex].EndsWith("up"); }
-                            else if (suffixID2 == 3) { suffixFound = simpleFileNames[playlistIndex].EndsWith("down"); }
-                            else if (suffixID2 == 4) { suffixFound = simpleFileNames[playlistIndex].EndsWith("forward"); }
-                            else if (suffixID2 == 5) { suffixFound = simpleFileNames[playlistIndex].EndsWith("behind"); }
+                            if (suffixID2 == 2) { matchedSuffix = "up"; suffixFound = simpleFileNames[playlistIndex].EndsWith(matchedSuffix); }
+                            else if (suffixID2 == 3) { matchedSuffix = "down"; suffixFound = simpleFileNames[playlistIndex].EndsWith(matchedSuffix); }
+                            else if (suffixID2 == 4) { matchedSuffix = "forward"; suffixFound = simpleFileNames[playlistIndex].EndsWith(matchedSuffix); }
+                            else if (suffixID2 == 5) { matchedSuffix = "behind"; suffixFound = simpleFileNames[playlistIndex].EndsWith(matchedSuffix); }
                         }
                         if (!suffixFound) { continue; }
                         fileIndexes[suffixID2] = playlistIndex;
                         // Strips the matched suffix to get the shared stem, e.g. "skyposx" with
                         // "posx" gives "sky", then "skynegx" and so on are looked up.
-                        string simpleFileName2 = simpleFileNames[playlistIndex].Substring(0, simpleFileNames[playlistIndex].Length - kCubeSimpleSuffixes[suffixID][suffixID2].Length);
+                        string simpleFileName2 = simpleFileNames[playlistIndex].Substring(0, simpleFileNames[playlistIndex].Length - matchedSuffix.Length);
                         allFound = true;
                         for (int suffixID3 = 0; suffixID3 < numFaces; suffixID3++)
                         {
@@ -606,6 +607,8 @@ namespace App.Core
             while (scanHasBegun && scanInProgress) { scanAbort = true; }
             scanHasBegun = false;
             scanAbort = false;
+            scanFiles = new string[] { };
+            scanNumFiles = 0;
 
             // The queued animation name gets a one-entry list with no folder reading; other state
             // such as children and parents is left as it was.
@@ -786,6 +789,8 @@ namespace App.Core
             while (scanHasBegun && scanInProgress) { scanAbort = true; }
             scanHasBegun = false;
             scanAbort = false;
+            scanFiles = new string[] { };
+            scanNumFiles = 0;
 
             isTopLevel = false;
             isAnimCreation = false;
@@ -1074,15 +1079,15 @@ namespace App.Core
                 }
             }
             fileNames[index] = fileName;
-            // The new entry gets original position index, which is not renumbered against existing
-            // preShuffleIndex values, so positions may repeat.
+            // The new entry gets original position index; existing original positions at or
+            // above it move up by one so positions stay unique.
             preShuffleIndex[index] = index;
             if (index < numEntries)
             {
                 for (int i = index; i < numEntries; i++)
                 {
                     fileNames[i + 1] = tempFileNames[i];
-                    preShuffleIndex[i + 1] = tempPreShuffleIndex[i];
+                    preShuffleIndex[i + 1] = tempPreShuffleIndex[i] >= index ? tempPreShuffleIndex[i] + 1 : tempPreShuffleIndex[i];
                 }
             }
             numEntries++;
