@@ -62,7 +62,7 @@ internal static class MenuRotation
 	}
 
 	public static readonly String[] kIdentifiers = {
-		"normal", "clockwise_90", "counter_clockwise_90", "_", "flip_horz", "flip_vert", "num_values"
+		"normal", "clockwise_90", "counter_clockwise_90", "upside_down", "_", "flip_horz", "flip_vert", "num_values"
 	};
 
 	public static readonly String[] localNames = new String[kNumValues];
