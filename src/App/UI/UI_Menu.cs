@@ -1881,7 +1881,10 @@ namespace App.UI
                                     order = menuItems[sorted1].modelSecondary.textString.CompareTo(menuItems[sorted2].modelSecondary.textString);
                                 }
                             if (order > 0)
+                                {
                                 swapMenuItems(sorted1, sorted2);
+                                preferSecondary1 = (menuItems[sorted1].modelSecondary != null && !menuItems[sorted1].modelSecondary.textIsEmpty());
+                                }
                             }
                         }
                     }
