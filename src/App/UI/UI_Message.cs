@@ -854,6 +854,8 @@ namespace App.UI
 
         public bool processMouseWheel(double wheelDeltaY, double touchX, double touchY, bool modifier)
         {
+            if (!active) { return false; }
+
             for (int a = 0; a < numUserControls; a++)
             {
                 if (userControls[a].processMouseWheel(wheelDeltaY, touchX, touchY, modifier)) { return true; }
