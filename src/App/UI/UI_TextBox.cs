@@ -424,7 +424,10 @@ namespace App.UI {
 			if(boxText==null || boxText.Length==0) return;
 			if(!boxText.Contains(oldText)) return;
 			boxText=boxText.Replace(oldText,newText);
-			if(textModel!=null) textModel.setText(boxText);
+			if(textModel!=null) {
+				textModel.setText(boxText);
+				updateDimensions();
+			}
 		}
 		public void scrollToTop() {
 			scrollOffset=-scrollRadius;
