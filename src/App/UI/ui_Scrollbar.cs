@@ -112,11 +112,11 @@ namespace App.UI {
 			// Preliminary thumb size:
 			double scrollBounds = this.boundsMax - this.boundsMin;
 			double scrollRange = this.scrollMax - this.scrollMin;
-			// Thumb sizing treats fullRadiusY*2 as the visible span in both orientations, so
+			// Thumb sizing treats the bar's full length along its axis as the visible span, so
 			// viewDimens is that span plus the scrollable range and thumbRatio maps content units
 			// to track units. Example: bounds 100, span 200, range 300 gives ratio 0.2 and radius
 			// 20.
-			double viewDimens = this.fullRadiusY * 2.0 + scrollRange;
+			double viewDimens = (this.isVertical ? this.fullRadiusY : this.fullRadiusX) * 2.0 + scrollRange;
 			double thumbRatio = scrollBounds / viewDimens;
 			// viewDimens minus scrollRange is just the visible span, so the thumb covers the
 			// visible share of the track; with a zero range it fills the whole track.
