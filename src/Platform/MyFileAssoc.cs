@@ -52,7 +52,7 @@ namespace Platform {
     private static bool setKeyValue ( string keyPath, string name, string value ) {               // name=null targets the unnamed default value.
       if ( readOnlyMode ) {
         using ( RegistryKey key = Registry.CurrentUser.OpenSubKey ( keyPath ) ) {       // Errors return null.
-          if ( key!=null && key.GetValue ( name ) as string!=value ) { return true; }
+          if ( ( key==null ? null : key.GetValue ( name ) as string )!=value ) { return true; }
         }
         return false;
       }
