@@ -841,8 +841,11 @@ namespace Platform
 		private void glControl1_KeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 			// Enter, Backspace, Tab and Escape are dropped here, because KeyDown already forwards
-			// them through convertKey.
-			if (e.KeyChar == '\r' || e.KeyChar == '\b' || e.KeyChar == '\t' || e.KeyChar == '\u001B')
+			// them through convertKey. Other control codes (Ctrl+letter) equal the special key
+			// codes (Ctrl+A is Home, Ctrl+C Enter, Ctrl+K Page Up) and are dropped too, except
+			// Ctrl+P, Ctrl+Q and Ctrl+S, which AppCore reads as its shortcuts.
+			if (e.KeyChar == '\r' || e.KeyChar == '\b' || e.KeyChar == '\t' || e.KeyChar == '\u001B' ||
+				(e.KeyChar < ' ' && e.KeyChar != '\u0010' && e.KeyChar != '\u0011' && e.KeyChar != '\u0013'))
 			{
 				// Forget these keypresses (if we want to accept keyboard events in the
 				// future we'll have to figure out how to distinguish alt + ASCII
@@ -1091,10 +1094,10 @@ namespace Platform
 
 		private void glControl1_DragDrop(object sender, DragEventArgs e)
 		{
-			// Drop coordinates arrive in screen space and are converted the same way as the wheel
-			// position.
-			var mouseX = getScreenX(e.X - this.glControl1.Bounds.X);
-			var mouseY = getScreenY(e.Y - this.glControl1.Bounds.Y);
+			// Drop coordinates arrive in screen space and are converted to control client space.
+			var dropPoint = this.glControl1.PointToClient(new System.Drawing.Point(e.X, e.Y));
+			var mouseX = getScreenX(dropPoint.X);
+			var mouseY = getScreenY(dropPoint.Y);
 			AppEntry.openFiles((string[])e.Data.GetData(DataFormats.FileDrop), mouseX, mouseY);
 		}
 
