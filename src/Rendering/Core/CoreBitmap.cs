@@ -48,19 +48,19 @@ namespace Rendering.Core {
 			}
 
 			/// <summary>
-			/// Used when alpha is removed: channels that came before alpha move down one slot. For
+			/// Used when alpha is removed: channels that came after alpha move down one slot. For
 			/// BGRA-like (1,2,3,0) this gives (0,1,2,3).
 			/// </summary>
 			public void moveAlphaToEnd() {
 				// Nothing is changed if alpha is already the last byte.
 				if (indexA<3) {
-					if (indexR<indexA) {
+					if (indexR>indexA) {
 						indexR--;
 					}
-					if (indexG<indexA) {
+					if (indexG>indexA) {
 						indexG--;
 					}
-					if (indexB<indexA) {
+					if (indexB>indexA) {
 						indexB--;
 					}
 					indexA =3;
