@@ -517,17 +517,16 @@ namespace Rendering.Core
             }
             if (sidesGood == kNumSides)
             {
+                // Each face is copied to its recorded place in a new array, so faces already
+                // placed are never moved again.
+                MyBitmap[] arranged = new MyBitmap[kNumSides];
                 for (int n = 0; n < kNumSides; n++)
                 {
-                    // Each swap moves a face to its recorded place. Because the swap also moves
-                    // sideIndexFromFile out of step with the array, later steps use the original
-                    // indices.
-                    if (n != sideIndexFromFile[n])
-                    {
-                        MyBitmap tempMap = cubemaps[n];
-                        cubemaps[n] = cubemaps[sideIndexFromFile[n]];
-                        cubemaps[sideIndexFromFile[n]] = tempMap;
-                    }
+                    arranged[sideIndexFromFile[n]] = cubemaps[n];
+                }
+                for (int n = 0; n < kNumSides; n++)
+                {
+                    cubemaps[n] = arranged[n];
                 }
                 return;
             }
