@@ -186,9 +186,9 @@ namespace Rendering.Core {
 		public void update120th() {
 			this.one120th.activeCamera = this.activeCamera;
 			this.one120th.activeLights = this.activeLights;
-			this.one120th.currentTime = this.currentTime;
-			this.one120th.previousTime = this.currentTime - k120th;
-			this.one120th.clockTime = this.clockTime;
+			this.one120th.currentTime = this.currentTime - k120th;
+			this.one120th.previousTime = this.previousTime - k120th;
+			this.one120th.clockTime = this.clockTime - k120th;
 			this.one120th.paused = this.paused;
 			this.one120th.audioMuted = this.audioMuted;
 			this.one120th.hideHUD = this.hideHUD;
