@@ -40,11 +40,14 @@ namespace Rendering.FileIO {
 			// clean up file text
 
 			theFile.fileText=theFile.fileText.Replace("\r\n","\n");
+			theFile.fileText=theFile.fileText.Replace("\n"," ");
 			theFile.fileText=theFile.fileText.Replace("\t"," ");
 			// Collapsing runs of spaces lets every number list be split on a single space.
 			while(theFile.fileText.Contains("  ")) {
 				theFile.fileText=theFile.fileText.Replace("  "," ");
 			}
+			theFile.fileText=theFile.fileText.Replace("> ",">");
+			theFile.fileText=theFile.fileText.Replace(" <","<");
 			// Lower-casing makes tag, semantic and id matching case-insensitive, so ids are
 			// compared in lower case too.
 			string txt=theFile.fileText.ToLower();
