@@ -332,11 +332,13 @@ namespace Rendering.FileIO
                     return false;
                 }
 
-                // A leading byte below 2 is skipped as a marker rather than kept as text; the byte
-                // count is not reduced for it, so the advance below goes one byte past that
-                // string.
-                if (taskFile.fileBytes[byteIndex] < 2) {
+                // A length of 128 to 255 is written as two bytes, the second being 1; that byte
+                // is skipped and is not part of the count, so the bounds are checked again.
+                if ((numBytesAlloc >= 128) && (taskFile.fileBytes[byteIndex] < 2)) {
                     ++byteIndex;
+                    if ((byteIndex + numBytesAlloc) > numBytes) {
+                        return false;
+                    }
                 }
 
                 tokenArray[0] = UniText.convertBytes_to_UTF8(taskFile.fileBytes, byteIndex, numBytesAlloc, makeUniversal);
@@ -377,6 +379,9 @@ namespace Rendering.FileIO
                             // so the real parse starts again at byte 0.
                             readValueIntArray(1);
                             byteIndex -= 4;
+                            if (kIsBigEndian && (numBytes >= 4)) {
+                                Array.Reverse(taskFile.fileBytes, 0, 4);
+                            }
 
                             // A metaball file is recognised but not parsed; keepLoading stays
                             // false, so no bones or groups are read.
