@@ -463,9 +463,9 @@ namespace Rendering.FileIO
 						{
 							mesh.uvArray[mesh.numUVs++] = this.tokenFloatArray[0];
 							mesh.uvArray[mesh.numUVs++] = -this.tokenFloatArray[1];
-							if (numExtra > 0)
+							for (int extraI = 0; okay && extraI < numExtra; extraI++)
 							{
-								if (!this.readValueFloatArray(numExtra))
+								if (!this.readValueFloatArray(4))
 								{
 									okay = false;
 								}
