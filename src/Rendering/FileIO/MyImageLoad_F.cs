@@ -96,7 +96,9 @@ namespace Rendering.FileIO
 			byte[] result;
 			using (MemoryStream ms = new MemoryStream(buffer, index, count))
 			{
-				using (System.IO.Compression.GZipStream deflateStream = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Decompress))
+				ms.ReadByte();
+				ms.ReadByte();
+				using (System.IO.Compression.DeflateStream deflateStream = new System.IO.Compression.DeflateStream(ms, System.IO.Compression.CompressionMode.Decompress))
 				{
 					using (MemoryStream outStream = new MemoryStream())
 					{
@@ -570,6 +572,7 @@ namespace Rendering.FileIO
 		public PngImage(Stream theStream, bool ignoreAnimation)
 		{
 			numChunks = 0;
+			exifChunk = -1;
 			numAllocated = 16;
 			theChunks = new PngChunk[numAllocated];
 			acTL_Index = -1;
@@ -581,6 +584,7 @@ namespace Rendering.FileIO
 		public PngImage(string fileName, bool ignoreAnimation)
 		{
 			numChunks = 0;
+			exifChunk = -1;
 			numAllocated = 16;
 			theChunks = new PngChunk[numAllocated];
 			acTL_Index = -1;
