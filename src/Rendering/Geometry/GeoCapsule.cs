@@ -275,7 +275,7 @@ namespace Rendering.Geometry
       bool allIn = true;
 
       MathVec3 point = new MathVec3();
-      for (int i = 0; i < 7; i++)
+      for (int i = 0; i < 8; i++)
       {
         box.getCorner(point, i);
 
