@@ -178,7 +178,7 @@ namespace Rendering.Geometry {
 				}
 
 			// tangent to normal
-			if ( this.plane.normal.x < this.plane.normal.y ) {
+			if ( Math.Abs( this.plane.normal.x ) < Math.Abs( this.plane.normal.y ) ) {
 				ppx = 0.0;
 				ppy = this.plane.normal.z;
 				ppz = - this.plane.normal.y;
