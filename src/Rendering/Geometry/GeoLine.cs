@@ -460,22 +460,25 @@ namespace Rendering.Geometry
         }
 
         /// <summary>
-        /// Only the two end vectors are changed here. length, lengthSquared and lineRay are not
-        /// recomputed.
+        /// The two end vectors are changed here. length, lengthSquared and lineRay are then
+        /// recomputed from them.
         /// </summary>
         public void transformViaMatrix4(MathMat4 matrix) {
             matrix.multiplyVector3(this.loc1);
             matrix.multiplyVector3(this.loc2);
+            this.updateCached();
         }
 
         public void transformViaMatrix3(MathMat3 matrix) {
             matrix.multiplyVector3(this.loc1);
             matrix.multiplyVector3(this.loc2);
+            this.updateCached();
         }
 
         public void transformViaQuat(MathQuat quat) {
             quat.rotateVector(this.loc1);
             quat.rotateVector(this.loc2);
+            this.updateCached();
         }
 
         /// <summary>
@@ -498,6 +501,7 @@ namespace Rendering.Geometry
             this.loc2.x += anchor.x;
             this.loc2.y += anchor.y;
             this.loc2.z += anchor.z;
+            this.updateCached();
         }
 
         public void transformViaScale(double scale) {
@@ -507,6 +511,7 @@ namespace Rendering.Geometry
             this.loc2.x *= scale;
             this.loc2.y *= scale;
             this.loc2.z *= scale;
+            this.updateCached();
         }
 
         /// <summary>
@@ -520,6 +525,7 @@ namespace Rendering.Geometry
             this.loc2.x = (this.loc2.x - anchor.x) * scale + anchor.x;
             this.loc2.y = (this.loc2.y - anchor.y) * scale + anchor.y;
             this.loc2.z = (this.loc2.z - anchor.z) * scale + anchor.z;
+            this.updateCached();
         }
 
         public void transformViaOffset(MathVec3 offset) {
@@ -529,6 +535,7 @@ namespace Rendering.Geometry
             this.loc2.x += offset.x;
             this.loc2.y += offset.y;
             this.loc2.z += offset.z;
+            this.updateCached();
         }
 
         public void transformViaOffset(double offsetX, double offsetY, double offsetZ) {
@@ -538,6 +545,13 @@ namespace Rendering.Geometry
             this.loc2.x += offsetX;
             this.loc2.y += offsetY;
             this.loc2.z += offsetZ;
+            this.updateCached();
+        }
+
+        private void updateCached() {
+            this.lengthSquared = this.loc1.distanceSquared(this.loc2);
+            this.length = Math.Sqrt(this.lengthSquared);
+            this.lineRay.set(this.loc1, this.loc2);
         }
     }
 }
