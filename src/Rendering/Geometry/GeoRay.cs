@@ -170,6 +170,7 @@ namespace Rendering.Geometry
             double enterDistance = 0.0;
             double exitDistance = 0.0;
             int enterPlane = -1; // 0=-X, 1=+X, 2=-Y, 3=+Y, 4=-Z, 5=+Z
+            int exitPlane = -1;
             bool isFirst = true;
 
             // A component below kEpsilon is treated as parallel to that slab. The ray then misses
@@ -196,6 +197,7 @@ namespace Rendering.Geometry
                 // After the swap, the entry face on this axis is the +X face (1) when the ray
                 // travels toward -X, and the -X face (0) otherwise.
                 enterPlane = flag ? 1 : 0;
+                exitPlane = flag ? 0 : 1;
                 isFirst = false;
             }
 
@@ -228,6 +230,7 @@ namespace Rendering.Geometry
 
                 if (isFirst || (num4 < exitDistance)) {
                     exitDistance = num4;
+                    exitPlane = flag2 ? 2 : 3;
                 }
 
                 isFirst = false;
@@ -260,6 +263,7 @@ namespace Rendering.Geometry
 
                 if (isFirst || (num8 < exitDistance)) {
                     exitDistance = num8;
+                    exitPlane = flag3 ? 4 : 5;
                 }
 
                 isFirst = false;
@@ -306,7 +310,7 @@ namespace Rendering.Geometry
                     rayIntersect.pointOfExit.add(location);
 
                     if (rayIntersect.hasNormal) {
-                        switch (enterPlane) {
+                        switch (exitPlane) {
                             case 0: rayIntersect.normalAtExit.copy(MathVec3.negX); break;
                             case 1: rayIntersect.normalAtExit.copy(MathVec3.posX); break;
                             case 2: rayIntersect.normalAtExit.copy(MathVec3.negY); break;
