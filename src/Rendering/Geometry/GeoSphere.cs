@@ -309,14 +309,14 @@ namespace Rendering.Geometry
         }
 
         /// <summary>
-        /// Corner indices run from 0 to 6 here, so only seven corners are tested before the sphere
+        /// Corner indices run from 0 to 7 here, so all eight corners are tested before the sphere
         /// is reported as containing the box.
         /// </summary>
         public GeoContain containsBox(GeoBox box)
         {
             bool containsAll = true;
             MathVec3 temp = new MathVec3();
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < 8; i++)
             {
                 box.getCorner(temp, i);
                 // containsVector reports a point on the surface as intersects, not disjoint, so a
@@ -495,7 +495,7 @@ namespace Rendering.Geometry
             {
                 return GeoContain.disjoint;
             }
-            else if (num <= (radius - sphere.radius) * (radius - sphere.radius))
+            else if (radius >= sphere.radius && num <= (radius - sphere.radius) * (radius - sphere.radius))
             {
                 return GeoContain.contains;
             }
@@ -509,7 +509,7 @@ namespace Rendering.Geometry
             {
                 return GeoContain.disjoint;
             }
-            else if (num <= (radius - sphereRadius) * (radius - sphereRadius))
+            else if (radius >= sphereRadius && num <= (radius - sphereRadius) * (radius - sphereRadius))
             {
                 return GeoContain.contains;
             }
@@ -715,14 +715,13 @@ namespace Rendering.Geometry
                 return;
             }
             MathVec3 minXPoint = new MathVec3(points[startIndex]);
-            // The max trackers start at the negated first point rather than the first point
-            // itself. The loop begins at the second point, so the first point can never become a
-            // max.
-            MathVec3 maxXPoint = new MathVec3(-minXPoint.x, -minXPoint.y, -minXPoint.z);
+            // The max trackers start at the first point itself, like the min trackers. The loop
+            // begins at the second point.
+            MathVec3 maxXPoint = new MathVec3(minXPoint);
             MathVec3 minYPoint = new MathVec3(minXPoint);
-            MathVec3 maxYPoint = new MathVec3(-minXPoint.x, -minXPoint.y, -minXPoint.z);
+            MathVec3 maxYPoint = new MathVec3(minXPoint);
             MathVec3 minZPoint = new MathVec3(minXPoint);
-            MathVec3 maxZPoint = new MathVec3(-minXPoint.x, -minXPoint.y, -minXPoint.z);
+            MathVec3 maxZPoint = new MathVec3(minXPoint);
             for (int i = startIndex + 1; i < startIndex + numPoints; i++)
             {
                 if (points[i].x < minXPoint.x)
