@@ -1122,11 +1122,12 @@ namespace Rendering.Mathe
                         var u = source.uv.x * 2.0 - 1.0;
                         var v = source.uv.y * 2.0 - 1.0;
                         var inRadius = Math.Sqrt(u * u + v * v);
-                        // Unlike uv2longlat, the outside-circle case here does not clear inBounds.
+                        // As in uv2longlat, the outside-circle case clears inBounds.
                         if (inRadius > 1.0)
                         {
                             longLat.x = 0;
                             longLat.y = source.fieldOfView / 4.0;
+                            source.inBounds = false;
                         }
                         else
                         {
@@ -1134,6 +1135,10 @@ namespace Rendering.Mathe
                             longLat.y = (inRadius - 0.5) * (source.fieldOfView / 2.0);
                         }
                         longlat2uv(true);
+                        if (!source.inBounds)
+                        {
+                            inBounds = false;
+                        }
                     }
                     break;
                 case MathUV360.unstitchedHorz:
@@ -1169,6 +1174,10 @@ namespace Rendering.Mathe
             source.uv2xyz(false);
             rotation.rotateVector(source.xyz, xyz);
             xyz2uv(false);
+            if (!source.inBounds)
+            {
+                inBounds = false;
+            }
         }
     }
 }
