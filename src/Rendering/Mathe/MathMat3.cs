@@ -153,6 +153,9 @@ namespace Rendering.Mathe {
       var v02 = copiedMatrix[2];
       var v12 = copiedMatrix[5];
       var v22 = copiedMatrix[8];
+      if (withMatrix == this) {
+        withMatrix = new MathMat3(this);
+      }
 
       // Column 0
       matrix[0] = (v00 * withMatrix.matrix[0]) + (v10 * withMatrix.matrix[1]) + (v20 * withMatrix.matrix[2]);
