@@ -638,9 +638,10 @@ namespace Rendering.Mathe
 
         /// <summary>
         /// Splits an affine matrix into translation, signed scale per axis, and rotation, assuming
-        /// there is no skew. The sign test multiplies all four entries of a column, including the
-        /// bottom row. With a normal bottom row of zeros the product is 0, so the sign is always +1
-        /// and a reflection is not detected. Returns false and sets an identity rotation if any
+        /// there is no skew. A negative determinant of the upper 3x3 block marks a reflection, which
+        /// is given to the x scale; the y and z signs come from the product of all four entries of
+        /// their column, which is +1 with a normal bottom row of zeros. Returns false and sets an
+        /// identity rotation if any
         /// axis has zero length.
         /// </summary>
         public bool decompose(MathVec3 scale, MathQuat rotation, MathVec3 translation)
@@ -650,9 +651,9 @@ namespace Rendering.Mathe
             translation.y = matrix[13];
             translation.z = matrix[14];
 
-            // Math.Sign returns 0 for a zero product, and 0 is not negative, so any zero entry in
-            // a column makes that axis count as positive.
-            double sx = (Math.Sign(matrix[0] * matrix[1] * matrix[2] * matrix[3]) < 0) ? -1 : 1;
+            // For y and z, Math.Sign returns 0 for a zero product, and 0 is not negative, so any
+            // zero entry in a column makes that axis count as positive.
+            double sx = ((matrix[0] * (matrix[5] * matrix[10] - matrix[9] * matrix[6]) - matrix[1] * (matrix[4] * matrix[10] - matrix[6] * matrix[8]) + matrix[2] * (matrix[4] * matrix[9] - matrix[5] * matrix[8])) < 0) ? -1 : 1;
             double sy = (Math.Sign(matrix[4] * matrix[5] * matrix[6] * matrix[7]) < 0) ? -1 : 1;
             double sz = (Math.Sign(matrix[8] * matrix[9] * matrix[10] * matrix[11]) < 0) ? -1 : 1;
 
@@ -724,7 +725,7 @@ namespace Rendering.Mathe
         /// </summary>
         public bool mat3FromMat4(MathMat3 matrix3)
         {
-            double sx = (Math.Sign(matrix[0] * matrix[1] * matrix[2] * matrix[3]) < 0) ? -1 : 1;
+            double sx = ((matrix[0] * (matrix[5] * matrix[10] - matrix[9] * matrix[6]) - matrix[1] * (matrix[4] * matrix[10] - matrix[6] * matrix[8]) + matrix[2] * (matrix[4] * matrix[9] - matrix[5] * matrix[8])) < 0) ? -1 : 1;
             double sy = (Math.Sign(matrix[4] * matrix[5] * matrix[6] * matrix[7]) < 0) ? -1 : 1;
             double sz = (Math.Sign(matrix[8] * matrix[9] * matrix[10] * matrix[11]) < 0) ? -1 : 1;
 
