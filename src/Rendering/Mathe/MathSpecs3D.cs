@@ -126,9 +126,9 @@ namespace Rendering.Mathe
                 case MathUV360.cubemap:
                     {
                         result += "cubemap";
-                        // cubeIndex indexes the identifier table directly, so it must already be a
-                        // valid side; the kUndefined default is not guarded here.
-                        result += " side=" + CoreCubeRef.kIdentifiers[cubeIndex];
+                        // cubeIndex indexes the identifier table directly, so the side is only
+                        // written when it holds one of the six valid sides.
+                        if (cubeIndex >= 0 && cubeIndex < 6) result += " side=" + CoreCubeRef.kIdentifiers[cubeIndex];
                         break;
                     }
                 case MathUV360.equiAngularCubemap:
