@@ -175,7 +175,7 @@ namespace Rendering {
                         while ( first - 1 >= 0 && keyArray[first - 1].keyTime >= theTime ) {
                             --first;
                         }
-                        if ( keyArray[first].keyTime >= theTime ) --first;
+                        if ( first >= 0 && keyArray[first].keyTime >= theTime ) --first;
                     }
                 }
 
