@@ -754,7 +754,7 @@ namespace Rendering.Model
 			bestTriangle.dispose();
 			tempTriangle.dispose();
 
-			return Math.Sqrt(bestDistance);
+			return bestDistance;
 		}
 
 		private int addBoneUsage(int boneIndex, double boneWeight, int[] boneIndexes, double[] boneWeights, int numBoneIndexes)
