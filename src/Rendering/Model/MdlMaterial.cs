@@ -396,8 +396,7 @@ namespace Rendering.Model
 			if (cubemapFile != null)
 			{
 				// No stripUnusedAlpha because no alpha channel on cubemap image.
-				textureRepeat = false;
-				textureIndex = CoreTextures.registerTexture(cubemapFile, textureSmooth, textureRepeat, textureMipmap, beginLoading);
+				textureIndex = CoreTextures.registerTexture(cubemapFile, textureSmooth, false, textureMipmap, beginLoading);
 				if (textureIndex >= 0)	// setup texturing in material.
 				{
 					CoreTextures.textureState tState = CoreTextures.getState(textureIndex);
