@@ -894,6 +894,99 @@ public class MdlMesh {
 				newMeshSmooths[vertI++] = smoothArray[inIndex];
 			}
 		}
+
+		float[] origMeshTangents = null;
+		float[] newMeshTangents = null;
+		if (numTangents > 0) {
+			origMeshTangents = new float[(newMeshFirstIndex + numThisMeshMap) * 4];
+			newMeshTangents = new float[(newMeshNumIndices + numNewMeshMap) * 4];
+			vertI = newMeshFirstIndex * 4;
+			for (i=0 ; i<vertI ; i++) {
+				origMeshTangents[i] = tangentArray[i];
+			}
+			for (i=0 ; i<numThisMeshMap ; i++) {
+				inIndex = thisMeshMap[i] * 4;
+				origMeshTangents[vertI++] = tangentArray[inIndex];
+				origMeshTangents[vertI++] = tangentArray[inIndex + 1];
+				origMeshTangents[vertI++] = tangentArray[inIndex + 2];
+				origMeshTangents[vertI++] = tangentArray[inIndex + 3];
+			}
+
+			vertI = 0;
+			inIndex = newMeshFirstIndex * 4;
+			while (inIndex < numTangents) {
+				newMeshTangents[vertI++] = tangentArray[inIndex++];
+			}
+			for (i=0 ; i<numNewMeshMap ; i++) {
+				inIndex = newMeshMap[i] * 4;
+				newMeshTangents[vertI++] = tangentArray[inIndex];
+				newMeshTangents[vertI++] = tangentArray[inIndex + 1];
+				newMeshTangents[vertI++] = tangentArray[inIndex + 2];
+				newMeshTangents[vertI++] = tangentArray[inIndex + 3];
+			}
+		}
+
+		int[] origMeshBoneIndexes = null;
+		int[] newMeshBoneIndexes = null;
+		if (numBoneIndexes > 0) {
+			origMeshBoneIndexes = new int[(newMeshFirstIndex + numThisMeshMap) * 4];
+			newMeshBoneIndexes = new int[(newMeshNumIndices + numNewMeshMap) * 4];
+			vertI = newMeshFirstIndex * 4;
+			for (i=0 ; i<vertI ; i++) {
+				origMeshBoneIndexes[i] = boneIndexArray[i];
+			}
+			for (i=0 ; i<numThisMeshMap ; i++) {
+				inIndex = thisMeshMap[i] * 4;
+				origMeshBoneIndexes[vertI++] = boneIndexArray[inIndex];
+				origMeshBoneIndexes[vertI++] = boneIndexArray[inIndex + 1];
+				origMeshBoneIndexes[vertI++] = boneIndexArray[inIndex + 2];
+				origMeshBoneIndexes[vertI++] = boneIndexArray[inIndex + 3];
+			}
+
+			vertI = 0;
+			inIndex = newMeshFirstIndex * 4;
+			while (inIndex < numBoneIndexes) {
+				newMeshBoneIndexes[vertI++] = boneIndexArray[inIndex++];
+			}
+			for (i=0 ; i<numNewMeshMap ; i++) {
+				inIndex = newMeshMap[i] * 4;
+				newMeshBoneIndexes[vertI++] = boneIndexArray[inIndex];
+				newMeshBoneIndexes[vertI++] = boneIndexArray[inIndex + 1];
+				newMeshBoneIndexes[vertI++] = boneIndexArray[inIndex + 2];
+				newMeshBoneIndexes[vertI++] = boneIndexArray[inIndex + 3];
+			}
+		}
+
+		float[] origMeshBoneWeights = null;
+		float[] newMeshBoneWeights = null;
+		if (numBoneWeights > 0) {
+			origMeshBoneWeights = new float[(newMeshFirstIndex + numThisMeshMap) * 4];
+			newMeshBoneWeights = new float[(newMeshNumIndices + numNewMeshMap) * 4];
+			vertI = newMeshFirstIndex * 4;
+			for (i=0 ; i<vertI ; i++) {
+				origMeshBoneWeights[i] = boneWeightArray[i];
+			}
+			for (i=0 ; i<numThisMeshMap ; i++) {
+				inIndex = thisMeshMap[i] * 4;
+				origMeshBoneWeights[vertI++] = boneWeightArray[inIndex];
+				origMeshBoneWeights[vertI++] = boneWeightArray[inIndex + 1];
+				origMeshBoneWeights[vertI++] = boneWeightArray[inIndex + 2];
+				origMeshBoneWeights[vertI++] = boneWeightArray[inIndex + 3];
+			}
+
+			vertI = 0;
+			inIndex = newMeshFirstIndex * 4;
+			while (inIndex < numBoneWeights) {
+				newMeshBoneWeights[vertI++] = boneWeightArray[inIndex++];
+			}
+			for (i=0 ; i<numNewMeshMap ; i++) {
+				inIndex = newMeshMap[i] * 4;
+				newMeshBoneWeights[vertI++] = boneWeightArray[inIndex];
+				newMeshBoneWeights[vertI++] = boneWeightArray[inIndex + 1];
+				newMeshBoneWeights[vertI++] = boneWeightArray[inIndex + 2];
+				newMeshBoneWeights[vertI++] = boneWeightArray[inIndex + 3];
+			}
+		}
 		
 		if (locArray != null) {
 			locArray = null;
@@ -926,6 +1019,24 @@ public class MdlMesh {
 			numSmooths = newMeshFirstIndex + numThisMeshMap;
 			splitMesh.smoothArray = newMeshSmooths;
 			splitMesh.numSmooths = newMeshNumIndices + numNewMeshMap;
+		}
+		if (numTangents > 0) {
+			tangentArray = origMeshTangents;
+			numTangents = (newMeshFirstIndex + numThisMeshMap) * 4;
+			splitMesh.tangentArray = newMeshTangents;
+			splitMesh.numTangents = (newMeshNumIndices + numNewMeshMap) * 4;
+		}
+		if (numBoneIndexes > 0) {
+			boneIndexArray = origMeshBoneIndexes;
+			numBoneIndexes = (newMeshFirstIndex + numThisMeshMap) * 4;
+			splitMesh.boneIndexArray = newMeshBoneIndexes;
+			splitMesh.numBoneIndexes = (newMeshNumIndices + numNewMeshMap) * 4;
+		}
+		if (numBoneWeights > 0) {
+			boneWeightArray = origMeshBoneWeights;
+			numBoneWeights = (newMeshFirstIndex + numThisMeshMap) * 4;
+			splitMesh.boneWeightArray = newMeshBoneWeights;
+			splitMesh.numBoneWeights = (newMeshNumIndices + numNewMeshMap) * 4;
 		}
 	}
 
@@ -1777,6 +1888,15 @@ public class MdlMesh {
 		if (numSmooths > 0) {
 			newMesh.smoothArray = new int[numSmooths * maxVerts];
 		}
+		if (numTangents > 0) {
+			newMesh.tangentArray = new float[numTangents * maxVerts];
+		}
+		if (numBoneIndexes > 0) {
+			newMesh.boneIndexArray = new int[numBoneIndexes * maxVerts];
+		}
+		if (numBoneWeights > 0) {
+			newMesh.boneWeightArray = new float[numBoneWeights * maxVerts];
+		}
 		int vertI = 0;
 		int i1;
 		for (int i=0 ; i<theModel.numGroups ; i++) {
@@ -1802,6 +1922,25 @@ public class MdlMesh {
 					newMesh.locArray[newMesh.numLocs++] = locArray[i1];
 					newMesh.locArray[newMesh.numLocs++] = locArray[i1 + 1];
 					newMesh.locArray[newMesh.numLocs++] = locArray[i1 + 2];
+					i1 = theGroup.indiceArray[i2] * MdlMesh.kNumTan;
+					if (numTangents > 0) {
+						newMesh.tangentArray[newMesh.numTangents++] = tangentArray[i1];
+						newMesh.tangentArray[newMesh.numTangents++] = tangentArray[i1 + 1];
+						newMesh.tangentArray[newMesh.numTangents++] = tangentArray[i1 + 2];
+						newMesh.tangentArray[newMesh.numTangents++] = tangentArray[i1 + 3];
+					}
+					if (numBoneIndexes > 0) {
+						newMesh.boneIndexArray[newMesh.numBoneIndexes++] = boneIndexArray[i1];
+						newMesh.boneIndexArray[newMesh.numBoneIndexes++] = boneIndexArray[i1 + 1];
+						newMesh.boneIndexArray[newMesh.numBoneIndexes++] = boneIndexArray[i1 + 2];
+						newMesh.boneIndexArray[newMesh.numBoneIndexes++] = boneIndexArray[i1 + 3];
+					}
+					if (numBoneWeights > 0) {
+						newMesh.boneWeightArray[newMesh.numBoneWeights++] = boneWeightArray[i1];
+						newMesh.boneWeightArray[newMesh.numBoneWeights++] = boneWeightArray[i1 + 1];
+						newMesh.boneWeightArray[newMesh.numBoneWeights++] = boneWeightArray[i1 + 2];
+						newMesh.boneWeightArray[newMesh.numBoneWeights++] = boneWeightArray[i1 + 3];
+					}
 					theGroup.indiceArray[i2] = vertI++;
 				}
 			}
@@ -1834,6 +1973,27 @@ public class MdlMesh {
 			smoothArray = new int[numSmooths];
 			for (i1=0 ; i1<numSmooths ; i1++) {
 				smoothArray[i1] = newMesh.smoothArray[i1];
+			}
+		}
+		if (numTangents > 0) {
+			numTangents = newMesh.numTangents;
+			tangentArray = new float[numTangents];
+			for (i1=0 ; i1<numTangents ; i1++) {
+				tangentArray[i1] = newMesh.tangentArray[i1];
+			}
+		}
+		if (numBoneIndexes > 0) {
+			numBoneIndexes = newMesh.numBoneIndexes;
+			boneIndexArray = new int[numBoneIndexes];
+			for (i1=0 ; i1<numBoneIndexes ; i1++) {
+				boneIndexArray[i1] = newMesh.boneIndexArray[i1];
+			}
+		}
+		if (numBoneWeights > 0) {
+			numBoneWeights = newMesh.numBoneWeights;
+			boneWeightArray = new float[numBoneWeights];
+			for (i1=0 ; i1<numBoneWeights ; i1++) {
+				boneWeightArray[i1] = newMesh.boneWeightArray[i1];
 			}
 		}
 		newMesh.dispose();
