@@ -2064,7 +2064,7 @@ namespace Rendering.Model
           newIK = addNewIK(1);
           theIK = this.ikArray[newIK];
           theIK.ikBone = newBone;
-          theIK.targetBone = sourceBone;
+          theIK.targetBone = (bone1Index >= 0) ? bone1Index : sourceBone;
           theIK.numIterations = 3;
           theIK.limitAngle = 4.0;
 
@@ -2127,7 +2127,7 @@ namespace Rendering.Model
           newIK = addNewIK(1);
           theIK = this.ikArray[newIK];
           theIK.ikBone = newBone;
-          theIK.targetBone = sourceBone;
+          theIK.targetBone = (bone1Index >= 0) ? bone1Index : sourceBone;
           theIK.numIterations = 3;
           theIK.limitAngle = 4.0;
 
@@ -2182,6 +2182,7 @@ namespace Rendering.Model
       if (hipsIndex < 0)
       {
         hipsIndex = addNewBone(theModel, "root hips", 1);
+        lowerSpineIndex = findBoneWithName("spine lower", -1);
 
         theBone = this.boneArray[hipsIndex];
         theBone.parentIndex = 0;
