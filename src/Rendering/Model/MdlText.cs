@@ -303,6 +303,7 @@ void makeModel() {
 	}
 	// An unclosed tag at the end of the string is dropped here; its characters were never counted.
 	if (tagString != null) { tagString = null; }
+	inTag = false;
 	int totMat = charsPerMaterial [0];
 	int totCha = accentsPerMaterial [0];
 	for (c = 1;  c < numMaterials;  c++) {
@@ -485,8 +486,8 @@ void makeModel() {
 	// The loop runs one past the end so that b == numChars closes and centres the last line.
 	for (b = 0; b <= numChars; b++) {
 		uniNow = (b == numChars ? (char) 0 : textString [b]);
-		if (inTag) {
-			if (b == numChars || uniNow == kCharTagClose) {
+		if (inTag && b != numChars) {
+			if (uniNow == kCharTagClose) {
 				inTag = false;
 			}
 		} else if (b != numChars && uniNow == kCharTagOpen) {
@@ -656,10 +657,11 @@ public static void classInit() {
 
 
 /// <summary>
-/// classIsInitialized stays true after disposal, so a later classInit does not reload the fonts.
+/// classIsInitialized is cleared after disposal, so a later classInit reloads the fonts.
 /// </summary>
 public static void classDispose() {
 	if (!classIsInitialized) { return; }
+	classIsInitialized = false;
 
 	if (fontRegular != null) {  fontRegular.dispose();  fontRegular = null;  }
 	if (fontBold    != null) {  fontBold.dispose();     fontBold    = null;  }
@@ -1139,8 +1141,8 @@ public void setText (string theString, bool createNormals) {
 		fullRadiusX = fullRadiusY = 0;
 		for (int a = 0;  a < numSplits && a < digitGroup;  a++) {
 			splitModels [a].setText (splitStr [a]);
-			fullRadiusX += splitModels [a].fullRadiusX;
-			if (splitModels [a].fullRadiusY > fullRadiusY) { fullRadiusY = splitModels [a].fullRadiusY; }
+			fullRadiusX += splitModels [a].getRadiusX();
+			if (splitModels [a].getRadiusY() > fullRadiusY) { fullRadiusY = splitModels [a].getRadiusY(); }
 		}
 
 		return;
@@ -1187,6 +1189,7 @@ public void setText (string theString) {
 public void setFont (MdlFonts whichFont) {
 	if (whichFont != fontUsed) {
 		fontUsed = whichFont;
+		model.reset (true);
 		needToMakeModel = true;
 		setReadyState();
 	}
