@@ -42,6 +42,7 @@ class BezierAnim
     theCurve.p2y = MyRandom.classRandomDouble()*2.0-1.0;
     theCurve.p3x = 1.0;
     theCurve.p3y = MyRandom.classRandomDouble()*2.0-1.0;
+    theCurve.touched = true;
     animValue = 0.0;
     timeRemaining = curveDuration;
   }

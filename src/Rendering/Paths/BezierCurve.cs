@@ -263,6 +263,8 @@ namespace Rendering.Paths
             theCurve1.p2y = theCurve1.p3y + Math.Sin(angle1 - tangentAngle) * length1;
             theCurve2.p1x = theCurve2.p0x + Math.Cos(angle2 + tangentAngle) * length2;
             theCurve2.p1y = theCurve2.p0y + Math.Sin(angle2 + tangentAngle) * length2;
+            theCurve1.touched = true;
+            theCurve2.touched = true;
         }
 
         /**********************************************************
@@ -381,6 +383,7 @@ namespace Rendering.Paths
         *******************************************************************/
         public void calculateControl1(BezierCurve prevCurve)
         {
+            touched = true;
             // Determine what the average angle of this point is.
             double endX = prevCurve.p3x - prevCurve.p2x;
             double endY = prevCurve.p3y - prevCurve.p2y;
@@ -414,6 +417,7 @@ namespace Rendering.Paths
         *******************************************************************/
         public void calculateControl2(BezierCurve nextCurve)
         {
+            touched = true;
             // Determine what the average angle of this point is.
             double startX = nextCurve.p1x - nextCurve.p0x;
             double startY = nextCurve.p1y - nextCurve.p0y;
@@ -509,6 +513,7 @@ namespace Rendering.Paths
             // Uses the screen convention above, so arcLoc up (index 2, sine 1) lies at +y, below
             // the center on screen.
             p0y = centerY1 + arcSin(arcLoc) * radiusY1;
+            this.touched = true;
 
             // Generate the control points based on the span.
             switch (arcLoc)
