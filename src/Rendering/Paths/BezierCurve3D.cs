@@ -327,6 +327,8 @@ namespace Rendering.Paths
       theCurve2.p1x = theCurve2.p0x + v2.x * length2;
       theCurve2.p1y = theCurve2.p0y + v2.y * length2;
       theCurve2.p1z = theCurve2.p0z + v2.z * length2;
+      theCurve1.touched = true;
+      theCurve2.touched = true;
     }
 
     // *******************************************************************
@@ -583,6 +585,7 @@ namespace Rendering.Paths
       p1x = p0x + width * rad2;
       p1y = p0y + height * rad2;
       p1z = p0z + depth * rad2;
+      touched = true;
     }
 
     // *******************************************************************
@@ -615,6 +618,7 @@ namespace Rendering.Paths
       p2x = p3x - width * rad2;
       p2y = p3y - height * rad2;
       p2z = p3z - depth * rad2;
+      touched = true;
     }
 
     // *******************************************************************
