@@ -73,6 +73,7 @@ namespace Rendering.Paths
       }
       numCurves = source.numCurves;
       length = source.length;
+      touched = true;
     }
 
     // *******************************************************************
@@ -428,6 +429,10 @@ namespace Rendering.Paths
           curve1.p3x, curve1.p3y, curve1.p3x, curve1.p3y,
           curve2.p0x, curve2.p0y, curve2.p0x, curve2.p0y);
       insertCurve(index, curve3);
+      if (index == 0)
+      {
+        curveIndex++;
+      }
 
       // After the insert, the new curve sits at index. These calls smooth the joint into it and
       // the joint out of it.
