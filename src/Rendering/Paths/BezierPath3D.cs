@@ -396,7 +396,7 @@ namespace Rendering.Paths
 			// it.
 			newCurve.userData1 = curve1.userData2;
 			newCurve.userData2 = curve2.userData1;
-			autoSmoothJoint(curveIndex);
+			autoSmoothJoint(nextIndex == 0 ? numCurves - 1 : curveIndex);
 			autoSmoothJoint(nextIndex);
 		}
 
