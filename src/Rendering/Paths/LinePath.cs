@@ -822,7 +822,7 @@ namespace Rendering.Paths
 
 						newLine = new LineSegment(	lineArray[i + 1].p1x, lineArray[i + 1].p1y, lineArray[i + 1].p1z,
 													lineArray[i + 2].p0x, lineArray[i + 2].p0y, lineArray[i + 2].p0z);
-						insertLine(i, newLine);
+						insertLine(i + 2, newLine);
 					}
 
 					line = null;
@@ -1155,6 +1155,8 @@ namespace Rendering.Paths
 			{
 				lineArray[loop].applyMatrix(matrix);
 			}
+
+			didLength = didAngles = didPerpendiculars = didJoinAngles = false;
 		}
 
 		//---------------------------------------------------
@@ -1176,6 +1178,8 @@ namespace Rendering.Paths
 			{
 				lineArray[loop].apply2DMatrix(matrix);
 			}
+
+			didLength = didAngles = didPerpendiculars = didJoinAngles = false;
 		}
 
 		//---------------------------------------------------
@@ -1296,6 +1300,8 @@ namespace Rendering.Paths
 				lineArray[loop] = lineArray[numLines - loop - 1];
 				lineArray[numLines - loop - 1] = currentTemp;
 			}
+
+			setTouched();
 		}
 
 		//---------------------------------------------------
