@@ -204,10 +204,21 @@ namespace Rendering.Platform
                 return;
             }
 
-            // GetPropertyItem throws when the image has no 0x9286 property, so this works only on
-            // an image that already has one.
-            System.Drawing.Imaging.PropertyItem propItem = platformBitmap.GetPropertyItem(0x9286);
+            // GetPropertyItem throws when the image has no 0x9286 property, so a new item is made
+            // for an image that lacks one.
+            System.Drawing.Imaging.PropertyItem propItem;
+            if (Array.IndexOf(platformBitmap.PropertyIdList, 0x9286) >= 0)
+            {
+                propItem = platformBitmap.GetPropertyItem(0x9286);
+            }
+            else
+            {
+                propItem = (System.Drawing.Imaging.PropertyItem)Activator.CreateInstance(typeof(System.Drawing.Imaging.PropertyItem), true);
+                propItem.Id = 0x9286;
+                propItem.Type = 7;
+            }
             propItem.Value = System.Text.Encoding.UTF8.GetBytes(comment);
+            propItem.Len = propItem.Value.Length;
             platformBitmap.SetPropertyItem(propItem);
         }
 
@@ -2425,6 +2436,10 @@ namespace Rendering.Platform
                 // frames must be visited in order.
                 if (frameIndex == 0 || platformBitmap == null)
                 {
+                    if (platformBitmap != null)
+                    {
+                        platformBitmap.Dispose();
+                    }
                     platformBitmap = pngToBitmap(pngImage, frameIndex);
                     if (platformBitmap != null)
                     {

@@ -743,8 +743,12 @@ namespace Rendering.Platform {
 			if (platformBitmap != null) {
 				// The comment is written to both the System.Drawing bitmap and the Magick EXIF
 				// profile, so either one can be read back.
-				PropertyItem item = platformBitmap.GetPropertyItem(37510);
+				// GetPropertyItem throws when the bitmap has no 37510 property, so a new item is made then.
+				PropertyItem item = (Array.IndexOf(platformBitmap.PropertyIdList, 37510) >= 0) ? platformBitmap.GetPropertyItem(37510) : (PropertyItem)Activator.CreateInstance(typeof(PropertyItem), true);
+				item.Id = 37510;
+				item.Type = 7;
 				item.Value = Encoding.UTF8.GetBytes(comment);
+				item.Len = item.Value.Length;
 				platformBitmap.SetPropertyItem(item);
 			}
 			IMagickImage<byte> src = (magickImage == null) ? ( (magickImages != null) && (magickImages.Count > 0) ? magickImages[0] : null) : magickImage;
