@@ -160,7 +160,11 @@ namespace Rendering.Platform
                 return 0;
 
             if (this.commonRNG)
+            {
+                // Re-derives the second word from the first, so setSeed replays from this point on.
+                this.seedValu2 = this.seedValue ^ 0x5A781043;
                 return this.seedValue;
+            }
             else
             {
                 // Reseeds as a side effect, the same way getSeedL does.
