@@ -41,16 +41,18 @@ namespace Rendering.Platform
         private static CoreRender.CoreDepthTest depthTestMode;
         private static CoreRender.CoreStencil stencilMode;
         private static MyTexture[] renderTexture = new MyTexture[9]; // texture currently bound, to help avoid redundant binds
+        private static CoreShader lastSetupShader;                 // shader chosen by the most recent setupShader, used by endShader
 
         static void determineCapabilities()
         {
             Version minOESVersion = new Version(3, 0);           // minimum OpenGL version
             Version OESVersion;
 
-            // Only the first three characters are parsed, so the version string must begin with a
-            // single-digit "major.minor" (for example "3.2"). Anything else makes the Version
-            // constructor throw before the check below runs.
-            OESVersion = new Version(OpenTK.Graphics.ES30.GL.GetString(OpenTK.Graphics.ES30.StringName.Version).Substring(0, 3));
+            // Three characters are parsed from the first digit, so the number must be a
+            // single-digit "major.minor" (for example "3.2"), possibly after a text prefix. Anything
+            // else makes the Version constructor throw before the check below runs.
+            string versionText = OpenTK.Graphics.ES30.GL.GetString(OpenTK.Graphics.ES30.StringName.Version);
+            OESVersion = new Version(versionText.Substring(versionText.IndexOfAny("0123456789".ToCharArray()), 3));
             // Contexts older than 3.0 are rejected here. The rest of the class calls ES 3.0 entry
             // points such as vertex arrays and integer attributes.
             if (OESVersion < minOESVersion) throw new NotSupportedException($"OpenGL {minOESVersion} is required (you only have {OESVersion}).");
@@ -316,6 +318,7 @@ namespace Rendering.Platform
 
             // set depth mask mode
             OpenTK.Graphics.ES30.GL.DepthMask((!theShader.suppressDepth) && depthOn);
+            lastSetupShader = theShader;
 
             return (theShader);
         }
@@ -333,7 +336,7 @@ namespace Rendering.Platform
             if (theMaterial.materialAlpha == 0f) return;
 
             // set up shader
-            CoreShader theShader = theMaterial.shader;
+            CoreShader theShader = lastSetupShader;
             if (theShader.useShader == CoreShader.shaders.none)
             { // shader could not be made ready
                 MyShaderProg.deactivate();
