@@ -388,6 +388,10 @@ namespace Rendering.Platform
         public void copy(MyString target)
         {
             this.theString = target.theString;
+            if (target.theBuilder != null)
+                this.theString += target.theBuilder.ToString();
+            if (this.theBuilder != null)
+                this.theBuilder.Clear();
         }
 
         public bool isEmpty()
@@ -575,10 +579,11 @@ namespace Rendering.Platform
 
         public void appendMyString(MyString dataFile)
         {
+            string pending = (dataFile.theBuilder != null) ? dataFile.theBuilder.ToString() : "";
             if (this.theBuilder != null)
-                this.theBuilder.Append(dataFile.theString);
+                this.theBuilder.Append(dataFile.theString).Append(pending);
             else
-                this.theString += dataFile.theString;
+                this.theString += dataFile.theString + pending;
         }
         
         
