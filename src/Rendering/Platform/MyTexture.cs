@@ -355,6 +355,7 @@ namespace Rendering.Platform {
 			texture.specSourceHeight = texture.specHeight = height;
 			texture.currentState = textureState.readyToRender;
 			GL.BindFramebuffer(FramebufferTarget.Framebuffer, texture.frameBufferRestoreID);
+			texture.frameBufferRestoreID = -1;
 			return texture;
 		}
 		public static MyTexture newFramebuffer(int width, int height, bool depthBuffer, bool stencilBuffer, bool smoothScaling) {
@@ -882,8 +883,8 @@ namespace Rendering.Platform {
 			if(!animPaused) {
 				animCurTime += elapsedTime;
 				// A loop rather than a modulo wraps several durations at once. If animDuration is
-				// zero or less while time is moving, this never ends.
-				while(animCurTime >= animDuration) {
+				// zero or less, no wrapping is done.
+				while(animDuration > 0.0 && animCurTime >= animDuration) {
 					animCurTime -= animDuration;
 				}
 			}
@@ -1091,7 +1092,7 @@ namespace Rendering.Platform {
 			if(width == specWidth && height == specHeight) {
 				return;
 			}
-			frameBufferRestoreID = GL.GetInteger(GetPName.DrawFramebufferBinding);
+			int resizeRestoreID = GL.GetInteger(GetPName.DrawFramebufferBinding);
 			GL.BindFramebuffer(FramebufferTarget.Framebuffer, frameBufferID);
 			GL.BindTexture(TextureTarget.Texture2D, textureID);
 			// Reallocating the texture in place keeps its ID, so the framebuffer attachment stays
@@ -1110,7 +1111,7 @@ namespace Rendering.Platform {
 			GL.Viewport(0, 0, width, height);
 			specWidth = specSourceWidth = width;
 			specHeight = specSourceHeight = height;
-			GL.BindFramebuffer(FramebufferTarget.Framebuffer, frameBufferRestoreID);
+			GL.BindFramebuffer(FramebufferTarget.Framebuffer, resizeRestoreID);
 		}
 		public void bindFrameBuffer() {
 			if(frameBufferID != -1) {
