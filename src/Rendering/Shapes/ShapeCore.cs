@@ -716,9 +716,9 @@ namespace Rendering.Shapes
                 indiceArray[triInd] = indiceArray[triInd + 2];
                 indiceArray[triInd + 2] = i;
             }
-            if (reverseNormalsAlso)
+            if (reverseNormalsAlso && useNormal)
             {
-                // This loop does not check useNormal.
+                // Runs only when the mesh uses normals.
                 for (i = 0; i < numVertices * 3; i++)
                     normalArray[i] = -normalArray[i];
             }
