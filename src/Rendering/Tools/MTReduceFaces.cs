@@ -364,6 +364,11 @@ namespace Rendering.Tools {
         private static void reduceFacesOfGroup(MdlGroup theGroup, MdlMesh theMesh, workerMesh meshWorker) {
             // Fewer than 4 triangles cannot contain a supported fan.
             if (theGroup.numIndices < (3 * 4)) {
+                for (int m = 0; m < theGroup.numIndices; m++) {
+                    if (meshWorker.fateVertice[theGroup.indiceArray[m]] == 0) {
+                        meshWorker.fateVertice[theGroup.indiceArray[m]] = 1;
+                    }
+                }
                 return;
             }
             int numFaces = theGroup.numIndices / 3;
@@ -524,6 +529,10 @@ namespace Rendering.Tools {
                     if (gotSomething) {
                         if (newMeshWorker == null) {
                             newMeshWorker = new workerMesh(numVertices, thesholdAngle);
+                        } else {
+                            for (j = 0; j < numVertices; j++) {
+                                newMeshWorker.fateVertice[j] = 0;
+                            }
                         }
                         reduceFacesOfGroup(theGroup, theMesh, newMeshWorker);
                         j = 0;
@@ -590,7 +599,7 @@ namespace Rendering.Tools {
             int smox = 0;
             int newVertex = 0;
             // The source offsets advance for every vertex, kept or not. Each attribute has its own
-            // stride: 3 for positions and normals, 2 for UVs, 4 for bone data, and 1 for smooth
+            // stride: 3 for positions and normals, 2 for UVs, 4 for tangents and bone data, and 1 for smooth
             // values.
             for (i = 0; i < numVertices; i++) {
                 if (meshWorker.fateVertice[i] > 0) {
@@ -603,9 +612,10 @@ namespace Rendering.Tools {
                         newNormalArray[newnorx++] = theMesh.normalArray[locidx + 2];
                     }
                     if (theMesh.numTangents != 0) {
-                        newTangentArray[newtanidx++] = theMesh.tangentArray[locidx];
-                        newTangentArray[newtanidx++] = theMesh.tangentArray[locidx + 1];
-                        newTangentArray[newtanidx++] = theMesh.tangentArray[locidx + 2];
+                        newTangentArray[newtanidx++] = theMesh.tangentArray[tanidx];
+                        newTangentArray[newtanidx++] = theMesh.tangentArray[tanidx + 1];
+                        newTangentArray[newtanidx++] = theMesh.tangentArray[tanidx + 2];
+                        newTangentArray[newtanidx++] = theMesh.tangentArray[tanidx + 3];
                     }
                     if (theMesh.numUVs != 0) {
                         newUVArray[newuvx++] = theMesh.uvArray[uvx];
@@ -632,6 +642,7 @@ namespace Rendering.Tools {
                 }
                 uvx += 2;
                 locidx += 3;
+                tanidx += 4;
                 bidx += 4;
                 smox += 1;
             }
