@@ -753,7 +753,7 @@ namespace Rendering.Tools
             }
 
             double ratioX = 1, ratioY = 1;
-            if (specs.sourceSampler.uvType == MathUV360.fisheye)
+            if (sourceMap != null && specs.sourceSampler.uvType == MathUV360.fisheye)
             {
                 if (sourceMap.width > sourceMap.height)
                 {
