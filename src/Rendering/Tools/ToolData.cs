@@ -360,6 +360,8 @@ public class ToolData {
 						unicodeValue=int.Parse(value.Substring(charEnd,charCounter-charEnd));
 						charEnd-=2;
 					}
+					if(unicodeValue<0 || unicodeValue>0x10FFFF || (unicodeValue>=0xD800 && unicodeValue<=0xDFFF))
+						throw new ArgumentOutOfRangeException("unicodeValue");
 				} catch {
 					// A bad or empty number drops this code and leaves it as text.
 					unicodeValue=0;
