@@ -513,9 +513,9 @@ public void addHours(int numHours) {
 		addDays(days);
 	}
 	else if (hour < 0) {
-		// Integer division truncates toward zero, so one more day is borrowed; an exact multiple
-		// such as -24 borrows 2 days and leaves hour 24.
-		int days = (hour / 24) - 1;  // should be negative number
+		// Integer division truncates toward zero, so hour is offset first to round down; an exact
+		// multiple such as -24 borrows 1 day and leaves hour 0.
+		int days = (hour - 23) / 24;  // should be negative number
 		hour -= days * 24;           // should be between 0 and 23
 		addDays(days);
 	}
@@ -530,7 +530,7 @@ public void addMinutes(int numMinutes) {
 		addHours(hours);
 	}
 	else if (minute < 0) {
-		int hours = (minute / 60) - 1;  // should be negative number
+		int hours = (minute - 59) / 60;  // should be negative number
 		minute -= hours * 60;           // should be between 0 and 59
 		addHours(hours);
 	}
@@ -545,7 +545,7 @@ public void addSeconds(int numSeconds) {
 		addMinutes(mins);
 	}
 	else if (second < 0) {
-		int mins = (second / 60) - 1;  // should be negative number
+		int mins = (second - 59) / 60;  // should be negative number
 		second -= mins * 60;           // should be between 0 and 59
 		addMinutes(mins);
 	}
@@ -564,7 +564,7 @@ public void addSecondsL(long numSeconds) {
 		addMinutes((int)mins);
 	}
 	else if (value < 0) {
-		long mins = (value / 60) - 1;  // should be negative number
+		long mins = (value - 59) / 60;  // should be negative number
 		value -= mins * 60;            // should be between 0 and 59
 		second = (int)value;
 		addMinutes((int)mins);
@@ -583,7 +583,7 @@ public void addMilliseconds(int numMilliseconds) {
 		addSeconds(secs);
 	}
 	else if (millisecond < 0) {
-		int secs = (millisecond / 1000) - 1;  // should be negative number
+		int secs = (millisecond - 999) / 1000;  // should be negative number
 		millisecond -= secs * 1000;           // should be between 0 and 999
 		addSeconds(secs);
 	}
@@ -599,7 +599,7 @@ public void addMillisecondsL(long numMilliseconds) {
 		addSecondsL(secs);
 	}
 	else if (value < 0) {
-		long secs = (value / 1000) - 1;  // should be negative number
+		long secs = (value - 999) / 1000;  // should be negative number
 		value -= secs * 1000;            // should be between 0 and 999
 		millisecond = (int)value;
 		addSecondsL(secs);
