@@ -394,15 +394,19 @@ namespace Tools.Common
 
 		public string				newFileString			()
 		{
+			bool						negative;
+
 			// Fixed layout "DDDDDDDDDD_HH:MM:SS.mmm", which readFileString parses by offsets.
-			return (	days.ToString("D10") + "_"
-					+	hours.ToString("D2")
+			// A negative span puts a minus sign in the first day digit and writes all parts as positive values.
+			negative											=	(days < 0) || (hours < 0) || (minutes < 0) || (seconds < 0) || (milliseconds < 0);
+			return (	((negative) ? "-" + (-days).ToString("D9") : days.ToString("D10")) + "_"
+					+	((negative) ? -hours : hours).ToString("D2")
 					+	":"
-					+	minutes.ToString("D2")
+					+	((negative) ? -minutes : minutes).ToString("D2")
 					+	":"
-					+	seconds.ToString("D2")
+					+	((negative) ? -seconds : seconds).ToString("D2")
 					+	"."
-					+	milliseconds.ToString("D3"));
+					+	((negative) ? -milliseconds : milliseconds).ToString("D3"));
 		}
 
 		public void					readFileString			(
@@ -415,6 +419,10 @@ namespace Tools.Common
 			int.TryParse(textString.Substring(14, 2), out minutes);
 			int.TryParse(textString.Substring(17, 2), out seconds);
 			int.TryParse(textString.Substring(20, 3), out milliseconds);
+			if (textString[0] == '-') {
+				days											=	-days;
+				invert();
+			}
 		}
 	}
 }
