@@ -111,6 +111,10 @@ namespace Tools.Metadata
         {
           count = theTag.getValueLong(i, true);
         }
+        if (count < 0)
+        {
+          break;
+        }
         i += 4;
 
         dataFile.appendNewLine();
