@@ -112,6 +112,19 @@ namespace Tools.Metadata
                 // 1.23456.
                 if ((theTag.exifTag == 0x3407) || (theTag.exifTag == 0x3408))
                     return MetaEXIF.doubleToString(theTag.getValueAsInt32(index) / 100000.0, 1, 5);
+                else if (theTag.exifTag == 0x3405)
+                {
+                    // The lens value is split and named the same way as the type 4 branch below.
+                    int dataVal = theTag.getValueAsInt32(index);
+                    int subVal = dataVal & 3;
+                    dataVal /= 4;
+
+                    string s = dataVal.ToString() + ", " + subVal.ToString();
+                    if (kValuesLeica2[0x310].ContainsKey(dataVal))
+                        return s + ": " + kValuesLeica2[0x310][dataVal];
+                    else
+                        return s;
+                }
                 else if (kValuesLeica4.ContainsKey(theTag.exifTag))
                 {
                     // Values missing from the table are shown as the raw number followed by "
