@@ -2027,8 +2027,8 @@ namespace Tools.Metadata
                     else
                         dataFile += styleTagLabel + i + " <unknown>:" + styleTagNormal + " ";
                     int value;
-                    if (i == 560 || i == 580 || i == 950)  // signed
-                        value = theTag.rawData[i * 2] << 8 | theTag.rawData[i * 2 + 1];
+                    if (i == 56 || i == 58 || i == 95)  // signed
+                        value = (short)(theTag.rawData[i * 2] << 8 | theTag.rawData[i * 2 + 1]);
                     else
                         value = theTag.rawData[i * 2] << 8 | theTag.rawData[i * 2 + 1];
                     // Both the setting (6, 7) and the actual exposure (8, 9) are decoded the same
