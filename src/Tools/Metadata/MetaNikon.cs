@@ -592,11 +592,11 @@ namespace Tools.Metadata
                 }
 
                 // NEF compression block: up to 10 printable ASCII firmware characters, then a
-                // compression code. A block of at least 9 bytes is accepted, but index 10 is read,
-                // so the block is assumed to have 11 bytes.
+                // compression code. A block of at least 11 bytes is required, since index 10 is
+                // read.
                 if (theTag.exifTag == 0x0051)
                 {
-                    if (theTag.numComponents * theTag.bytesPerComponent >= 9)
+                    if (theTag.numComponents * theTag.bytesPerComponent >= 11)
                     {
                         int components = theTag.numComponents * theTag.bytesPerComponent; // in bytes
 
