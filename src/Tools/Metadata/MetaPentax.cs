@@ -357,6 +357,10 @@ namespace Tools.Metadata
                                     // position later. Each index keeps its label while reading the
                                     // next byte.
                                     int byteIndex = (isK5II && index > 0x07) ? index + 1 : index;
+                                    if (byteIndex >= length)
+                                        {
+                                            continue;
+                                        }
                                     // These offsets hold signed EV counts. Reading them as signed
                                     // keeps negative compensation negative.
                                     bool signedByte = ((genType == 0) && (index == 0x04 || index == 0x0e)) || ((genType == 1) && (index == 0x06 || index == 0x08));
