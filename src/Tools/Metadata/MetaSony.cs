@@ -2518,14 +2518,14 @@ namespace Tools.Metadata
             if (value == 0)
                 return "Bulb";
 
-            // Speeds below one second are printed as their reciprocal, and speeds between about 1
-            // and 3 seconds are printed as is, both rounded to 4 decimals. Everything else falls
+            // Speeds below one second are printed as their reciprocal, and speeds between about 1/3
+            // and 1 second are printed as "1/n", both rounded to 4 decimals. Everything else falls
             // through to the "1/n" form using a rounded integer.
             double speed = MyExifTag.apexToShutter(value / 8.0 - 6.0);
             if (speed < 0.999)
                 return Math.Round(1.0 / speed, 4).ToString() + MyExifTag.storedValueText(value.ToString());
             if (speed < 2.99 && speed > 1.01)
-                return Math.Round(speed, 4).ToString() + MyExifTag.storedValueText(value.ToString());
+                return "1/" + Math.Round(speed, 4).ToString() + MyExifTag.storedValueText(value.ToString());
 
             // Rounds half away from zero before truncating, so 2.6 becomes 3 and -2.6 becomes -3.
             int denominator = (int)(speed + (speed < 0.0 ? -0.5 : 0.5));
