@@ -73,8 +73,8 @@ namespace Tools.Platform {
 
       foreach (DirectoryInfo subdir in di.GetDirectories()) {
         // The trailing "." keeps a product whose name only starts with this one from matching on
-        // its own; any folder name containing the string still matches.
-        if (subdir.Name.Contains(s)) {
+        // its own; the folder name must also start with the string.
+        if (subdir.Name.StartsWith(s, StringComparison.Ordinal)) {
           if (!subdir.Name.Contains(".vshost")) {
             Directory.Delete(subdir.FullName, true);
           }
