@@ -158,8 +158,6 @@ namespace Tools.Platform {
           hardMarginB = d;
         }
       }
-
-      obtainingSpecs = false;
     }
 
     private void obtainSpecs() {
@@ -167,7 +165,7 @@ namespace Tools.Platform {
       // until the next call.
       if ( !obtainingSpecs ) {
         obtainingSpecs = true;
-        System.Threading.Tasks.Task.Run( ( ) => obtainSpecsTask() );
+        System.Threading.Tasks.Task.Run( ( ) => { try { obtainSpecsTask(); } finally { obtainingSpecs = false; } } );
       }
     }
 
