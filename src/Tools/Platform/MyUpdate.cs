@@ -86,7 +86,7 @@ namespace Tools.Platform
                 downloadBytesDone = (int)f.Length;
             }
 
-            if (downloadBytesDone < downloadBytesTotal)
+            if (downloadBytesTotal <= 0 || downloadBytesDone < downloadBytesTotal)
             {
                 try
                 {
@@ -125,7 +125,7 @@ namespace Tools.Platform
                 }
             }
 
-            if (downloadStatus == MyUpdateStatus.working || (downloadStatus == MyUpdateStatus.paused && downloadBytesDone >= downloadBytesTotal))
+            if (downloadStatus == MyUpdateStatus.working || (downloadStatus == MyUpdateStatus.paused && downloadBytesTotal > 0 && downloadBytesDone >= downloadBytesTotal))
                 downloadStatus = MyUpdateStatus.success;
         }
 
@@ -161,8 +161,20 @@ namespace Tools.Platform
                     int responseLength = (int)response.ContentLength;
                     using (Stream responseStream = response.GetResponseStream())
                     {
-                        Byte[] buffer = new Byte[responseLength];
+                        Byte[] buffer;
                         int rspPos = 0;
+                        if (responseLength < 0)
+                        {
+                            using (MemoryStream ms = new MemoryStream())
+                            {
+                                responseStream.CopyTo(ms);
+                                buffer = ms.ToArray();
+                            }
+                            responseLength = buffer.Length;
+                            rspPos = responseLength;
+                        }
+                        else
+                            buffer = new Byte[responseLength];
                         while (rspPos < responseLength)
                         {
                             rspPos += responseStream.Read(buffer, rspPos, responseLength - rspPos);
