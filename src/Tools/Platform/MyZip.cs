@@ -15,6 +15,7 @@ namespace Tools.Platform
         private string destDirectory;
         private MyZipExists existingFiles;
         private bool ignoreTopFolder;
+        private Task unzipTask;
 
         public MyZip()
         {
@@ -31,6 +32,7 @@ namespace Tools.Platform
         private void extractToDirectory(ZipArchive archive)
         {
             string normalizedDest = System.IO.Directory.CreateDirectory(destDirectory).FullName;
+            string destPrefix = normalizedDest.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString()) ? normalizedDest : normalizedDest + System.IO.Path.DirectorySeparatorChar;
             while (this.numUnzipped < this.numFiles && this.status == MyZipStatus.working)
             {
                 ZipArchiveEntry entry = archive.Entries[this.numUnzipped];
@@ -43,7 +45,7 @@ namespace Tools.Platform
                 else
                     fileDest = entry.FullName;
                 string destinationPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(normalizedDest, fileDest));
-                if (!destinationPath.StartsWith(normalizedDest, StringComparison.OrdinalIgnoreCase))
+                if (!destinationPath.StartsWith(destPrefix, StringComparison.OrdinalIgnoreCase) && !string.Equals(destinationPath, normalizedDest, StringComparison.OrdinalIgnoreCase))
                     throw new System.IO.IOException("Trying to extract file outside of destination directory. See this link for more info: https://snyk.io/research/zip-slip-vulnerability");
                 string parentDir = System.IO.Path.GetDirectoryName(destinationPath);
                 if (!System.IO.Directory.Exists(parentDir))
@@ -105,7 +107,7 @@ namespace Tools.Platform
             this.status = MyZipStatus.working;
             if (asynchonous)
             {
-                Task.Run(() =>	
+                this.unzipTask = Task.Run(() =>	
                     {
                         this.taskUnzip();
                     });
@@ -124,10 +126,12 @@ namespace Tools.Platform
         {
             if (status != MyZipStatus.paused && status != MyZipStatus.failed)
                 return;
+            if (this.unzipTask != null)
+                this.unzipTask.Wait();
             this.status = MyZipStatus.working;
             if (asynchonous)
             {
-                Task.Run(() =>	
+                this.unzipTask = Task.Run(() =>	
                     {
                         this.taskUnzip();
                     });
