@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using App.Core;
 using App.Doc;
 using Xunit;
@@ -97,6 +99,37 @@ namespace Gallery.Tests
                 AppHost.frames();
             });
             Assert.True(File.Exists(Path.Combine(folder, "c.png")));
+        }
+
+        // Ctrl+letter reaches the form as a control code; Ctrl+C's (3) is the core's Enter
+        [Fact]
+        public void CtrlCDuringTheDeleteQueryKeepsTheFileAndCtrlPStillOpensThePreview()
+        {
+            string folder = AppHost.folderWith("d.png");
+            AppHost.run(() =>
+            {
+                Platform.MyForm form = Platform.MyForm.appInstance;
+                Action<string, EventArgs> raise = (handler, args) => typeof(Platform.MyForm).GetMethod("glControl1_" + handler,
+                    BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { form, args });
+                AppEntry.openFiles(new[] { Path.Combine(folder, "d.png") });
+                AppHost.pump(() => shows(folder));
+                AppEntry.processKeyPress((char)127, kShift);
+                AppHost.frames();
+
+                raise("KeyDown", new KeyEventArgs(Keys.ControlKey));
+                raise("KeyPress", new KeyPressEventArgs('\u0003'));
+                AppHost.frames();
+                Assert.True(AppEntry.messageIsActive());
+                AppEntry.processKeyPress((char)27, 0);
+                AppHost.frames();
+
+                raise("KeyPress", new KeyPressEventArgs('\u0010'));
+                AppHost.pump(() => AppHost.pane.printPreviewActive());
+                raise("KeyPress", new KeyPressEventArgs('\u0010'));
+                AppHost.pump(() => !AppHost.pane.printPreviewActive());
+                raise("KeyUp", new KeyEventArgs(Keys.ControlKey));
+            });
+            Assert.True(File.Exists(Path.Combine(folder, "d.png")));
         }
 
         [Fact]

@@ -75,8 +75,9 @@ namespace Gallery.Tests
             }
         }
 
-        // An animated PNG of one frame per colour, 0.1 s each, joined by the program's PNG writer
-        static void writeApng(string path, params Color[] colors)
+        // An animated PNG of one frame per colour, delay hundredths of a second each, joined by the
+        // program's PNG writer
+        static void writeApng(string path, int delay, params Color[] colors)
         {
             PngImage apng = new PngImage();
             foreach (Color color in colors)
@@ -87,7 +88,7 @@ namespace Gallery.Tests
                     MemoryStream stream = new MemoryStream();
                     frame.Save(stream, ImageFormat.Png);
                     stream.Position = 0;
-                    apng.addFrame(stream, 0, 0, 10, 100, PngDisposeOps.none, PngBlendOps.source);
+                    apng.addFrame(stream, 0, 0, delay, 100, PngDisposeOps.none, PngBlendOps.source);
                 }
             apng.saveFile(path, false);
         }
@@ -96,7 +97,7 @@ namespace Gallery.Tests
         static void showAnimation()
         {
             string folder = AppHost.folderWith();
-            writeApng(Path.Combine(folder, "anim.png"), Color.Red, Color.Lime, Color.Blue, Color.White);
+            writeApng(Path.Combine(folder, "anim.png"), 10, Color.Red, Color.Lime, Color.Blue, Color.White);
             open(folder, folder);
             AppHost.pump(() => !shownTexture().animIsStillLoading());
         }
@@ -455,11 +456,28 @@ namespace Gallery.Tests
                 string words = AppHost.folderWith("Room Right.png", "room-left.png", "room_up.png", "room down.png", "room forward.png", "room behind.png");
                 open(Path.Combine(words, "Room Right.png"), words);
                 Assert.Equal(MathUV360.cubemap, pane.getType360(true));
+                words = AppHost.folderWith("Room Right.png", "room-left.png", "room_up.png", "room down.png", "room forward.png", "room behind.png");
+                open(Path.Combine(words, "room_up.png"), words);
+                Assert.Equal(MathUV360.cubemap, pane.getType360(true));
 
                 string fiveFaces = AppHost.folderWith("sky_px.png", "sky_nx.png", "sky_py.png", "sky_ny.png", "sky_pz.png");
                 open(Path.Combine(fiveFaces, "sky_px.png"), fiveFaces);
                 Assert.NotEqual(MathUV360.cubemap, pane.getType360(true));
             });
+        }
+
+        // Frame delays of 0 make an animation of no duration; it shows without hanging the program
+        [Fact]
+        public void AnimationWithZeroDelaysShows()
+        {
+            string folder = AppHost.folderWith();
+            writeApng(Path.Combine(folder, "zero.png"), 0, Color.Red, Color.Blue);
+            System.Threading.Tasks.Task shown = System.Threading.Tasks.Task.Run(() => AppHost.run(() =>
+            {
+                open(folder, folder);
+                AppHost.frames();
+            }));
+            Assert.True(shown.Wait(TimeSpan.FromSeconds(90)), "the program hung on the animation");
         }
 
         [Fact]

@@ -279,6 +279,29 @@ namespace Gallery.Tests
         }
 
         [Fact]
+        public void ExportingACubemapAsACubemapFinishes()
+        {
+            AppHost.run(() =>
+            {
+                string folder = AppHost.folderWith("sky_px.png", "sky_nx.png", "sky_py.png", "sky_ny.png", "sky_pz.png", "sky_nz.png");
+                AppCore pane = open(Path.Combine(folder, "sky_px.png"));
+                AppEntry.processCommand(AppCmds.CmdTypes.toggle360Viewing);
+                AppHost.frames();
+                try
+                {
+                    pane.setValuei(AppCmds.ValuesInt.saveOption, MenuExport360.convertValueToInt(MenuExport360.Values.cubemap));
+                    Assert.Equal("Cubemap", messageTitle());
+                    exportTo(pane, Path.Combine(folder, "sky [cube].png"));
+                }
+                finally
+                {
+                    AppEntry.processCommand(AppCmds.CmdTypes.toggle360Viewing);
+                    AppHost.frames();
+                }
+            });
+        }
+
+        [Fact]
         public void ExportingAnEquirectangularPanoramaWritesItAtTheChosenSize()
         {
             AppHost.run(() =>
