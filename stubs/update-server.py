@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-# Stand-in for the program's update server (downloads.example, App.Core.cs ~803), which cannot be
+# Stand-in for the program's update server (downloads.example, AppEntry.processFrame), which cannot be
 # had here. It serves the files of one folder (update.txt, viewer.zip) over HTTP on 127.0.0.1 only,
 # by the last part of the requested path, and answers proxied requests too (absolute-URI request
 # lines), so the program reaches it unchanged with http_proxy=http://127.0.0.1:PORT.
