@@ -10,7 +10,7 @@ namespace Gallery.Tests
 {
     public class CoreTests
     {
-        const int kShift = 1;   // MyForm's shift bit; AppCore reads it as its "control" modifier
+        const int kShift = 1;   // MyForm's shift bit
 
         // The pane shows a picture of folder (the playlist path of an opened file is written with '\\')
         static bool shows(string folder)

@@ -352,7 +352,7 @@ namespace App.Core
         {
             // release/up event:  set click offset using click location,
             // set delta to zero, set end release position
-            bool isControlKeyDown = (touches.modifiers & 1) != 0;
+            bool isShiftKeyDown = (touches.modifiers & 1) != 0;
 
             // let uis track the release
             if (instancedUI)
@@ -450,7 +450,7 @@ namespace App.Core
                     }
 
                     // end swipe/slide
-                    if (isControlKeyDown)
+                    if (isShiftKeyDown)
                     {
                         // 360 movement
                         if (touchProcess == AppTouchProcess.move360)
@@ -624,7 +624,7 @@ namespace App.Core
             }
             #endregion
             #region Map mouse wheel loc
-            bool isControlKeyDown = (modifiers & 1) != 0;
+            bool isShiftKeyDown = (modifiers & 1) != 0;
 
             // map mouse wheel loc
             MathVec2 appLoc = new MathVec2();
@@ -635,13 +635,13 @@ namespace App.Core
             if (instancedUI)
             {
                 // zoom UI visuals for wheel
-                if (uiMain.processMouseWheel(wheelDeltaY, appLoc.x, appLoc.y, isControlKeyDown))
+                if (uiMain.processMouseWheel(wheelDeltaY, appLoc.x, appLoc.y, isShiftKeyDown))
                 {
                     return true;
                 }
 
                 // zoom UI visuals for wheel
-                if (uiMessage.processMouseWheel(wheelDeltaY, appLoc.x, appLoc.y, isControlKeyDown))
+                if (uiMessage.processMouseWheel(wheelDeltaY, appLoc.x, appLoc.y, isShiftKeyDown))
                 {
                     return true;
                 }
@@ -751,7 +751,7 @@ namespace App.Core
         #region
         public bool processKeyPress(char theKey, int modifiers)
         {
-            bool isControlKeyDown = (modifiers & 1) != 0;
+            bool isShiftKeyDown = (modifiers & 1) != 0;
 
             // check for keyboard entries
             keyboardText = keyboardText + theKey;
@@ -769,7 +769,7 @@ namespace App.Core
             }
 
             // let keyboard UI widget track the press
-            if (instancedUI && uiMain.processKeyPress(theKey, isControlKeyDown, true))
+            if (instancedUI && uiMain.processKeyPress(theKey, isShiftKeyDown, true))
             {
                 return true;
             }
@@ -831,7 +831,7 @@ namespace App.Core
             if (theKey == 8592)
             {
                 // shift key rotates
-                if (isControlKeyDown)
+                if (isShiftKeyDown)
                 {
                     if (mediaIsActive())
                     {
@@ -857,7 +857,7 @@ namespace App.Core
             if (theKey == 8594)
             {
                 // shift key rotates
-                if (isControlKeyDown)
+                if (isShiftKeyDown)
                 {
                     if (mediaIsActive())
                     {
@@ -883,7 +883,7 @@ namespace App.Core
             if (theKey == 8593)
             {
                 // shift key rotates
-                if (isControlKeyDown)
+                if (isShiftKeyDown)
                 {
                     if (mediaIsActive())
                     {
@@ -911,7 +911,7 @@ namespace App.Core
             if (theKey == 8595)
             {
                 // shift key rotates
-                if (isControlKeyDown)
+                if (isShiftKeyDown)
                 {
                     if (mediaIsActive())
                     {
@@ -962,9 +962,9 @@ namespace App.Core
                     {
                         fileName = fileName.Substring(0, 24) + "..." + fileName.Substring(fileName.Length - 24);
                     }
-                    // With control held, the file is deleted permanently. Otherwise it is moved to
+                    // With shift held, the file is deleted permanently. Otherwise it is moved to
                     // the trash. Both ask the user first.
-                    if (isControlKeyDown)
+                    if (isShiftKeyDown)
                     {
                         setQueryToUser("Permanently delete this file?", fileName, AppCmds.CmdTypes.delete, null, 0);
                     }

@@ -191,7 +191,7 @@ namespace App.Core {
 							} else {
 								// heightAngle is in degrees; the constant is π/180. At 90°,
 								// customValue2 = 1/(π/2) ≈ 0.637.
-								usedMaterial.customValue2 = 1.00 / (previous360.heightAngle * 0.017453292519943295);
+								usedMaterial.customValue2 = 1.00 / (previous360.heightAngle * MathUtils.kDegreesToRadian);
 								usedMaterial.customValue = usedMaterial.customValue2 * previousItem.textureHeight / previousItem.textureWidth;	// If this makes magnification >100%, set to 100% and base angle off image width.
 								// If the aspect ratio pushes customValue below kMin360, it is
 								// clamped and customValue2 is derived from width instead.
@@ -257,7 +257,7 @@ namespace App.Core {
 							usedMaterial.customValue = 2.00 / Math.PI;
 							usedMaterial.customValue2 = 2.00 / Math.PI;
 						} else {
-							usedMaterial.customValue2 = 1.00 / (active360.heightAngle * 0.017453292519943295);
+							usedMaterial.customValue2 = 1.00 / (active360.heightAngle * MathUtils.kDegreesToRadian);
 							usedMaterial.customValue = usedMaterial.customValue2 * activeItem.textureHeight / activeItem.textureWidth; // If this makes magnification >100%, set to 100% and base angle off image width.
 
 							if (usedMaterial.customValue < kMin360) {
@@ -809,18 +809,18 @@ namespace App.Core {
 			if (focusTime != 0.00) {
 				// Fade-in colored edge when focus is applied.
 
-				double osOutRadiusClear = theDoc.usableMinRadius * 0.01; // 1% 
-				double osOutDuration = 0.50; // Seconds for lightflash.
-				double ratio = focusTime / osOutDuration;
-				// satrio = (1 - r)²·r² peaks at r = 0.5 with 0.0625, and is 0 at the start and end
+				double edgeRadius = theDoc.usableMinRadius * 0.01; // 1% 
+				double flashDuration = 0.50; // Seconds for lightflash.
+				double ratio = focusTime / flashDuration;
+				// flashAlpha = (1 - r)²·r² peaks at r = 0.5 with 0.0625, and is 0 at the start and end
 				// of the 0.5 s flash.
-				double satrio = (1.00 - ratio) * (1.00 - ratio) * (ratio * ratio);
+				double flashAlpha = (1.00 - ratio) * (1.00 - ratio) * (ratio * ratio);
 
-				float[] osInk_Void = { (float)ratio, 0x09, 0x00, (float)satrio };
-				CmnRender2D.renderRect(renderEngine, -theDoc.screenRadiusUsable.x + osOutRadiusClear, 0.00, osOutRadiusClear, theDoc.screenRadiusUsable.y, osInk_Void);
-				CmnRender2D.renderRect(renderEngine, theDoc.screenRadiusUsable.x - osOutRadiusClear, 0.00, osOutRadiusClear, theDoc.screenRadiusUsable.y, osInk_Void);
-				CmnRender2D.renderRect(renderEngine, 0.00, -theDoc.screenRadiusUsable.y + osOutRadiusClear, theDoc.screenRadiusUsable.x - osOutRadiusClear * 2.00, osOutRadiusClear, osInk_Void);
-				CmnRender2D.renderRect(renderEngine, 0.00, theDoc.screenRadiusUsable.y - osOutRadiusClear, theDoc.screenRadiusUsable.x - osOutRadiusClear * 2.00, osOutRadiusClear, osInk_Void);
+				float[] edgeColor = { (float)ratio, 0x09, 0x00, (float)flashAlpha };
+				CmnRender2D.renderRect(renderEngine, -theDoc.screenRadiusUsable.x + edgeRadius, 0.00, edgeRadius, theDoc.screenRadiusUsable.y, edgeColor);
+				CmnRender2D.renderRect(renderEngine, theDoc.screenRadiusUsable.x - edgeRadius, 0.00, edgeRadius, theDoc.screenRadiusUsable.y, edgeColor);
+				CmnRender2D.renderRect(renderEngine, 0.00, -theDoc.screenRadiusUsable.y + edgeRadius, theDoc.screenRadiusUsable.x - edgeRadius * 2.00, edgeRadius, edgeColor);
+				CmnRender2D.renderRect(renderEngine, 0.00, theDoc.screenRadiusUsable.y - edgeRadius, theDoc.screenRadiusUsable.x - edgeRadius * 2.00, edgeRadius, edgeColor);
 			}
 		}
 	}

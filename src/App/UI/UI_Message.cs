@@ -266,16 +266,16 @@ namespace App.UI
             double r;                                                 //- control radius
             double hr;                                                //- control horizontal radius
             double dm;                                                //- device margin
-            double mpy;                                               //- margin of move up
-            double mmx;                                               //- margin of move down
-            double mlx;                                               //- margin of move right
-            double mux;                                               //- default x offset / global min x
-            double min;                                               //- default y offset / global min y
-            double mix;                                               //- half of frame width
-            double mxx;                                               //- max x
-            double miy;                                               //- half of frame height
-            double mxy;                                               //- max y
-            double rsz;                                               //- right-to-left sizing
+            double marginTop;                                         //- margin of move up
+            double marginBottom;                                      //- margin of move down
+            double marginRight;                                       //- margin of move right
+            double minX;                                              //- default x offset / global min x
+            double minY;                                              //- default y offset / global min y
+            double frameRadiusX;                                      //- half of frame width
+            double maxX;                                              //- max x
+            double frameRadiusY;                                      //- half of frame height
+            double maxY;                                              //- max y
+            double rtlSign;                                           //- right-to-left sizing
 
             bool tEnabled = !textTitle.isHidden;
             bool iEnabled = !iconConfirm.isHidden;
@@ -288,9 +288,9 @@ namespace App.UI
             d = screenRadiusX < screenRadiusY ? screenRadiusX : screenRadiusY;                    //- device scale
             r = d * 0.065;
             hr = d * 0.12;
-            // rsz is -1 for right-to-left text, which mirrors every horizontal offset that is
+            // rtlSign is -1 for right-to-left text, which mirrors every horizontal offset that is
             // multiplied by it.
-            rsz = AppCore.localizer.rightToLeft ? -1.0 : 1.0;
+            rtlSign = AppCore.localizer.rightToLeft ? -1.0 : 1.0;
 
             //- msg area is 2 icons wide by 1 icon high, or per controls,
 
@@ -352,41 +352,41 @@ namespace App.UI
                 
                 //- first set loc the same as default center motion
 
-                mux = d * 0.5 + hr + r;
-                min = hr * 2.0 + r * 2.0;
+                minX = d * 0.5 + hr + r;
+                minY = hr * 2.0 + r * 2.0;
 
-                if (msgRadiusX + msgPicRadiusX > mux) { mux = msgRadiusX + msgPicRadiusX; }
-                if (msgRadiusY + msgUserRadiusY > min) { min = msgRadiusY + msgUserRadiusY; }
+                if (msgRadiusX + msgPicRadiusX > minX) { minX = msgRadiusX + msgPicRadiusX; }
+                if (msgRadiusY + msgUserRadiusY > minY) { minY = msgRadiusY + msgUserRadiusY; }
 
                 double om = r + hr;
 
-                // With radii 1.6 by 1.0 and no title, mux is 0.685 and om is 0.185. That gives
+                // With radii 1.6 by 1.0 and no title, minX is 0.685 and om is 0.185. That gives
                 // msgLocX = -0.73 and msgLocY = 1.0 - 0.37 - 0.185 = 0.445, which puts the pane
                 // toward the top-left.
-                msgLocX = mux + om - screenRadiusX;
-                msgLocY = screenRadiusY - min - om - (tEnabled ? r : 0.0);
+                msgLocX = minX + om - screenRadiusX;
+                msgLocY = screenRadiusY - minY - om - (tEnabled ? r : 0.0);
             }
 
 
             //- clamp movement visibility on screen
 
-            mpy = tEnabled || !iEnabled ? r : 0.0;                         //- margin of move up
-            mmx = iEnabled ? r : 0.0;                                      //- margin of move down
-            mlx = !iEnabled ? r : 0.0;                                     //- margin of move right
-            mix = msgRadiusX + msgPicRadiusX;                              //- half of frame width
-            miy = msgRadiusY + msgUserRadiusY;                             //- half of frame height
+            marginTop = tEnabled || !iEnabled ? r : 0.0;                   //- margin of move up
+            marginBottom = iEnabled ? r : 0.0;                             //- margin of move down
+            marginRight = !iEnabled ? r : 0.0;                             //- margin of move right
+            frameRadiusX = msgRadiusX + msgPicRadiusX;                     //- half of frame width
+            frameRadiusY = msgRadiusY + msgUserRadiusY;                    //- half of frame height
             // When clampToScreen is false, only the pane centre is kept on screen. Drags and
             // localization pass false, so the pane can partly leave the edge.
-            mux = -screenRadiusX + (clampToScreen ? mix : 0.0);            //- global min x
-            mxx = screenRadiusX - (clampToScreen ? mix + mlx : 0.0);       //- global max x
-            min = -screenRadiusY + (clampToScreen ? miy + mmx : 0.0);      //- global min y
-            mxy = screenRadiusY - (clampToScreen ? miy + mpy : 0.0);       //- global max y
+            minX = -screenRadiusX + (clampToScreen ? frameRadiusX : 0.0);  //- global min x
+            maxX = screenRadiusX - (clampToScreen ? frameRadiusX + marginRight : 0.0); //- global max x
+            minY = -screenRadiusY + (clampToScreen ? frameRadiusY + marginBottom : 0.0); //- global min y
+            maxY = screenRadiusY - (clampToScreen ? frameRadiusY + marginTop : 0.0); //- global max y
 
-            if (msgLocX > mxx) { msgLocX = mxx; }
-            else if (msgLocX < mux) { msgLocX = mux; }
+            if (msgLocX > maxX) { msgLocX = maxX; }
+            else if (msgLocX < minX) { msgLocX = minX; }
 
-            if (msgLocY > mxy) { msgLocY = mxy; }
-            else if (msgLocY < min) { msgLocY = min; }
+            if (msgLocY > maxY) { msgLocY = maxY; }
+            else if (msgLocY < minY) { msgLocY = minY; }
 
 
             //- user controls
@@ -402,7 +402,7 @@ namespace App.UI
 
                 if (userControls[a].controlType == UI_Control.ControlTypes.checkbox)
                 {
-                userControls[a].locX -= (userControls[a].getFullRadiusX(false) - userControls[a].renderRadius) * rsz;
+                userControls[a].locX -= (userControls[a].getFullRadiusX(false) - userControls[a].renderRadius) * rtlSign;
                 }
 
                 // The stacking is reversed, so control 0 sits highest. Each step is 2hr + dm,
@@ -427,12 +427,12 @@ namespace App.UI
 
                 if (!centeredControls)
                 {
-                    double cufrx = userControls[a].controlType == UI_Control.ControlTypes.menu ? r * 6.0 : userControls[a].getFullRadiusX(false);
+                    double controlRadiusX = userControls[a].controlType == UI_Control.ControlTypes.menu ? r * 6.0 : userControls[a].getFullRadiusX(false);
                     // Right-justify by shifting left by the unused width. A menu counts as r x 6
                     // wide because it is drawn from its centre.
-                    double ox = msgRadiusX - hr - cufrx;
+                    double ox = msgRadiusX - hr - controlRadiusX;
 
-                    userControls[a].locX -= ox * rsz;
+                    userControls[a].locX -= ox * rtlSign;
                 }
             }
 
@@ -472,12 +472,12 @@ namespace App.UI
             iconConfirm.touchRadius = hr;
             // On pc and uwp, confirm sits three hr in from the right edge and cancel sits one hr
             // in; on other platforms the two swap places. Both mirror for right-to-left.
-            iconConfirm.locX = msgLocX + (msgRadiusX + msgPicRadiusX - hr * (has3ButtonStyle ? 3.0 : 1.0)) * rsz;
+            iconConfirm.locX = msgLocX + (msgRadiusX + msgPicRadiusX - hr * (has3ButtonStyle ? 3.0 : 1.0)) * rtlSign;
             iconConfirm.locY = msgLocY - msgRadiusY - msgUserRadiusY;
 
             iconCancel.renderRadius = r;
             iconCancel.touchRadius = hr;
-            iconCancel.locX = msgLocX + (msgRadiusX + msgPicRadiusX - hr * (has3ButtonStyle ? 1.0 : 3.0)) * rsz;
+            iconCancel.locX = msgLocX + (msgRadiusX + msgPicRadiusX - hr * (has3ButtonStyle ? 1.0 : 3.0)) * rtlSign;
             iconCancel.locY = msgLocY - msgRadiusY - msgUserRadiusY;
         }
         public void setBounds(double screenRadiusX, double screenRadiusY)
@@ -890,10 +890,10 @@ namespace App.UI
             rx = msgRadiusX + msgPicRadiusX;
             ry = msgRadiusY + msgUserRadiusY;
 
-            double mxr = rx < ry ? rx : ry;
+            double minRadius = rx < ry ? rx : ry;
             // The corner radius is relative to the smaller half-size, so corners stay about half
             // an icon radius in size whatever the pane's shape.
-            rr = 0.5 * iconDismiss.renderRadius / mxr;
+            rr = 0.5 * iconDismiss.renderRadius / minRadius;
 
             fColor = UI_Control.getColorUI(UI_Control.UI_Colors.back, 0);
             UI_Control.renderRoundRect(msgLocX, msgLocY, rx, ry, rr, rr, fColor);

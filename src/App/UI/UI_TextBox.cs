@@ -460,8 +460,8 @@ namespace App.UI {
 			makeTextModel();
 
 			double barWidth=isScrollbar ? this.renderRadius/2.0 : 0.0;
-			double sur=this.renderRadius*0.2,hsur=sur*0.25;
-			CmnRender2D.renderShadow(renderEngine,locX,locY,boxRadiusX,boxRadiusY,sur,hsur,-hsur,0.35*effectAlpha,false);
+			double shadowRadius=this.renderRadius*0.2,shadowOffset=shadowRadius*0.25;
+			CmnRender2D.renderShadow(renderEngine,locX,locY,boxRadiusX,boxRadiusY,shadowRadius,shadowOffset,-shadowOffset,0.35*effectAlpha,false);
 
 			bool useStencil=true;
 			if(useStencil) {
