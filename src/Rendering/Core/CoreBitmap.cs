@@ -378,10 +378,10 @@ namespace Rendering.Core {
 			int numCs =3;
 			// New rows are padded to a multiple of 4 bytes; width 5 gives 15 bytes, rounded up to
 			// 16.
-			int strde =(width*numCs+3)/4*4;
-			int sk =strde-width*numCs;
+			int newStride =(width*numCs+3)/4*4;
+			int sk =newStride-width*numCs;
 			int sk2 =stride-width*numChannels;
-			byte[] data =new byte[strde*height];
+			byte[] data =new byte[newStride*height];
 			int j=0;
 			int i=0;
 			for (int y=0;y<height;y++) {
@@ -401,7 +401,7 @@ namespace Rendering.Core {
 			channelOrder.indexB =iB;
 			channelOrder.indexA =3;
 			numChannels =numCs;
-			stride =strde;
+			stride =newStride;
 			alphaIsUsed =false;
 		}
 

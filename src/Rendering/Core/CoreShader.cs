@@ -1871,58 +1871,58 @@ namespace Rendering.Core {
          else if (useShader == shaders.backFisheye) {
             // The value is converted from degrees to radians and halved, giving a half-angle. For
             // example, a customValue of 180 sends about 1.5708.
-            shaderProgram.setVariableFloat(CoreShaderConst.CoreConstTypes.customVal, (float)(theMat.customValue * 0.0174532925199432957 / 2.0));
+            shaderProgram.setVariableFloat(CoreShaderConst.CoreConstTypes.customVal, (float)(theMat.customValue * MathUtils.kDegreesToRadian / 2.0));
 
             // Even though "2D" image, on the 360 side it has to be stretched to its widest.
-            double a1, a2;
+            double scaleX, scaleY;
             MyTexture theTex = CoreTextures.getTexture(textureIndexBack2D);
-            // The shorter side is scaled against the longer side. For a 2000x1000 texture, a1 is
-            // 0.5 and a2 is 1.0. A missing texture is treated as square.
+            // The shorter side is scaled against the longer side. For a 2000x1000 texture, scaleX is
+            // 0.5 and scaleY is 1.0. A missing texture is treated as square.
             if (theTex != null && theTex.specWidth != theTex.specHeight) {
                if (theTex.specWidth > theTex.specHeight) {
-                  a1 = (double)theTex.specHeight / (double)theTex.specWidth;
-                  a2 = 1.0;
+                  scaleX = (double)theTex.specHeight / (double)theTex.specWidth;
+                  scaleY = 1.0;
                }
                else {
-                  a1 = 1.0;
-                  a2 = (double)theTex.specWidth / (double)theTex.specHeight;
+                  scaleX = 1.0;
+                  scaleY = (double)theTex.specWidth / (double)theTex.specHeight;
                }
             }
             else {
                // Width == height.
-               a1 = 1.0;
-               a2 = 1.0;
+               scaleX = 1.0;
+               scaleY = 1.0;
             }
 
             // Adjust as required for visually squaring a non-square image.
             double aFix;
             // A non-zero customValue2 blends from no correction toward the diagonal length of the
-            // aspect box. For a 2000x1000 texture, a3 is 1 and a4 is 2, and the square root is
+            // aspect box. For a 2000x1000 texture, boxHeight is 1 and boxWidth is 2, and the square root is
             // about 2.236. With customValue2 at 0.5, aFix is about 1.618, so the values sent are
             // about (0.809, 1.618).
             if (theMat.customValue2 != 0.0 && theTex != null) {
-               double a3, a4;
+               double boxHeight, boxWidth;
                if (theTex.specWidth < theTex.specHeight) {
-                  a3 = (double)theTex.specHeight / (double)theTex.specWidth;
-                  a4 = 1.0;
+                  boxHeight = (double)theTex.specHeight / (double)theTex.specWidth;
+                  boxWidth = 1.0;
                }
                else {
-                  a3 = 1.0;
-                  a4 = (double)theTex.specWidth / (double)theTex.specHeight;
+                  boxHeight = 1.0;
+                  boxWidth = (double)theTex.specWidth / (double)theTex.specHeight;
                }
-               double sbrt = Math.Sqrt(a3*a3 + a4*a4);
-               aFix = 1.0 + (sbrt - 1.0) * theMat.customValue2;
+               double boxDiagonal = Math.Sqrt(boxHeight*boxHeight + boxWidth*boxWidth);
+               aFix = 1.0 + (boxDiagonal - 1.0) * theMat.customValue2;
             }
             else {
                aFix = 1.0;
             }
 
-            shaderProgram.setVariableVec2(CoreShaderConst.CoreConstTypes.customVal2, (float)(a1 * aFix), (float)(a2 * aFix));
+            shaderProgram.setVariableVec2(CoreShaderConst.CoreConstTypes.customVal2, (float)(scaleX * aFix), (float)(scaleY * aFix));
          }
          else if (useShader == shaders.backStitchedHorz || useShader == shaders.backStitchedVert) {
             // The stitched backgrounds take the full angle in radians, without halving. For
             // example, 90 degrees sends about 1.5708.
-            shaderProgram.setVariableFloat(CoreShaderConst.CoreConstTypes.customVal, (float)(theMat.customValue * 0.0174532925199432957));
+            shaderProgram.setVariableFloat(CoreShaderConst.CoreConstTypes.customVal, (float)(theMat.customValue * MathUtils.kDegreesToRadian));
          }
 
          // Background colour and brightness are needed whenever a cube-mapped shader either

@@ -167,7 +167,7 @@ namespace Rendering.Geometry {
 				return;
 			this.pointsAreUpToDate = true;
 
-			double ppx, ppy, ppz;
+			double radialX, radialY, radialZ;
 			double length;
 			int index;
 
@@ -179,61 +179,61 @@ namespace Rendering.Geometry {
 
 			// tangent to normal
 			if ( Math.Abs( this.plane.normal.x ) < Math.Abs( this.plane.normal.y ) ) {
-				ppx = 0.0;
-				ppy = this.plane.normal.z;
-				ppz = - this.plane.normal.y;
+				radialX = 0.0;
+				radialY = this.plane.normal.z;
+				radialZ = - this.plane.normal.y;
 				}
 			else {
-				ppx = - this.plane.normal.z;
-				ppy = 0.0;
-				ppz = this.plane.normal.x;
+				radialX = - this.plane.normal.z;
+				radialY = 0.0;
+				radialZ = this.plane.normal.x;
 				}
 
-			// Scales pp to the disc radius; a zero-length pp would make this a division by zero.
-			length = this.sphere.radius / Math.Sqrt( ppx * ppx + ppy * ppy + ppz * ppz );
-			ppx *= length;
-			ppy *= length;
-			ppz *= length;
+			// Scales radial to the disc radius; a zero-length radial would make this a division by zero.
+			length = this.sphere.radius / Math.Sqrt( radialX * radialX + radialY * radialY + radialZ * radialZ );
+			radialX *= length;
+			radialY *= length;
+			radialZ *= length;
 			index = kHalfPoints;
 			for ( int i = 0; i < kHalfPoints; ++i ) {
-				double qqqx, qqqy, qqqz;
-				double qqx, qqy, qqz;
+				double axisSinX, axisSinY, axisSinZ;
+				double crossX, crossY, crossZ;
 				double qx, qy, qz;
 				int j;
 				// The rotation works on the half-angle: 0 <= i < 8 gives angles i*pi/16, which
 				// sweep the full circle in eight steps of pi/8 once the two half-angle terms below
 				// double them.
-				qqqx = this.plane.normal.x * pointsSinAngle[i];
-				qqqy = this.plane.normal.y * pointsSinAngle[i];
-				qqqz = this.plane.normal.z * pointsSinAngle[i];
+				axisSinX = this.plane.normal.x * pointsSinAngle[i];
+				axisSinY = this.plane.normal.y * pointsSinAngle[i];
+				axisSinZ = this.plane.normal.z * pointsSinAngle[i];
 
-				// cross product between normal and pp (rotated 90 degrees)
-				qqx = ( qqqy * ppz - ppy * qqqz ) * 2.0;
-				qqy = ( qqqz * ppx - ppz * qqqx ) * 2.0;
-				qqz = ( qqqx * ppy - ppx * qqqy ) * 2.0;
+				// cross product between normal and radial (rotated 90 degrees)
+				crossX = ( axisSinY * radialZ - radialY * axisSinZ ) * 2.0;
+				crossY = ( axisSinZ * radialX - radialZ * axisSinX ) * 2.0;
+				crossZ = ( axisSinX * radialY - radialX * axisSinY ) * 2.0;
 
 				// Second part of the rotation: cos(a) times the doubled cross product plus a
-				// second cross product with the axis. With a unit normal and pp perpendicular to
-				// it, pp + q has length radius.
-				qx = pointsCosAngle[i] * qqx + qqqy * qqz;
-				qy = pointsCosAngle[i] * qqy + qqqz * qqx;
-				qz = pointsCosAngle[i] * qqz + qqqx * qqy;
-				qx -= qqqz * qqy;
-				qy -= qqqx * qqz;
-				qz -= qqqy * qqx;
+				// second cross product with the axis. With a unit normal and radial perpendicular to
+				// it, radial + q has length radius.
+				qx = pointsCosAngle[i] * crossX + axisSinY * crossZ;
+				qy = pointsCosAngle[i] * crossY + axisSinZ * crossX;
+				qz = pointsCosAngle[i] * crossZ + axisSinX * crossY;
+				qx -= axisSinZ * crossY;
+				qy -= axisSinX * crossZ;
+				qz -= axisSinY * crossX;
 
 				// pointsOrderBack places the points in the bit-reversed drawing order instead of
 				// walking round the circle.
 				j = pointsOrderBack[i];
-				this.points[j].x = this.sphere.center.x + ppx + qx;
-				this.points[j].y = this.sphere.center.y + ppy + qy;
-				this.points[j].z = this.sphere.center.z + ppz + qz;
+				this.points[j].x = this.sphere.center.x + radialX + qx;
+				this.points[j].y = this.sphere.center.y + radialY + qy;
+				this.points[j].z = this.sphere.center.z + radialZ + qz;
 				// The mirrored point, the angle plus pi, goes into the second half of the slots
 				// (indices 8..15), so the 16 outline points come as 8 opposite pairs.
 				j = pointsOrderBack[index];
-				this.points[j].x = this.sphere.center.x - ppx - qx;
-				this.points[j].y = this.sphere.center.y - ppy - qy;
-				this.points[j].z = this.sphere.center.z - ppz - qz;
+				this.points[j].x = this.sphere.center.x - radialX - qx;
+				this.points[j].y = this.sphere.center.y - radialY - qy;
+				this.points[j].z = this.sphere.center.z - radialZ - qz;
 				++index;
 				}
 			}

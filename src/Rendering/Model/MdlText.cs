@@ -758,7 +758,7 @@ public void copyDisplayStyle (MdlText source, bool copyMaterials) {
 /// render.
 /// </summary>
 public void render (CoreRender renderEngine, double opacity) {
-	int stk, shd, numGroups;
+	int stk, shadowMatIndex, numGroups;
 
 	if (!textIsReady) { return; }
 	if (needToMakeModel) { makeModel(); }
@@ -847,9 +847,9 @@ public void render (CoreRender renderEngine, double opacity) {
 
 	// render shadow-only area
 	if (displayType == MdlTextDisplay.fillShadow || displayType == MdlTextDisplay.fillStrokeShadow) {
-		shd = getStyleMatIndex (kStyleIndexShadow, true);
+		shadowMatIndex = getStyleMatIndex (kStyleIndexShadow, true);
 		int preShader = renderSel.materialIndex;
-		renderSel.materialIndex = shd;
+		renderSel.materialIndex = shadowMatIndex;
 		renderSel.disabled = false;
 		cam.push();
 		cam.setLoc (displayShadowOffsetX, displayShadowOffsetY, displayShadowOffsetZ);

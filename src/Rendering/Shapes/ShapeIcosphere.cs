@@ -75,15 +75,15 @@ namespace Rendering.Shapes {
 	        addFace( 8, 6, 7 );
 	        addFace( 9, 8, 1 );
 
-            bool ugly = numIntervals < 0;
+            bool skipSpherize = numIntervals < 0;
 
             theSplitter = new ShapeSplitter();
 
             // The splitter takes the absolute interval count; the sign only picks between the two
             // finishing steps below.
-            theSplitter.splitFaces( this, ugly ? -numIntervals : numIntervals );
+            theSplitter.splitFaces( this, skipSpherize ? -numIntervals : numIntervals );
 
-            if (ugly) {
+            if (skipSpherize) {
                 // Scaling by 1/GoldenRatio brings the edge length from 2 down to about 1.236 and
                 // the corner distance to about 1.176, so this variant is not a unit sphere.
                 scale( 1 / GoldenRatio );

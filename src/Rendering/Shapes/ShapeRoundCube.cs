@@ -19,7 +19,7 @@ public class ShapeRoundCube : ShapeCore
         ShapeCore mesh;
         // Weld tolerance scales with box size: radii 1, 2 and 3 average 2, giving 0.0002. Vertices
         // of a new face closer than this to existing ones are matched to them.
-        double errorIface = (radiusX+radiusY+radiusZ) / 3 * 0.0001;
+        double weldTolerance = (radiusX+radiusY+radiusZ) / 3 * 0.0001;
         
         // Each face is built flat in its own XY plane at z up to 0, then rotated and pushed out by
         // the half-extent on the remaining axis. Faces along X and Y get swapped extents so their
@@ -33,33 +33,33 @@ public class ShapeRoundCube : ShapeCore
         mesh.offset(0, 0, -radiusZ);
         // Matching runs before merge, so the face is compared against all faces already merged
         // into this shape. The first face has nothing to match, so it skips this step.
-        mesh.copySimilarVertices(this, errorIface);
+        mesh.copySimilarVertices(this, weldTolerance);
         merge(mesh);
 
         // The +X and -X faces span Z by Y, so radiusZ is passed as their width.
         mesh = newSide(radiusZ, radiusY, cornerRadius, numCurveSegments, createUV, addPosX);
         mesh.rotate90(ShapeCore.ShapeDir.posY);
         mesh.offset(radiusX, 0, 0);
-        mesh.copySimilarVertices(this, errorIface);
+        mesh.copySimilarVertices(this, weldTolerance);
         merge(mesh);
 
         mesh = newSide(radiusZ, radiusY, cornerRadius, numCurveSegments, createUV, addNegX);
         mesh.rotate90(ShapeCore.ShapeDir.negY);
         mesh.offset(-radiusX, 0, 0);
-        mesh.copySimilarVertices(this, errorIface);
+        mesh.copySimilarVertices(this, weldTolerance);
         merge(mesh);
 
         // The +Y and -Y faces span X by Z.
         mesh = newSide(radiusX, radiusZ, cornerRadius, numCurveSegments, createUV, addPosY);
         mesh.rotate90(ShapeCore.ShapeDir.negX);
         mesh.offset(0, radiusY, 0);
-        mesh.copySimilarVertices(this, errorIface);
+        mesh.copySimilarVertices(this, weldTolerance);
         merge(mesh);
 
         mesh = newSide(radiusX, radiusZ, cornerRadius, numCurveSegments, createUV, addNegY);
         mesh.rotate90(ShapeCore.ShapeDir.posX);
         mesh.offset(0, -radiusY, 0);
-        mesh.copySimilarVertices(this, errorIface);
+        mesh.copySimilarVertices(this, weldTolerance);
         merge(mesh);
 
         // With UVs, positions shared along a seam carry different texture coordinates on each
@@ -804,7 +804,7 @@ public class ShapeRoundCube : ShapeCore
                                     bool includeFlatFace)
     {
         ShapeCore mesh, meshC;
-        double errorIface = 0.0001;
+        double weldTolerance = 0.0001;
 
         mesh = includeFlatFace ? 
                 newRect(     radiusX, radiusY, cornerRadius, numCurveSegments, createUV) : 
@@ -820,16 +820,16 @@ public class ShapeRoundCube : ShapeCore
         meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 2);
         // Each corner is matched against the strips already merged, including UVs when createUV is
         // set, before it joins. Order matters because later corners also match earlier ones.
-        meshC.copySimilarVertices(mesh, errorIface, true, createUV);
+        meshC.copySimilarVertices(mesh, weldTolerance, true, createUV);
         mesh.merge(meshC);
         meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 1);
-        meshC.copySimilarVertices(mesh, errorIface, true, createUV);
+        meshC.copySimilarVertices(mesh, weldTolerance, true, createUV);
         mesh.merge(meshC);
         meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 0);
-        meshC.copySimilarVertices(mesh, errorIface, true, createUV);
+        meshC.copySimilarVertices(mesh, weldTolerance, true, createUV);
         mesh.merge(meshC);
         meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 3);
-        meshC.copySimilarVertices(mesh, errorIface, true, createUV);
+        meshC.copySimilarVertices(mesh, weldTolerance, true, createUV);
         mesh.merge(meshC);
         // The final collapse happens even with UVs. Within one face, shared points also share
         // texture coordinates.
@@ -846,7 +846,7 @@ public class ShapeRoundCube : ShapeCore
                                     bool includeFlatFace)
     {
         ShapeCore mesh, meshC;
-        double errorIface = 0.0001;
+        double weldTolerance = 0.0001;
 
         mesh = newSide(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, includeFlatFace);
 
@@ -858,84 +858,84 @@ public class ShapeRoundCube : ShapeCore
             meshC.rotate90(ShapeCore.ShapeDir.posY);
             // After the posY rotation the piece lies at x = radiusX, recessed by radiusX in z.
             meshC.offset(radiusX, 0, -radiusX);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newEdgeVert(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, true);
             meshC.offsetUV(-1, 0);
             meshC.rotate90(ShapeCore.ShapeDir.negY);
             meshC.offset(-radiusX, 0, -radiusX);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newEdgeHorz(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, false);
             meshC.offsetUV(0, 1);
             meshC.rotate90(ShapeCore.ShapeDir.negX);
             meshC.offset(0, radiusY, -radiusY);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newEdgeHorz(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, true);
             meshC.offsetUV(0, -1);
             meshC.rotate90(ShapeCore.ShapeDir.posX);
             meshC.offset(0, -radiusY, -radiusY);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 1);
             meshC.offsetUV(-1, 0);
             meshC.rotate90(ShapeCore.ShapeDir.negY);
             meshC.offset(-radiusX, 0, -radiusX);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 3);
             meshC.offsetUV(0, -1);
             meshC.rotate90(ShapeCore.ShapeDir.posX);
             meshC.offset(0, -radiusY, -radiusY);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 2);
             meshC.offsetUV(1, 0);
             meshC.rotate90(ShapeCore.ShapeDir.posY);
             meshC.offset(radiusX, 0, -radiusX);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 0);
             meshC.offsetUV(0, -1);
             meshC.rotate90(ShapeCore.ShapeDir.posX);
             meshC.offset(0, -radiusY, -radiusY);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 3);
             meshC.offsetUV(1, 0);
             meshC.rotate90(ShapeCore.ShapeDir.posY);
             meshC.offset(radiusX, 0, -radiusX);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 1);
             meshC.offsetUV(0, 1);
             meshC.rotate90(ShapeCore.ShapeDir.negX);
             meshC.offset(0, radiusY, -radiusY);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 0);
             meshC.offsetUV(-1, 0);
             meshC.rotate90(ShapeCore.ShapeDir.negY);
             meshC.offset(-radiusX, 0, -radiusX);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
 
             meshC = newCorner(radiusX, radiusY, cornerRadius, numCurveSegments, createUV, 2);
             meshC.offsetUV(0, 1);
             meshC.rotate90(ShapeCore.ShapeDir.negX);
             meshC.offset(0, radiusY, -radiusY);
-            meshC.copySimilarVertices(mesh, errorIface);
+            meshC.copySimilarVertices(mesh, weldTolerance);
             mesh.merge(meshC);
         }
 

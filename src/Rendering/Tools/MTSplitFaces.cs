@@ -439,7 +439,7 @@ namespace Rendering.Tools
             {
                 // The third vertex of the current face is the shared edge the next face in the fan
                 // must start from.
-                int ointa = theGroup.indiceArray[i + 2];
+                int pointA = theGroup.indiceArray[i + 2];
 
                 i += kIndPerFace;
 
@@ -449,7 +449,7 @@ namespace Rendering.Tools
                 {
                     int p2 = theGroup.indiceArray[j + 1];
 
-                    if (p2 == ointa)
+                    if (p2 == pointA)
                     {
                         int p1 = theGroup.indiceArray[j + 0];
                         int p3 = theGroup.indiceArray[j + 2];
@@ -765,15 +765,15 @@ namespace Rendering.Tools
 
                         for (int k = 0; k <= lenIndex; k++)
                         {
-                            int ointa;
+                            int pointA;
 
                             if (k == 0)
                             {
-                                ointa = start1;
+                                pointA = start1;
                             }
                             else if (k == lenIndex)
                             {
-                                ointa = start2;
+                                pointA = start2;
                             }
                             else
                             {
@@ -782,11 +782,11 @@ namespace Rendering.Tools
                                 // and are added directly.
                                 if (j == numIntervals)
                                 {
-                                    ointa = getSplitPoint(start1, start2, k, lenIndex);
+                                    pointA = getSplitPoint(start1, start2, k, lenIndex);
                                 }
                                 else
                                 {
-                                    ointa = addSplitPoint(start1, start2, (double)k / lenIndex);
+                                    pointA = addSplitPoint(start1, start2, (double)k / lenIndex);
                                 }
                             }
 
@@ -794,7 +794,7 @@ namespace Rendering.Tools
                             {
                                 if (skipSplits)
                                 {
-                                    list2[k] = ointa;
+                                    list2[k] = pointA;
 
                                     // Each step along a row emits the triangle pointing one way
                                     // and, except at the row end, the inverted triangle between it
@@ -808,7 +808,7 @@ namespace Rendering.Tools
                                 }
                                 else
                                 {
-                                    list1[k] = ointa;
+                                    list1[k] = pointA;
 
                                     addFace(list2[k - 1], list1[k - 1], list1[k]);
 
@@ -835,9 +835,9 @@ namespace Rendering.Tools
                                 }
                             }
 
-                            if (flag1 && verticeTypes[ointa] != (int)MdlModel.SplitVertice.kCORNER)
+                            if (flag1 && verticeTypes[pointA] != (int)MdlModel.SplitVertice.kCORNER)
                             {
-                                verticeTypes[ointa] = (int)MdlModel.SplitVertice.kUSED;
+                                verticeTypes[pointA] = (int)MdlModel.SplitVertice.kUSED;
                             }
                         }
 
@@ -864,41 +864,41 @@ namespace Rendering.Tools
 
                         if (edgeHasBeenSplit(p1, p2))
                         {
-                            int ointa = p1;
+                            int pointA = p1;
 
                             for (int j = 1; j <= numIntervals; j++)
                             {
-                                int ointb = getSplitPoint(p1, p2, j, numIntervals);
+                                int pointB = getSplitPoint(p1, p2, j, numIntervals);
 
-                                addFace(p3, ointa, ointb);
+                                addFace(p3, pointA, pointB);
 
-                                ointa = ointb;
+                                pointA = pointB;
                             }
                         }
                         else if (edgeHasBeenSplit(p2, p3))
                         {
-                            int ointa = p2;
+                            int pointA = p2;
 
                             for (int j = 1; j <= numIntervals; j++)
                             {
-                                int ointb = getSplitPoint(p2, p3, j, numIntervals);
+                                int pointB = getSplitPoint(p2, p3, j, numIntervals);
 
-                                addFace(p1, ointa, ointb);
+                                addFace(p1, pointA, pointB);
 
-                                ointa = ointb;
+                                pointA = pointB;
                             }
                         }
                         else if (edgeHasBeenSplit(p3, p1))
                         {
-                            int ointa = p3;
+                            int pointA = p3;
 
                             for (int j = 1; j <= numIntervals; j++)
                             {
-                                int ointb = getSplitPoint(p3, p1, j, numIntervals);
+                                int pointB = getSplitPoint(p3, p1, j, numIntervals);
 
-                                addFace(p2, ointa, ointb);
+                                addFace(p2, pointA, pointB);
 
-                                ointa = ointb;
+                                pointA = pointB;
                             }
                         }
                         else
