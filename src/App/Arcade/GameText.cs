@@ -717,7 +717,7 @@ namespace App.Arcade
                 // The V is two slanted strokes that meet in a small arc of radius lineRadius at
                 // the bottom. The angle points from the bottom-arc centre to the top corner, and
                 // offsetX and offsetY give where each stroke has to reach. With the constructor's
-                // values, lengthV is about 0.853 and rotateV about 15.4 degrees. 57.29577951308232
+                // values, lengthV is about 0.853 and rotateV about 15.4 degrees. MathUtils.kRadianToDegrees
                 // converts radians to degrees.
                 double angle = Math.Atan2(this.torusRadius - this.lineRadius, (this.torusRadius * 3.0) - this.lineRadius);
                 double angleX = Math.Cos(angle);
@@ -725,7 +725,7 @@ namespace App.Arcade
                 double offsetX = this.torusRadius - this.lineRadius * angleX;
                 double offsetY = (this.torusRadius * 3.0) - this.lineRadius * angleY;
                 double lengthV = Math.Sqrt(offsetX * offsetX + offsetY * offsetY);
-                double rotateV = Math.Atan2(offsetX, offsetY) * 57.29577951308232;
+                double rotateV = Math.Atan2(offsetX, offsetY) * MathUtils.kRadianToDegrees;
                 tempCylinder = new ShapeCylinder(ShapeCore.ShapeAxis.y, lengthV, tubeRadius, -90.0, 270.0, 1, this.intervalsTube, debug);
                 tempCylinder.appendRoundCap(1.0, this.intervalsCap, true);
                 // Each stroke is first moved so that its bottom end sits beside the arc centre,

@@ -131,17 +131,16 @@ namespace App.Core
 					double total = fps;
 
 					// Rolling average over a 30-slot history: the loop sums the older slots while
-					// shifting them down one, and the new reading goes in the last slot. The fixed
-					// 29 and 30 below assume kNumFramesFPS is 30.
+					// shifting them down one, and the new reading goes in the last slot.
 					for (int i = 1; i < kNumFramesFPS; ++i)
 					{
 						total += framesFPS[i];
 						framesFPS[i - 1] = framesFPS[i];
 					}
 
-					framesFPS[29] = fps;
+					framesFPS[kNumFramesFPS - 1] = fps;
 
-					fps = total / 30.0;
+					fps = total / kNumFramesFPS;
 
 					// Rounds half up for the positive rates seen here, e.g. 59.5 shows as 60.
 					int ifps = (int)(fps + 0.5);

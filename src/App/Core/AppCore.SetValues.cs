@@ -20,7 +20,7 @@ internal partial class AppCore
 
 			case AppCmds.ValuesInt.language:				// App.cs 'Language' menu
 				// Only indices 0 to 23 select a language. Any other value is ignored.
-				if(valuei >= 0 && valuei < 24)
+				if(valuei >= 0 && valuei < App.Menus.MenuLanguage.kNumValues)
 					AppEntry.classSetLanguage(App.Menus.MenuLanguage.kLanguageCodes[valuei],App.Menus.MenuLanguage.kLangRegionCodes[valuei]);
 				break;
 

@@ -29,7 +29,7 @@ namespace App.Core {
                // An exact language and region match returns at once. Otherwise the last
                // language-only match is used, and English is the fallback when the language is not
                // in the table at all.
-               for (int i = 0; i < 24; i++) {
+               for (int i = 0; i < MenuLanguage.kNumValues; i++) {
                   if (localizer.targetLanguage.Equals(MenuLanguage.kLanguageCodes[i])) {
                      if (localizer.targetRegion.Equals(MenuLanguage.kLangRegionCodes[i])) {
                         return i;

@@ -600,9 +600,9 @@ namespace Rendering.Mathe
                             longLat.x = kPI;
                             inBounds = false;
                         }
-                        else if (longLat.x < -3.141592653589793)
+                        else if (longLat.x < -kPI)
                         {
-                            longLat.x = -3.141592653589793;
+                            longLat.x = -kPI;
                             inBounds = false;
                         }
                         xyz.x = Math.Cos(longLat.y) * Math.Sin(longLat.x);
@@ -722,9 +722,9 @@ namespace Rendering.Mathe
                                         longLat.x = kPI;
                                         inBounds = false;
                                     }
-                                    else if (longLat.x < -3.141592653589793)
+                                    else if (longLat.x < -kPI)
                                     {
-                                        longLat.x = -3.141592653589793;
+                                        longLat.x = -kPI;
                                         inBounds = false;
                                     }
                                     xyz.x = Math.Cos(longLat.y) * Math.Sin(longLat.x);

@@ -128,7 +128,7 @@ namespace Rendering.Mathe
                         result += "cubemap";
                         // cubeIndex indexes the identifier table directly, so the side is only
                         // written when it holds one of the six valid sides.
-                        if (cubeIndex >= 0 && cubeIndex < 6) result += " side=" + CoreCubeRef.kIdentifiers[cubeIndex];
+                        if (cubeIndex >= 0 && cubeIndex < CoreCubeRef.kNumSides) result += " side=" + CoreCubeRef.kIdentifiers[cubeIndex];
                         break;
                     }
                 case MathUV360.equiAngularCubemap:

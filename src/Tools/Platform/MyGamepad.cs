@@ -526,7 +526,7 @@ namespace Tools.Platform
 			if (feature == Tools.Common.CmnGamepadState.CmnFeatures.leftStick)
 			{
 				// Stick indices must be below 5, the value of kMaxSticks.
-				if (index >= 5)
+				if (index >= kMaxSticks)
 					return;
 				if (index == featureIndex[Tools.Common.CmnGamepadState.convertFeatureToValue(Tools.Common.CmnGamepadState.CmnFeatures.rightStick)])
 				{
@@ -536,7 +536,7 @@ namespace Tools.Platform
 			}
 			else if (feature == Tools.Common.CmnGamepadState.CmnFeatures.rightStick)
 			{
-				if (index >= 5)
+				if (index >= kMaxSticks)
 					return;
 				if (index == featureIndex[Tools.Common.CmnGamepadState.convertFeatureToValue(Tools.Common.CmnGamepadState.CmnFeatures.leftStick)])
 				{
@@ -548,7 +548,7 @@ namespace Tools.Platform
 			{
 				// Hat indices must be below 4, the value of kMaxDpads. There is only one hat
 				// feature, so there is nothing to swap.
-				if (index >= 4)
+				if (index >= kMaxDpads)
 					return;
 				featureIndex[ifeature] = index;
 			}
@@ -559,7 +559,7 @@ namespace Tools.Platform
 				// Covers all 15 feature slots. Sticks and the dPad are skipped because their
 				// indices count axes and hats, not buttons, so a matching number there is not a
 				// clash. Only the first button feature holding the index is swapped.
-				for (int i=0;i<15;i++)
+				for (int i=0;i<Tools.Common.CmnGamepadState.kNumFeatures;i++)
 				{
 					Tools.Common.CmnGamepadState.CmnFeatures cfi = Tools.Common.CmnGamepadState.convertValueToFeature(i);
 					if (cfi == Tools.Common.CmnGamepadState.CmnFeatures.leftStick)
@@ -584,8 +584,8 @@ namespace Tools.Platform
 		public static bool configurable = true;
 
 		private int deviceIndex;
-		private bool[] availableFeatures = new bool[15];
-		private int[] featureIndex = new int[15];
+		private bool[] availableFeatures = new bool[Tools.Common.CmnGamepadState.kNumFeatures];
+		private int[] featureIndex = new int[Tools.Common.CmnGamepadState.kNumFeatures];
 		private bool[] buttonPressed = new bool[kMaxButtons];
 	}
 }
