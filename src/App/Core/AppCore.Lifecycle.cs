@@ -725,7 +725,7 @@ namespace App.Core
 
             theControl.setValueInterval(1.0);
             // Frames are indexed from 0, so the slider's maximum is numFrames − 1.
-            theControl.setMinMaxValue(0.0, (double)(getValuef(AppCmds.ValuesFloat.numFrames) - 1.0f));
+            theControl.setMinMaxValue(0.0, getValuef(AppCmds.ValuesFloat.numFrames) - 1.0f);
 
             theControl.sliderShowValue = true;
             theControl.labelOnLeft = true;

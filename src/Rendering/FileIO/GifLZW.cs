@@ -319,7 +319,7 @@ namespace Rendering.FileIO
                 if (done == false)
                 {
                     // right-shift new code so we have the bits in a byte, then set needbits to 99 to indicate that a new byte needs loading
-                    this.newCode >>= ((int)32 - this.numBits);
+                    this.newCode >>= (32 - this.numBits);
                     this.nextCode = 0;
                     this.needBits = 99;
                 }

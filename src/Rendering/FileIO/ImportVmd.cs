@@ -289,7 +289,7 @@ namespace Rendering.FileIO
                             {
                                 // Frame numbers are at 30 per second, e.g. frame 45 is 1.5 s;
                                 // motionDuration grows to the latest key.
-                                double t = frame / (double)30.0;
+                                double t = frame / 30.0;
                                 time = t;
                                 if (t > taskSkeleton.motionDuration)
                                 {

@@ -922,8 +922,8 @@ namespace Rendering.FileIO
 			fcTL.setInt32(16, yOffset);
 			fcTL.setInt16(20, (short)delayNum);
 			fcTL.setInt16(22, (short)delayDen);
-			fcTL.setUInt8(24, (byte)(int)disposeOp);
-			fcTL.setUInt8(25, (byte)(int)blendOp);
+			fcTL.setUInt8(24, (byte)disposeOp);
+			fcTL.setUInt8(25, (byte)blendOp);
 
 			insertChunk(fcTL, theIndex);
 

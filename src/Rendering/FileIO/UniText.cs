@@ -96,8 +96,7 @@ namespace Rendering.FileIO {
 			byte[] utfBytes =Encoding.UTF8.GetBytes(text);
 			byte[] sjisBytes1 =Encoding.Convert(Encoding.UTF8,encodeExtendedASCII,utfBytes);
 			byte[] sjisBytes2 =Encoding.Convert(encodeShiftJIS,Encoding.UTF8,sjisBytes1);
-			string iffyText =Encoding.UTF8.GetString(sjisBytes2);
-			return iffyText;
+			return Encoding.UTF8.GetString(sjisBytes2);
 		}
 
 		// ==== better language ⇔ bone standard ====
