@@ -347,6 +347,7 @@ public class ToolData {
 			
 			if(value[charCounter]==';' && charEnd>=0) {	//unicode end
 				int unicodeValue;
+				string fromUnicode=null;
 				bool convertGood=true;
 				try {
 					if(charIsHex) {
@@ -360,8 +361,9 @@ public class ToolData {
 						unicodeValue=int.Parse(value.Substring(charEnd,charCounter-charEnd));
 						charEnd-=2;
 					}
-					if(unicodeValue<0 || unicodeValue>0x10FFFF || (unicodeValue>=0xD800 && unicodeValue<=0xDFFF))
-						throw new ArgumentOutOfRangeException("unicodeValue");
+					// ConvertFromUtf32 throws for a surrogate or a code past U+10FFFF, which the
+					// catch keeps as text like any other bad code.
+					fromUnicode=char.ConvertFromUtf32(unicodeValue);
 				} catch {
 					// A bad or empty number drops this code and leaves it as text.
 					unicodeValue=0;
@@ -374,7 +376,6 @@ public class ToolData {
 						value=value.Substring(0,charEnd)+" -> "+value.Substring(charCounter+1);
 						size=value.Length;
 					} else {
-						string fromUnicode=char.ConvertFromUtf32(unicodeValue);
 						value=value.Substring(0,charEnd)+fromUnicode+value.Substring(charCounter+1);
 						// The code of length charCounter-charEnd+1 becomes the characters from
 						// ConvertFromUtf32 (1 or 2), so subtracting the difference keeps the index
