@@ -94,6 +94,15 @@ namespace Gallery.Tests
 		}
 
 		[Fact]
+		public void ShortMonthNamesFollowTheChosenLanguage()
+		{
+			CmnDateTime.classSetLanguage("it", "IT");
+			Assert.Equal("mag", new CmnDateTime(2024, 5, 3).newTextString("MMM"));
+			CmnDateTime.classSetLanguage("en", "US");
+			Assert.Equal("May", new CmnDateTime(2024, 5, 3).newTextString("MMM"));
+		}
+
+		[Fact]
 		public void MissingDataFileIsNotFound()
 		{
 			Assert.Null(loadText(@"[APP_DATA]\local", "no-such.local.txt"));

@@ -52,6 +52,61 @@ namespace Gallery.Tests
                     apng.addFrame(new MemoryStream(f.ToByteArray(MagickFormat.Png24)), 0, 0, 10, 100, PngDisposeOps.none, PngBlendOps.source);
             apng.saveFile(Path.Combine(dir, "a.png"), false);
             Assert.Equal(2, Load("a.png").numFrames());
+            // Magick's loader takes it as an animation too, as when System.Drawing hands a PNG on.
+            var magick = new MyMagick();
+            Assert.True(magick.loadFile(Path.Combine(dir, "a.png")), magick.errorText);
+            Assert.Equal(2, magick.numFrames());
+        }
+
+        [Fact]
+        public void CmykPicturesTurnRgbAsFramesOfACreatedAnimation()
+        {
+            // Each frame, the last too, is turned to sRGB through the CMYK profile as a still would be.
+            string[] files = { "c0.jpg", "c1.jpg" };
+            foreach (string f in files)
+                using (var img = new MagickImage(new MagickColor("cmyk(255,0,0,0)"), 16, 12))
+                    img.Write(Path.Combine(dir, f), MagickFormat.Jpeg);
+            IMagickColor<byte> expected;
+            using (var img = new MagickImage(Path.Combine(dir, "c0.jpg")))
+            {
+                img.TransformColorSpace(ColorProfile.USWebCoatedSWOP, ColorProfile.SRGB);
+                expected = img.GetPixels().GetPixel(8, 6).ToColor();
+            }
+            var magick = new MyMagick();
+            Assert.True(magick.loadAsAnimation(dir, files, 1.0, 1000, 10), magick.errorText);
+            string gif = Path.Combine(dir, "c.gif");
+            Assert.True(magick.saveFile(null, new MyBitmapSave { saveName = gif }), magick.errorText);
+            using (var back = new MagickImageCollection(gif))
+            {
+                back.Coalesce();
+                IMagickColor<byte> shown = back[1].GetPixels().GetPixel(8, 6).ToColor();
+                Assert.InRange(shown.R - expected.R + shown.G - expected.G + shown.B - expected.B, -30, 30);
+            }
+        }
+
+        [Fact]
+        public void RotatedPhotoIsTurnedOnceWhenSaved()
+        {
+            // 16x12 pixels whose EXIF says "turn 90 degrees clockwise" (6): shown and saved as 12x16.
+            string source = Path.Combine(dir, "turned.jpg"), dest = Path.Combine(dir, "saved.jpg");
+            using (var img = new MagickImage(MagickColors.Orange, 16, 12))
+            {
+                var exif = new ExifProfile();
+                exif.SetValue(ExifTag.Orientation, (ushort)6);
+                img.SetProfile(exif);
+                img.Orientation = OrientationType.RightTop;
+                img.Write(source, MagickFormat.Jpeg);
+            }
+            var magick = new MyMagick();
+            Assert.True(magick.loadFile(source), magick.errorText);
+            Assert.True(magick.platformToMagick(true));
+            Assert.True(magick.saveFile(source, new MyBitmapSave { saveName = dest }), magick.errorText);
+            using (var back = new MagickImage(dest))
+            {
+                back.AutoOrient();
+                Assert.Equal(12u, back.Width);
+                Assert.Equal(16u, back.Height);
+            }
         }
 
         [Fact]

@@ -56,6 +56,25 @@ namespace Gallery.Tests
             Assert.Equal(new byte[] { 0, 255, 0 }, pixel(bmp, 1, 0));
             Assert.Equal(new byte[] { 0, 0, 255 }, pixel(bmp, 0, 1));
             Assert.Equal(new byte[] { 255, 255, 255 }, pixel(bmp, 1, 1));
+            Assert.Equal(0, reader.getCurrentFrame());
+
+            // Read again into the same bitmap, which now has its pixel buffer: the palette still applies.
+            Array.Clear(bmp.pixelData, 0, bmp.pixelData.Length);
+            reader = new ImportGif();
+            reader.prepFile(loadFile(tempFile("b.gif", gif)), bmp);
+            reader.goToNextFrame();
+            Assert.Equal(new byte[] { 0, 0, 255 }, pixel(bmp, 0, 1));
+        }
+
+        [Fact]
+        public void Rotate180TurnsEveryRowOfAnOddHeight()
+        {
+            // 2x3, one channel: rows (1,2), (3,4), (5,6) become (6,5), (4,3), (2,1).
+            CoreBitmap bmp = new CoreBitmap(CoreBitmap.kRGBA);
+            bmp.width = 2; bmp.height = 3; bmp.numChannels = 1; bmp.stride = 2;
+            bmp.pixelData = new byte[] { 1, 2, 3, 4, 5, 6 };
+            bmp.rotate180();
+            Assert.Equal(new byte[] { 6, 5, 4, 3, 2, 1 }, bmp.pixelData);
         }
 
         static byte[] tgaHeader(int type, int width, int height, int bits, int descriptor)
@@ -129,6 +148,7 @@ namespace Gallery.Tests
                 writer.writeTagWithBool(FileReader.tagToInt("bo"), true, ' ');
                 writer.writeTagWithInt(FileReader.tagToInt("in"), -1234567, ' ');
                 writer.writeTagWithDouble(FileReader.tagToInt("do"), 2.5, ' ', 3);
+                writer.writeTagWithMyString(FileReader.tagToInt("st"), new MyString("say \"hi\""), ' ');
                 writer.writeTagWithIntArray(FileReader.tagToInt("ar"), new[] { 7, -8, 9 }, 3, ' ');
 
                 FileReader reader = new FileReader(text);
@@ -139,6 +159,10 @@ namespace Gallery.Tests
                 Assert.Equal(-1234567, reader.readDataAsInt(0));
                 Assert.True(reader.readNextTag());
                 Assert.Equal(2.5, reader.readDataAsDouble(0));
+                Assert.True(reader.readNextTag());
+                MyString said = new MyString("");
+                Assert.True(reader.readDataAsMyString(said));
+                Assert.Equal("say \"hi\"", said.theString);
                 Assert.True(reader.readNextTag());
                 int[] values = new int[5];
                 Assert.Equal(3, reader.readDataAsIntArray(values, 5));

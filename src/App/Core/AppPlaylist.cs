@@ -1157,8 +1157,8 @@ namespace App.Core
             int oldShuffledIndex = preShuffleIndex[index];
             if (deleteFile != 0)
             {
-                // A negative deleteFile also takes this branch, with the same flag as 2.
-                MyFile.fileDelete(playlistPath, fileNames[index], deleteFile > 0);
+                // 1 moves the file to the trash; 2, or the delete command's -1, deletes it for good.
+                MyFile.fileDelete(playlistPath, fileNames[index], deleteFile == 1);
             }
             if (index < numEntries - 1)
             {

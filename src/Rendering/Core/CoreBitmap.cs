@@ -249,8 +249,8 @@ namespace Rendering.Core {
 		}
 
 		/// <summary>
-		/// Swaps pixel (x,y) with (width-1-x, height-1-y). Only height/2 row pairs are handled, so
-		/// with an odd height the middle row is not reversed.
+		/// Swaps pixel (x,y) with (width-1-x, height-1-y). With an odd height the middle row is
+		/// paired with itself, so only its first half is swapped.
 		/// </summary>
 		public void rotate180() {
 			if (pixelData==null) {
@@ -259,11 +259,11 @@ namespace Rendering.Core {
 			int k0 =0;
 			int k1 =stride*(height-1);
 			int lk =(width-1)*numChannels;
-			int vc =height/2;
+			int vc =(height+1)/2;
 			for (int y=0;y<vc;y++) {
 				int xk0 =k0;
 				int xk1 =k1+lk;
-				for (int x=0;x<width;x++) {
+				for (int x=0;x<(k0==k1 ? width/2 : width);x++) {
 					for (int a=0;a<numChannels;a++) {
 						byte bb =pixelData[xk0+a];
 						pixelData[xk0+a] =pixelData[xk1+a];

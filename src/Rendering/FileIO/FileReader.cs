@@ -247,14 +247,14 @@ namespace Rendering.FileIO {
 		}
 	
 		/// <summary>
-		/// Overwrites the contents of theFile with the data, turning each doubled single quote into
-		/// a double quote. After this call, later tag reads scan the new text.
+		/// Copies the data into result, turning each doubled single quote into a double quote, as
+		/// FileWriter.writeTagWithMyString wrote it.
 		/// </summary>
-		public bool readDataAsMyString() {
+		public bool readDataAsMyString(MyString result) {
 			if(readData.Contains("''")) {
-				theFile.theString = readData.Replace("''", "\"");
+				result.theString = readData.Replace("''", "\"");
 			} else {
-				theFile.theString = readData;
+				result.theString = readData;
 			}
 			return readDataLength != 0;
 		}

@@ -196,17 +196,11 @@ namespace Rendering.FileIO {
             gColorMap[i]=new byte[3];
           }
         }
-        // The table is only copied when no pixel buffer exists yet; otherwise its bytes are
-        // skipped so filePos still reaches the first frame.
-        if(dstBitmap.pixelData==null) {
-          for(int i=0;i<numColors;i++) {
-            gColorMap[i][0]=srcFile.fileBytes[filePos+0];
-            gColorMap[i][1]=srcFile.fileBytes[filePos+1];
-            gColorMap[i][2]=srcFile.fileBytes[filePos+2];
-            filePos+=3;
-          }
-        } else {
-          filePos+=numColors*3;
+        for(int i=0;i<numColors;i++) {
+          gColorMap[i][0]=srcFile.fileBytes[filePos+0];
+          gColorMap[i][1]=srcFile.fileBytes[filePos+1];
+          gColorMap[i][2]=srcFile.fileBytes[filePos+2];
+          filePos+=3;
         }
       }
 
@@ -322,7 +316,7 @@ namespace Rendering.FileIO {
     }
 
     public int getCurrentFrame() {
-      if(dstBitmap.pixelData!=null) {
+      if(dstBitmap.pixelData==null) {
         return -1;
       }
       if(currentFrame>=0) {

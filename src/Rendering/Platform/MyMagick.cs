@@ -422,12 +422,14 @@ namespace Rendering.Platform {
 	// private instance methods
 
 		private void convertCYMK2RGB(MagickImage theImage) {
-			if (magickImage != null) {
-				if (magickImage.ColorSpace == ColorSpace.CMYK) {
-					IColorProfile inProfile = magickImage.GetColorProfile();
+			// The frame passed in (from a file sequence) is converted; without one, the loaded image is.
+			if (theImage == null) theImage = magickImage;
+			if (theImage != null) {
+				if (theImage.ColorSpace == ColorSpace.CMYK) {
+					IColorProfile inProfile = theImage.GetColorProfile();
 					// When a CMYK image has no embedded profile, the US Web Coated SWOP profile is
 					// assumed as the source for conversion to sRGB.
-					magickImage.TransformColorSpace(inProfile != null ? inProfile : ColorProfile.USWebCoatedSWOP,ColorProfile.SRGB);
+					theImage.TransformColorSpace(inProfile != null ? inProfile : ColorProfile.USWebCoatedSWOP,ColorProfile.SRGB);
 				}
 			} else if (magickImages != null) {
 				// Only a single-frame collection is converted; multi-frame collections keep their
@@ -641,7 +643,7 @@ namespace Rendering.Platform {
 
 		public bool platformToMagick(bool disposePlatformBitmap) {
 			if (magickImage != null) {
-				if (disposePlatformBitmap) {
+				if (disposePlatformBitmap && (platformBitmap != null)) {
 					platformBitmap.Dispose();
 					platformBitmap = null;
 				}
@@ -772,6 +774,7 @@ namespace Rendering.Platform {
 			// still image.
 			animate = (
 					suffix.Equals(".gif") ||
+					suffix.Equals(".png") || suffix.Equals(".apng") ||
 					suffix.Equals(".webp") ||
 					suffix.Equals(".avifs") || suffix.Equals(".heics") || suffix.Equals(".heifs") ||
 					suffix.Equals(".avif") || suffix.Equals(".heic") || suffix.Equals(".heif") ||
@@ -785,8 +788,8 @@ namespace Rendering.Platform {
 						magickImages = new MagickImageCollection(fileName);
 					}
 					// A one-frame collection is turned into a still image, so later code can rely
-					// on magickImages meaning an animation.
-					if (magickImages.Count == 1) {
+					// on magickImages meaning an animation; a still PNG is one already.
+					if ( (magickImages == null) || (magickImages.Count == 1) ) {
 						makeNonAnimated();
 					} else {
 						if (suffix.Equals(".webp")) {
@@ -1220,7 +1223,7 @@ namespace Rendering.Platform {
 						} else {
 							IExifProfile profile = magickImages[0].GetExifProfile();
 							if (profile == null) profile = new ExifProfile();
-							profile.SetValue(ExifTag.Software,animTimes);
+							profile.SetValue(ExifTag.UserComment,Encoding.UTF8.GetBytes(animTimes));
 							magickImages[0].SetProfile(profile);
 						}
 					}
@@ -1231,7 +1234,9 @@ namespace Rendering.Platform {
 					else magickImages.Write(saveFilePath,format);
 				} else {
 					IMagickImage<byte> img = (magickImages == null) ? magickImage : magickImages[0];
-					autoOrient(img);
+					// loadFile has oriented its still already and left the EXIF tag as it was, so
+					// only a file read for this save is oriented here.
+					if (callerLoadedFile) autoOrient(img);
 					if (compressionMethod != CompressionMethod.Undefined) img.Settings.Compression = compressionMethod;
 					img.Quality = (uint)quality;
 					img.Progress += new EventHandler<ProgressEventArgs>(imageProgressCB);

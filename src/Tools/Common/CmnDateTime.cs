@@ -73,6 +73,7 @@ private static string[] kEnglishWeekdaysShort = new string[] { "Sun", "Mon", "Tu
 	 "Wed", "Thu", "Fri", "Sat"};
 private static string[] kEnglishMonths = new string[] { "January", "February", "March", "April", "May", "June", "July", 
 	  "August", "September", "October", "November", "December" };
+// "Ma" is the translation key of the short May (the key "May" is the long one); its English text is "May".
 private static string[] kEnglishMonthsShort = new string[] { "Jan", "Feb", "Mar", "Apr", "Ma", "Jun", "Jul", "Aug", "Sep",
 	   "Oct", "Nov", "Dec"};
 private static string[] kEnglishAMPM        = new string[] { "AM", "PM" };
