@@ -80,7 +80,7 @@ namespace Gallery.Tests
             {
                 back.Coalesce();
                 IMagickColor<byte> shown = back[1].GetPixels().GetPixel(8, 6).ToColor();
-                Assert.InRange(shown.R - expected.R + shown.G - expected.G + shown.B - expected.B, -30, 30);
+                Assert.InRange(Math.Abs(shown.R - expected.R) + Math.Abs(shown.G - expected.G) + Math.Abs(shown.B - expected.B), 0, 30);
             }
         }
 
